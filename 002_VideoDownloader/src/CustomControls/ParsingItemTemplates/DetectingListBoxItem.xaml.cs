@@ -1,0 +1,33 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using VideoDownloader.Tools;
+using VideoDownloader.CustomControls.ParsingItemTemplates;
+
+namespace VideoDownloader.CustomControls.ParsingItemTemplates
+{
+    /// <summary>
+    /// DetectingListBoxItem.xaml 的交互逻辑
+    /// </summary>
+    public partial class DetectingListBoxItem : UserControl
+    {
+        public DetectingListBoxItem()
+        {
+            InitializeComponent();
+        }
+
+        private void ExecuteActiveButtonCommand()
+        {
+        }
+
+        private void UserControl_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            // Only left-button double-clicks reach ExecuteActiveButtonCommand; other buttons are
+            // ignored.
+            if (e.ChangedButton == MouseButton.Left)
+            {
+                ExecuteActiveButtonCommand();
+            }
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using System.Windows;
+using System.Windows.Input;
+using VideoDownloader.Common.Mediator;
+using VideoDownloader.CustomControls;
+using VideoDownloader.Settings;
+using VideoDownloader.Tools;
+
+namespace VideoDownloader.Views {
+    /// <summary>
+    /// Логика взаимодействия для LoginView.xaml
+    /// </summary>
+    public partial class LoginView {
+
+        /// <summary>
+        /// Reports the Caps Lock state once at start so the warning is correct before any key is
+        /// pressed.
+        /// </summary>
+        public LoginView() {
+            InitializeComponent ();
+            Style = (Style)TryFindResource ("MyWindowStyle");
+            SendCapsLockStatus();
+            tbLogin.Focus();
+        }
+
+        /// <summary>
+        /// Caps Lock is read again after every key release, including the Caps Lock key itself.
+        /// </summary>
+        void NonRectWindowKeyUp (object sender, KeyEventArgs e) {
+            SendCapsLockStatus();
+        }
+
+        static void SendCapsLockStatus() {
+            Mediator<ViewModelMessage>.Instance.NotifyColleagues (ViewModelMessage.CapsChanged, Console.CapsLock);
+        }
+    }
+}
