@@ -1,0 +1,11 @@
+namespace VideoDownloader.CustomControls
+{
+    /// <summary>
+    /// Values that represent how a popup message disappears.
+    /// </summary>
+    public enum AnimationType
+    {
+        Fade,
+        Slide
+    }
+}

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace VideoDownloader.CustomControls
+{
+    /// <summary>
+    /// The progress bar of the task rows.
+    /// </summary>
+    public class TextProgressBar : ProgressBar
+    {
+    }
+}
