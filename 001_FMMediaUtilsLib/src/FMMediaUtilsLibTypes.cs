@@ -443,6 +443,8 @@ namespace FMMediaUtilsLib
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		[DispId(11)]
 		public virtual extern void FastSearch([In] long startTime);
+
+		public virtual extern int Progress { [MethodImpl(MethodImplOptions.InternalCall)] get; }
 	}
 
 	[ComImport]

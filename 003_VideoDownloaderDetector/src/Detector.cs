@@ -44,8 +44,7 @@ namespace VideoDownloader.Detector
 
 		private void ProcessDetect(SingleVideoInfo info, DetectMode level)
 		{
-			for (int i = 0; i < info.VideoLink.Count; ++i) {
-				QualityInfo item = info.VideoLink[i];
+			foreach (QualityInfo item in info.VideoLink.ToArray()) {
 
 				if (level == DetectMode.Normal || item.m_protocol == Protocol.RTMP) {
 					ThreadPool.QueueUserWorkItem((o) => { ProcessDetectResult(DetectorHelper.ProcessNormalDetect(item)); });

@@ -134,6 +134,8 @@ namespace VideoDownloader.Detector
 				catch (Exception) { dRes.isAlive = false; }
 				if (dRes.isAlive && webResponse != null)
 					l.m_size = webResponse.ContentLength;
+				else dRes.isAlive = false;
+				if (webResponse != null) webResponse.Close();
 			}
 			else if (l.m_protocol == Protocol.RTMP) {
 				ProcessRTMPDetect(l, dRes);
