@@ -94,17 +94,17 @@ namespace VideoDownloader.SmartDownloader
             long offset = !fromStart && File.Exists(m_tempPath) ? new FileInfo(m_tempPath).Length : 0;
             try
             {
+                Interlocked.Exchange(ref m_processed, offset);
                 Stream source = m_link.m_protocol == Protocol.RTMP ? OpenRtmp(ref offset) : OpenHttp(ref offset);
-                if (source == null)
+                if (source != null)
                 {
-                    return !m_cancelled;
-                }
-                using (source)
-                using (var file = new FileStream(m_tempPath, offset == 0 ? FileMode.Create : FileMode.Append,
-                    FileAccess.Write, FileShare.Read))
-                {
-                    Interlocked.Exchange(ref m_processed, offset);
-                    Copy(source, file);
+                    using (source)
+                    using (var file = new FileStream(m_tempPath, offset == 0 ? FileMode.Create : FileMode.Append,
+                        FileAccess.Write, FileShare.Read))
+                    {
+                        Interlocked.Exchange(ref m_processed, offset);
+                        Copy(source, file);
+                    }
                 }
             }
             catch (Exception)
@@ -157,7 +157,6 @@ namespace VideoDownloader.SmartDownloader
                 {
                     // The kept temp file already holds every byte.
                     failed.Close();
-                    Interlocked.Exchange(ref m_processed, offset);
                     return null;
                 }
                 throw;
