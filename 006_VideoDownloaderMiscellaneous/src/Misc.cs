@@ -19,6 +19,19 @@ namespace VideoDownloader.Miscellaneous
     public static class Misc
     {
         /// <summary>
+        /// Result codes of a site parser's own steps; the redirect and unsupported codes have the
+        /// values of the shared ERROR_CODE.RETRY_REDIRECT and NOT_SUPPORTED_URL.
+        /// </summary>
+        public enum ErrorCode : uint
+        {
+            SUCCESS = 0,
+            UNSUPPORTED = 62,
+            GO_TO_REDIRECTURL = 74,
+            MUST_LOGIN = 92,
+            LOGIN_AGAIN = 94
+        }
+
+        /// <summary>
         /// Starts matching at offset 0 with no extension of the result past the final marker.
         /// </summary>
         public static bool GetHtmlElement(string htmlDoc, string startExpr, string finalExpr, ref string htmlElement)

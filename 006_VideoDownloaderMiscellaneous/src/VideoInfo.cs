@@ -106,6 +106,20 @@ namespace VideoDownloader.Miscellaneous
             if (popularityMatch != null) PopularityFromStr(source, popularityMatch);
         }
 
+        /// <summary>
+        /// Two infos are the same video when their URLs are equal.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var other = obj as VideoInfo;
+            return other != null && other._url == _url;
+        }
+
+        public override int GetHashCode()
+        {
+            return _url == null ? 0 : _url.GetHashCode();
+        }
+
         public void DateFromStr(string source, Regex dateMatch)
         {
             if (dateMatch == null) throw new ArgumentException();

@@ -1,0 +1,119 @@
+using System.Linq;
+using System.Net;
+using VideoDownloader.Interface;
+using VideoDownloader.SupportedSite;
+using VideoDownloader.SupportedSite.SitesCommon.EventHandling;
+using Xunit;
+
+namespace VideoDownloader.Tests
+{
+    [Collection("web")]
+    public class SiteTests
+    {
+        private const string InfoQuery = "&hl=en&gl=US&ptk=vevo&el=detailpage";
+        private readonly WebStandInFixture m_web;
+
+        public SiteTests(WebStandInFixture web)
+        {
+            m_web = web;
+        }
+
+        [Fact]
+        public void YouTubeVideoGetsItsFormatsTitleAndDuration()
+        {
+            m_web.Put("http://www.youtube.com/get_video_info?video_id=aaaaaaaaaaa" + InfoQuery,
+                "status=ok&title=My+Clip&length_seconds=245");
+            m_web.Put("http://www.youtube.com/watch?v=aaaaaaaaaaa", @"<script>{""url_encoded_fmt_stream_map"": """ +
+                @"itag=22\u0026url=http%3A%2F%2Fr1.example%2Fvp%3Fid%3D1\u0026quality=hd720\u0026fallback_host=f\u0026type=video%2Fmp4%3B+codecs%3D%22avc1%2C+mp4a%22\u0026sig=S1," +
+                @"itag=34\u0026url=http%3A%2F%2Fr1.example%2Fvp%3Fid%3D2\u0026quality=medium\u0026fallback_host=f\u0026type=video%2Fx-flv," +
+                @"itag=5\u0026url=http%3A%2F%2Fr1.example%2Fvp%3Fid%3D3""}</script>");
+
+            AbstractInfo info;
+            Assert.Equal(0u, new YouTube().Parse("http://www.youtube.com/watch?v=aaaaaaaaaaa", out info));
+
+            var video = (SingleVideoInfo)info;
+            Assert.Equal("My Clip", video.m_title);
+            Assert.Equal(245, video.m_duration);
+            Assert.Equal(SiteID.YouTube, video.m_siteID);
+            Assert.Equal(new[] { 22, 34 }, video.VideoLink.Select(l => l.m_qualityID));
+            Assert.Equal("http://r1.example/vp?id=1&signature=S1", video.VideoLink[0].m_url);
+            Assert.Equal(FormatType.MP4, video.VideoLink[0].m_formatType);
+            Assert.Equal(720, video.VideoLink[0].m_video.Height);
+        }
+
+        [Fact]
+        public void YouTubePlaylistReadsTheFeedPagesWithoutDuplicates()
+        {
+            const string feed = "http://gdata.youtube.com/feeds/api/playlists/PLlist1?max-results=50&start-index=";
+            string one = Entry("bbbbbbbbbbb", "One");
+            m_web.Put("http://www.youtube.com/playlist?list=PLlist1", "<html></html>");
+            m_web.Put(feed + "1", "<feed><title>My List</title>" + one + one + Entry("ccccccccccc", "Two") + "</feed>");
+            m_web.Put(feed + "51", "<feed><title>My List</title></feed>");
+
+            AbstractInfo info;
+            Assert.Equal(0u, new YouTube().Parse("http://www.youtube.com/playlist?list=PLlist1", out info));
+
+            var list = (ListVideoInfo)info;
+            Assert.Equal("My List", list.m_title);
+            Assert.Equal("PLlist1", list.m_videoID);
+            Assert.Equal(new[] { "One", "Two" }, list.m_videoInfo.Select(v => v.m_title));
+            Assert.Equal("http://www.youtube.com/watch?v=ccccccccccc", list.m_videoInfo[1].m_url);
+            Assert.Equal(62, list.m_videoInfo[1].m_duration);
+        }
+
+        private static string Entry(string id, string title)
+        {
+            return "<entry><title>" + title + "</title><link rel='alternate' type='text/html' href='http://www.youtube.com/watch?v=" +
+                   id + "&amp;feature=youtube_gdata'/><yt:duration seconds='62'/></entry>";
+        }
+
+        [Fact]
+        public void YouTubeFailuresBecomeResultCodes()
+        {
+            AbstractInfo info;
+            m_web.Put("http://www.youtube.com/get_video_info?video_id=ppppppppppp" + InfoQuery, "status=fail&errorcode=150");
+            Assert.Equal((uint)SiteParserErrors.VideoIsPrivate, new YouTube().Parse("http://www.youtube.com/watch?v=ppppppppppp", out info));
+
+            // No format map on the watch page: the ParserException's code.
+            m_web.Put("http://www.youtube.com/get_video_info?video_id=qqqqqqqqqqq" + InfoQuery, "status=ok&title=T");
+            m_web.Put("http://www.youtube.com/watch?v=qqqqqqqqqqq", "<html></html>");
+            Assert.Equal((uint)SiteParserErrors.VideoIsPrivate, new YouTube().Parse("http://www.youtube.com/watch?v=qqqqqqqqqqq", out info));
+
+            // No watch page at all.
+            Assert.Equal(ERROR_CODE.PARSE_FAILED, new YouTube().Parse("http://www.youtube.com/watch?v=rrrrrrrrrrr", out info));
+            Assert.IsType<SingleVideoInfo>(info);
+
+            Assert.Equal(ERROR_CODE.NOT_SUPPORTED_URL, new YouTube().Parse("http://www.youtube.com/about", out info));
+        }
+
+        [Fact]
+        public void VimeoTakesItsLinksFromThePlayRedirects()
+        {
+            const string redirect = "http://player.vimeo.com/play_redirect?clip_id=123&sig=ab&time=99&quality={0}&codecs=H264,VP8,VP6&type=moogaloop_local&embed_location=";
+            m_web.Put("http://vimeo.com/123", "<h1 itemprop=\"name\">Clip</h1> clip_id=123 \"signature\":\"ab\",\"timestamp\":99");
+            m_web.PutStatus(string.Format(redirect, "sd"), "302 http://cdn.example/sd.mp4");
+            m_web.PutStatus(string.Format(redirect, "hd"), "302 http://cdn.example/hd.mp4");
+
+            AbstractInfo info;
+            Assert.Equal(0u, new Vimeo().Parse("http://vimeo.com/123", out info));
+
+            var video = (SingleVideoInfo)info;
+            Assert.Equal("Clip", video.m_title);
+            Assert.Equal(SiteID.Vimeo, video.m_siteID);
+            Assert.Equal(new[] { "http://cdn.example/sd.mp4", "http://cdn.example/hd.mp4" }, video.VideoLink.Select(l => l.m_url));
+            Assert.NotNull(video.VideoLink[0].m_headers[HttpRequestHeader.UserAgent]);
+        }
+
+        [Fact]
+        public void BreakSendsYouTubeVideosOnAsARedirect()
+        {
+            m_web.Put("http://www.break.com/video/clip-1", "<meta name=\"embed_video_title\" content=\"Clip\">" +
+                "<meta name=\"embed_video_url\" content=\"http://embed.break.com/a/youtubeid/ddddddddddd\">");
+
+            AbstractInfo info;
+            Assert.Equal(ERROR_CODE.RETRY_REDIRECT, new Break().Parse("http://www.break.com/video/clip-1", out info));
+            Assert.Equal("http://www.youtube.com/watch?v=ddddddddddd", info.m_redirectUrl);
+            Assert.Equal("Clip", info.m_title);
+        }
+    }
+}
