@@ -51,6 +51,12 @@ namespace VideoDownloader.Interface
 		public const uint PARSE_FAILED = 66;
 		/// <summary>The info's m_redirectUrl holds a page to parse instead.</summary>
 		public const uint RETRY_REDIRECT = 74;
+		/// <summary>No site handles the address.</summary>
+		public const uint UNSUPPORTED_SITE = 100;
+		/// <summary>A failed parse whose cause was this computer's connection, its proxy, or the site not answering.</summary>
+		public const uint NO_INTERNET_CONNECTION = 102;
+		public const uint PROXY_ERROR = 104;
+		public const uint SITE_NOT_RESPONDING = 106;
 	}
 
 	public static class SupportedSiteError
