@@ -49,6 +49,7 @@ namespace VideoDownloader.Enums
         /// Stages of detecting downloadable video on a page, plus the ways detection can end.
         /// </summary>
         Opening,
+        StartingDetection,
         Detecting,
         Error,
         CaptureError,

@@ -5,6 +5,7 @@ using VideoDownloader.Model.Tasks;
 using VideoDownloader.ViewModels;
 using VideoDownloader.Model.Parsing;
 using VideoDownloader.Model;
+using VideoDownloader.Model.Enums;
 using VideoDownloader.Tools;
 using VideoDownloader.TaskMangers;
 

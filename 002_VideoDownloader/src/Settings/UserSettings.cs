@@ -19,7 +19,7 @@ namespace VideoDownloader.Settings
     using VideoDownloader.Model.Parsing;
     using VideoDownloader.Model.Serialization;
     using VideoDownloader.Tools;
-    using VideoDownloader.Views.HistoryView;
+    using static VideoDownloader.Views.HistoryView;
 
     /// <summary>
     /// Process-wide singleton that loads its values from the current user's registry once, in the

@@ -8,7 +8,7 @@ using System.Windows.Input;
 using System.Windows.Interactivity;
 using NLog;
 using VideoDownloader.Common.ViewModels;
-using VideoDownloader.CustomControls.Commands;
+using VideoDownloader.Common.Commands;
 using VideoDownloader.Interface;
 using VideoDownloader.Model;
 using VideoDownloader.Model.CustomEventArgs;
@@ -214,6 +214,22 @@ namespace VideoDownloader.ViewModels
         public abstract bool IsWorking { get; }
         public abstract int SpeedLimit { set; }
         public abstract ITask Task { get; }
+
+        /// <summary>
+        /// Lets up to count of the item's waiting downloads start and returns how many did; an item
+        /// with no download of its own starts none.
+        /// </summary>
+        public virtual int Continue(int count)
+        {
+            return 0;
+        }
+
+        /// <summary>
+        /// Puts the item's downloads in the Waiting state; an item with none has nothing to do.
+        /// </summary>
+        public virtual void Wait()
+        {
+        }
 
         public abstract IPersistentTask CreatePersistentTask(int queuePosition);
         public abstract void Pause();

@@ -7,7 +7,7 @@ using VideoDownloader.Common;
 using VideoDownloader.Common.Tools;
 using VideoDownloader.Common.ViewModels;
 using VideoDownloader.CustomControls;
-using VideoDownloader.CustomControls.Commands;
+using VideoDownloader.Common.Commands;
 using VideoDownloader.Enums;
 using VideoDownloader.Facades;
 using VideoDownloader.HtmlParser;

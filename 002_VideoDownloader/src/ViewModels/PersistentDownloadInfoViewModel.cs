@@ -4,7 +4,7 @@ using System.Windows.Input;
 using NLog;
 
 using VideoDownloader.Common.ViewModels;
-using VideoDownloader.CustomControls.Commands;
+using VideoDownloader.Common.Commands;
 using VideoDownloader.Persistent;
 using VideoDownloader.ViewModels;
 using Timer = System.Timers.Timer;

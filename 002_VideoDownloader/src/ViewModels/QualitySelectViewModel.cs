@@ -10,6 +10,7 @@ using VideoDownloader.Enums;
 using VideoDownloader.Interface;
 using VideoDownloader.Model;
 using VideoDownloader.Model.Parsing;
+using TaskParameter = VideoDownloader.Model.TaskParameter;
 using VideoDownloader.Resources;
 using VideoDownloader.Services;
 using VideoDownloader.Settings;

@@ -86,6 +86,9 @@ namespace VideoDownloader.Views {
         }
 
         void MainView_LocationChanged (object sender, EventArgs e) {
+            if (WindowState == WindowState.Normal) {
+                ApplicationSettings.Instance.MainViewPosition = new Point (Left, Top);
+            }
             Mediator<ViewModelMessage>.Instance.NotifyColleagues (ViewModelMessage.CloseOptionsDropOut, null);
             Mediator<ViewModelMessage>.Instance.NotifyColleagues (ViewModelMessage.ClosePersistentDownloadsInfoDropOut, null);
         }
@@ -194,6 +197,8 @@ namespace VideoDownloader.Views {
 
         	void WindowClosing(object sender, CancelEventArgs e)
 		{
+			ApplicationSettings.Instance.IsMaximized = WindowState == WindowState.Maximized;
+			ApplicationSettings.Instance.Save();
 			// Skips the exit command when the view model is already exiting, so closing does not
 			// run the exit path again; DataContext must be a MainViewModel.
 			if (((MainViewModel)DataContext).IsAlreadyInExitState) return;
