@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Windows;
 using NLog;
 using VideoDownloader.Common;
 using VideoDownloader.Common.Tools;
 using VideoDownloader.Model;
+using VideoDownloader.Model.Parsing;
+using VideoDownloader.Settings;
 using VideoDownloader.Tools;
 using VideoDownloader.ViewModels;
 using VideoDownloader.Views;
@@ -126,6 +129,8 @@ namespace VideoDownloader
         private void OnStartup(object sender, StartupEventArgs e)
         {
             DispatcherUnhandledException += CurrentDispatcherUnhandledException;
+            InitGlobalSettings(null, EventArgs.Empty);
+            UserSettings.Instance.SettingsSaved += InitGlobalSettings;
                     
             bool mutexCreated;
                                                   
@@ -170,6 +175,36 @@ namespace VideoDownloader
             {
                 _logger.Info("Application started without starter");
             }
+        }
+
+        /// <summary>
+        /// The sites, the detector and the downloads reach the web through HttpGen, which takes
+        /// the proxy and the site logins from here: the proxy when it is on, and the first saved
+        /// account of each site. It runs at start and again whenever the settings are saved.
+        /// </summary>
+        private static void InitGlobalSettings(object sender, EventArgs e)
+        {
+            UserSettings settings = UserSettings.Instance;
+            var info = new GlobalSettings.GlobalInfo();
+            if (settings.ProxyEnabled && settings.Proxy != null)
+            {
+                info.m_proxy = settings.Proxy.Address + ":" + settings.Proxy.Port;
+                if (settings.Proxy.AuthorizationRequired)
+                {
+                    info.m_username = settings.Proxy.Login;
+                    info.m_password = settings.Proxy.Password;
+                }
+            }
+
+            foreach (Account account in settings.Accounts ?? new List<Account>())
+            {
+                if (!info.Logins.ContainsKey((uint)account.Site))
+                {
+                    info.Logins.Add((uint)account.Site, new GlobalSettings.LoginInfo(account.Login, account.Password));
+                }
+            }
+
+            GlobalSettings.GlobalSettings.Init(info);
         }
 
         public static void SetCallStackVariable()

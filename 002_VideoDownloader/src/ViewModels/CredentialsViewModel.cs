@@ -28,7 +28,7 @@ namespace VideoDownloader.ViewModels {
             this._listBoxVisibility = false;
             // The new-account form opens preset to the account type the user last selected.
             this._addAccountViewModel = new EditAccountViewModel(new Account(UserSettings.Instance.LastSelectedAccountType), true);
-            Mediator<ViewModelMessage>.Instance.Register(this.AccountAdditionConfirmed, ViewModelMessage.NewAccountSubmit);
+            Mediator<ViewModelMessage>.Instance.Register(this.AccountAdditionConfirmed, ViewModelMessage.AccountCreation);
             Mediator<ViewModelMessage>.Instance.Register(this.AccountChanged, ViewModelMessage.SettingsTabSelectionChanged);
             this.LoadAccounts();
         }

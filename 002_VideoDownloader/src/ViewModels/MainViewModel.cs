@@ -3,20 +3,29 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using NLog;
 using VideoDownloader.Common.Commands;
+using VideoDownloader.Common.Mediator;
+using VideoDownloader.Common.Tools;
 using VideoDownloader.Common.ViewModels;
+using VideoDownloader.CustomControls;
+using VideoDownloader.Enums;
 using VideoDownloader.Facades;
 using VideoDownloader.Model;
 using VideoDownloader.Model.CustomEventArgs;
+using VideoDownloader.Model.Enums;
 using VideoDownloader.Model.TaskParameter;
 using VideoDownloader.Model.Tasks;
 using VideoDownloader.Persistent;
+using VideoDownloader.PopUps;
 using VideoDownloader.Settings;
 using VideoDownloader.TaskMangers;
+using VideoDownloader.Tools;
+using VideoDownloader.Views;
 
 namespace VideoDownloader.ViewModels
 {
@@ -33,8 +42,12 @@ namespace VideoDownloader.ViewModels
             new Dictionary<PersistentDownloadInfoViewModel, ITaskViewModel>();
 
         private DelegateCommand _addCommand;
+        private CredentialsViewModel _credentialsViewModel;
         private DelegateCommand<object> _exitCommand;
+        private HistoryView _historyView;
         private bool _isSyncingQueue;
+        private DelegateCommand _showHistoryCommand;
+        private DelegateCommand _showOptionsCommand;
 
         public MainViewModel()
         {
@@ -42,7 +55,11 @@ namespace VideoDownloader.ViewModels
             TaskList.CollectionChanged += TaskListCollectionChanged;
             PersistentDownloads = new ObservableCollection<PersistentDownloadInfoViewModel>();
             AutomationViewModel = new AutomationViewModel(UserSettings.Instance.IsAutomationEnabled);
+            DownloadManager.Instance.MaxSpeedString = UserSettings.Instance.MaxDownloadSpeed.ToString(CultureInfo.InvariantCulture);
+            DownloadManager.Instance.MaxDownloadsString = UserSettings.Instance.MaxDownloads.ToString(CultureInfo.InvariantCulture);
+            CollapsePanelViewModel = new CollapsePanelViewModel();
             DownloadManager.Instance.ItemMoved += DownloadManagerItemMoved;
+            Mediator<ViewModelMessage>.Instance.Register(ViewLoaded, ViewModelMessage.ViewLoaded);
         }
 
         /// <summary>
@@ -56,7 +73,21 @@ namespace VideoDownloader.ViewModels
         public AutomationViewModel AutomationViewModel { get; private set; }
 
         /// <summary>
-        /// Saves the unfinished tasks and the one-click settings, then ends the program. Its
+        /// The speed and parallel-download limits, shown on the main window and in the options.
+        /// </summary>
+        public CollapsePanelViewModel CollapsePanelViewModel { get; private set; }
+
+        /// <summary>
+        /// The saved accounts of the options' credentials tab; one for the program's life, since
+        /// it listens for the account messages.
+        /// </summary>
+        public CredentialsViewModel CredentialsViewModel
+        {
+            get { return _credentialsViewModel ?? (_credentialsViewModel = new CredentialsViewModel()); }
+        }
+
+        /// <summary>
+        /// Saves the unfinished tasks and the settings (limits, one-click), then ends the program. Its
         /// parameter is not used.
         /// </summary>
         public ICommand ExitCommand
@@ -72,6 +103,16 @@ namespace VideoDownloader.ViewModels
         }
 
         public ObservableCollection<PersistentDownloadInfoViewModel> PersistentDownloads { get; private set; }
+
+        public ICommand ShowHistoryCommand
+        {
+            get { return _showHistoryCommand ?? (_showHistoryCommand = new DelegateCommand(ShowHistory)); }
+        }
+
+        public ICommand ShowOptionsCommand
+        {
+            get { return _showOptionsCommand ?? (_showOptionsCommand = new DelegateCommand(ShowOptions)); }
+        }
 
         public ObservableCollection<ITaskViewModel> TaskList { get; private set; }
 
@@ -138,13 +179,36 @@ namespace VideoDownloader.ViewModels
             parsingViewModel.Cancelled += ParsingCancelled;
         }
 
+        /// <summary>
+        /// A download that finishes or fails shows a popup, when the user wants popups.
+        /// </summary>
         public void SubscribeToTaskViewModels(ITaskViewModel viewModel)
         {
+            viewModel.Task.Completed += (sender, e) => ShowPopup(PopupMessageType.TaskCompleted, viewModel);
+            viewModel.Task.StateChanged += (sender, e) =>
+                {
+                    if (e.State == State.Error)
+                    {
+                        ShowPopup(PopupMessageType.DownloadError, viewModel);
+                    }
+                };
         }
 
         private static void RunOnUiThread(Action action)
         {
             Application.Current.Dispatcher.Invoke(action);
+        }
+
+        /// <summary>
+        /// Tasks report from their own threads, so the popup is shown on the UI thread.
+        /// </summary>
+        private static void ShowPopup(PopupMessageType type, ITaskViewModel viewModel)
+        {
+            if (UserSettings.Instance.ShowPopups)
+            {
+                Application.Current.Dispatcher.BeginInvoke(new Action(
+                    () => PopupPresenter.Show(type, viewModel.Title, viewModel.Task.Info.OutputName)));
+            }
         }
 
         private void AddFromClipboard()
@@ -231,9 +295,7 @@ namespace VideoDownloader.ViewModels
         {
             IsAlreadyInExitState = true;
             SaveUnfinishedTasks();
-            AutomationViewModel.SaveAutomationParameters();
-            UserSettings.Instance.IsAutomationEnabled = IsAutomationEnabled;
-            UserSettings.Instance.SaveToRegistry();
+            SaveSettings();
             Application.Current.Shutdown();
         }
 
@@ -306,6 +368,18 @@ namespace VideoDownloader.ViewModels
         }
 
         /// <summary>
+        /// Keeps the limits and the one-click settings in the user settings and saves them.
+        /// </summary>
+        private void SaveSettings()
+        {
+            UserSettings.Instance.MaxDownloadSpeed = DynamicSpeedLimitList.Parse(DownloadManager.Instance.MaxSpeedString);
+            UserSettings.Instance.MaxDownloads = DynamicSpeedLimitList.Parse(DownloadManager.Instance.MaxDownloadsString);
+            AutomationViewModel.SaveAutomationParameters();
+            UserSettings.Instance.IsAutomationEnabled = IsAutomationEnabled;
+            UserSettings.Instance.SaveToRegistry();
+        }
+
+        /// <summary>
         /// Saves every unfinished item with its place in the list; the persistent folder is
         /// emptied first, since the items write their covers into it.
         /// </summary>
@@ -322,6 +396,31 @@ namespace VideoDownloader.ViewModels
             }
 
             persistentManager.SaveState();
+        }
+
+        /// <summary>
+        /// The history window only hides when closed, so the one instance is shown again.
+        /// </summary>
+        private void ShowHistory()
+        {
+            if (_historyView == null)
+            {
+                _historyView = new HistoryView { Owner = ViewRegistry.Instance.GetView(this) };
+            }
+
+            _historyView.Show();
+            _historyView.Activate();
+        }
+
+        /// <summary>
+        /// The options show this view model's limits and accounts; what was changed is saved when
+        /// they close.
+        /// </summary>
+        private void ShowOptions()
+        {
+            var options = new Options { Owner = ViewRegistry.Instance.GetView(this), DataContext = this };
+            options.ShowDialog();
+            SaveSettings();
         }
 
         /// <summary>
@@ -349,6 +448,15 @@ namespace VideoDownloader.ViewModels
             {
                 SyncQueueOrder();
             }
+        }
+
+        /// <summary>
+        /// The main view is up: it gets the view models of its automation panel and limits panel.
+        /// </summary>
+        private void ViewLoaded(object parameter)
+        {
+            Mediator<ViewModelMessage>.Instance.NotifyColleagues(ViewModelMessage.SendAutomationViewModel, AutomationViewModel);
+            Mediator<ViewModelMessage>.Instance.NotifyColleagues(ViewModelMessage.SendCollapsePanelViewModel, CollapsePanelViewModel);
         }
     }
 }

@@ -89,7 +89,7 @@ namespace VideoDownloader.Views {
             if (WindowState == WindowState.Normal) {
                 ApplicationSettings.Instance.MainViewPosition = new Point (Left, Top);
             }
-            Mediator<ViewModelMessage>.Instance.NotifyColleagues (ViewModelMessage.CloseOptionsDropOut, null);
+            Mediator<ViewModelMessage>.Instance.NotifyColleagues (ViewModelMessage.CloseDropOut, null);
             Mediator<ViewModelMessage>.Instance.NotifyColleagues (ViewModelMessage.ClosePersistentDownloadsInfoDropOut, null);
         }
 
@@ -100,7 +100,7 @@ namespace VideoDownloader.Views {
         }
 
         void MainViewSizeChanged (object sender, SizeChangedEventArgs e) {
-            Mediator<ViewModelMessage>.Instance.NotifyColleagues (ViewModelMessage.CloseOptionsDropOut, null);
+            Mediator<ViewModelMessage>.Instance.NotifyColleagues (ViewModelMessage.CloseDropOut, null);
             Mediator<ViewModelMessage>.Instance.NotifyColleagues (ViewModelMessage.ClosePersistentDownloadsInfoDropOut, null);
             // Only the normal-state size is stored, so maximizing or minimizing does not overwrite
             // the remembered window size.

@@ -23,8 +23,8 @@ namespace VideoDownloader.Views {
             MouseDown += OptionsMouseDown;
             LocationChanged += OptionsLocationChanged;
             tabControl.SelectionChanged += TabControlSelectionChanged;
-            Mediator<ViewModelMessage>.Instance.Register(AddAccountConfirmed, ViewModelMessage.AddAccoutConfirmed);
-            Mediator<ViewModelMessage>.Instance.Register(AddAccountCancelled, ViewModelMessage.AddAccountCancelled);
+            Mediator<ViewModelMessage>.Instance.Register(AddAccountConfirmed, ViewModelMessage.AccountCreation);
+            Mediator<ViewModelMessage>.Instance.Register(AddAccountCancelled, ViewModelMessage.AccountViewClose);
             Mediator<ViewModelMessage>.Instance.Register(CloseDropOut, ViewModelMessage.CloseDropOut);
         }
 

@@ -15,8 +15,8 @@ namespace VideoDownloader.CustomControls.AccountItemTemplates
             InitializeComponent();
             // Registration keeps this control reachable from the mediator, and nothing here
             // unregisters it.
-            Mediator<ViewModelMessage>.Instance.Register(EditAccountConfirmed, ViewModelMessage.EditAccountConfirmed);
-            Mediator<ViewModelMessage>.Instance.Register(EditAccountCancelled, ViewModelMessage.EditAccountClosed);
+            Mediator<ViewModelMessage>.Instance.Register(EditAccountConfirmed, ViewModelMessage.AccountDataEntered);
+            Mediator<ViewModelMessage>.Instance.Register(EditAccountCancelled, ViewModelMessage.AccountDataNotEntered);
             Mediator<ViewModelMessage>.Instance.Register(CloseDropOut, ViewModelMessage.EditAccountDownload);
         }
         #endregion

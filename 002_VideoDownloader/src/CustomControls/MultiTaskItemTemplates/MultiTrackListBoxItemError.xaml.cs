@@ -10,7 +10,7 @@ namespace VideoDownloader.CustomControls.MultiTaskItemTemplates
         public MultiTrackListBoxItemError()
         {
             InitializeComponent();
-            Mediator<ViewModelMessage>.Instance.Register(ClearSelection, ViewModelMessage.SelectionCleared);
+            Mediator<ViewModelMessage>.Instance.Register(ClearSelection, ViewModelMessage.ClearSelection);
         }
 
         private void ClearSelection(object obj)

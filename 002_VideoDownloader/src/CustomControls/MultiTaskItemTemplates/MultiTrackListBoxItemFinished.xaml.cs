@@ -9,7 +9,7 @@ namespace VideoDownloader.CustomControls.MultiTaskItemTemplates
         public MultiTrackListBoxItemFinished()
         {
             InitializeComponent();
-            Mediator<ViewModelMessage>.Instance.Register(ClearSelection, ViewModelMessage.SelectionCleared);
+            Mediator<ViewModelMessage>.Instance.Register(ClearSelection, ViewModelMessage.ClearSelection);
         }
 
         private void ClearSelection(object obj)

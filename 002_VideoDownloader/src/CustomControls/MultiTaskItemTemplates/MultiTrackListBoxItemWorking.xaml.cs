@@ -22,8 +22,8 @@ namespace VideoDownloader.CustomControls.MultiTaskItemTemplates
             InitializeComponent();
 
             // Lets view models clear the subtask selection by sending
-            // ClearMultiTasksListBoxSelection, without holding a reference to this control.
-            Mediator<ViewModelMessage>.Instance.Register(ClearSelection, ViewModelMessage.ClearMultiTasksListBoxSelection);
+            // ClearSelection, without holding a reference to this control.
+            Mediator<ViewModelMessage>.Instance.Register(ClearSelection, ViewModelMessage.ClearSelection);
         }
 
         public Effect GridEffect
