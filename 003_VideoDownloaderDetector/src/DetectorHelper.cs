@@ -95,6 +95,7 @@ namespace VideoDownloader.Detector
 						while (!found && respStream.CanRead && fs.Position < (10 << 20)) {
 							var buffer = new Byte[20 * 1024];
 							var rd = respStream.Read(buffer, 0, buffer.Length);
+							if (rd == 0) break;
 							fs.Write(buffer, 0, rd);
 							readed += rd;
 							if (readed < 128 * 1024) continue;
