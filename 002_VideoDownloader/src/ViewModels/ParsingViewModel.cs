@@ -337,7 +337,7 @@ namespace VideoDownloader.ViewModels
             else
             {
                 _logger.Info("ParsingViewModel has received valid quality choising result for url: {0}", URL);
-                OnCompleted(new QualitySelectionResult(result as AbstractSelectionResult, Cover));
+                OnCompleted(new QualitySelectionResult(result as AbstractSelectionResult, _mediaFile.Cover));
                 qualitySelectView.AnimatedClose();
             }
         }
