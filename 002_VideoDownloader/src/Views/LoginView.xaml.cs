@@ -30,6 +30,10 @@ namespace VideoDownloader.Views {
             SendCapsLockStatus();
         }
 
+        void PasswordChanged (object sender, RoutedEventArgs e) {
+            ((ViewModels.LoginViewModel)DataContext).Password = pbPassword.Password;
+        }
+
         static void SendCapsLockStatus() {
             Mediator<ViewModelMessage>.Instance.NotifyColleagues (ViewModelMessage.CapsChanged, Console.CapsLock);
         }
