@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using VideoDownloader.Model.Parsing;
@@ -12,7 +13,7 @@ namespace VideoDownloader.Model.Automation
     {
         public AutomationQualitySelector(MediaFile mediaFile, AutomationParameters parameters)
         {
-            SelectedLink = SelectLink(mediaFile, parameters.Quality);
+            SelectedLink = SelectLink(mediaFile.Links, GetMaxHeight(parameters.Quality));
             SelectedType = SelectedLink == null ? OutputType.FLV : OutputType.FromVideoFormat(SelectedLink.VideoType);
             string name = string.IsNullOrWhiteSpace(mediaFile.Title) ? "Untitled" : mediaFile.Title;
             name = Path.GetInvalidFileNameChars().Aggregate(name, (current, c) => current.Replace(c, '_'));
@@ -28,14 +29,13 @@ namespace VideoDownloader.Model.Automation
         /// <summary>
         /// Links are ranked by frame height, then size. A preset takes the best link no taller than
         /// its height, or the smallest link when all are taller; links of unknown height count as
-        /// fitting.
+        /// fitting. A playlist's videos take theirs by the same rule.
         /// </summary>
-        private static Link SelectLink(MediaFile mediaFile, AutoQuality quality)
+        public static Link SelectLink(IEnumerable<Link> links, int maxHeight)
         {
-            var ranked = mediaFile.Links.OrderByDescending(l => l.VideoSize.Height).ThenByDescending(l => l.Size).ToList();
+            var ranked = links.OrderByDescending(l => l.VideoSize.Height).ThenByDescending(l => l.Size).ToList();
             if (ranked.Count == 0)
                 return null;
-            int maxHeight = GetMaxHeight(quality);
             return ranked.FirstOrDefault(l => l.VideoSize.Height <= maxHeight) ?? ranked.Last();
         }
 
@@ -53,6 +53,26 @@ namespace VideoDownloader.Model.Automation
                     return 240;
                 default:
                     return int.MaxValue;
+            }
+        }
+
+        /// <summary>
+        /// The largest frame height a playlist preset allows, as its PresetSizeUpTo text shows it.
+        /// </summary>
+        public static int GetMaxHeight(PlaylistQuality quality)
+        {
+            switch (quality)
+            {
+                case PlaylistQuality.Full:
+                    return 1080;
+                case PlaylistQuality.HD:
+                    return 720;
+                case PlaylistQuality.DVD:
+                    return 480;
+                case PlaylistQuality.TV:
+                    return 360;
+                default:
+                    return 240;
             }
         }
     }

@@ -27,6 +27,9 @@ namespace VideoDownloader.Model.TaskParameter
 
         /// <summary>What a restored task resumes from: its temp files and whether it had finished.</summary>
         public PersistentParameters PersistentParameters { get; private set; }
+
+        /// <summary>The preset a video without a link (a null map value) takes its link in, once opened.</summary>
+        public PlaylistQuality Quality { get; set; }
     }
 
     /// <summary>

@@ -2,13 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using VideoDownloader.HtmlParser;
 using VideoDownloader.Interface;
 using VideoDownloader.Model.Actions;
+using VideoDownloader.Model.Automation;
 using VideoDownloader.Model.CustomEventArgs;
 using VideoDownloader.Model.Download;
 using VideoDownloader.Model.Enums;
 using VideoDownloader.Model.Errors;
 using VideoDownloader.Model.Exceptions;
+using VideoDownloader.Model.Parsing;
 using VideoDownloader.Model.Subtasks;
 using VideoDownloader.Model.TaskManagers;
 using VideoDownloader.Model.TaskParameter;
@@ -19,13 +23,16 @@ namespace VideoDownloader.Model.Tasks
     /// <summary>
     /// The download of one video: a task of its own, or a subtask of a playlist. Start readies it, Wait
     /// puts it in its queue, and the queue's Continue runs it; the bytes go to a temp file, which a
-    /// pause keeps and the next run continues, and then to Info.OutputName.
+    /// pause keeps and the next run continues, and then to Info.OutputName. A video given without a
+    /// link (a playlist's) is opened by its run first, and takes the link of Parameters.Quality.
     /// </summary>
     public class DownloadTask : ITask
     {
         private readonly object m_lock = new object();
         private readonly TaskParameters m_parameters;
-        private readonly QualityInfo m_link;
+        private QualityInfo m_link;
+        private TaskInfo m_info;
+        private MediaFile m_media;
         private readonly IHierarchicalQueueN m_parentQueue;
         private readonly string m_tempPath;
         private State m_state = State.Initialized;
@@ -46,11 +53,12 @@ namespace VideoDownloader.Model.Tasks
 
             m_parameters = parameters;
             m_parentQueue = parentQueue;
+            m_info = parameters.Info;
             m_link = parameters.VideoQualityInfoMap.First().Value;
             PersistentParameters persisted = parameters.PersistentParameters;
             m_tempPath = persisted.TempPathes.Count > 0 ? persisted.TempPathes[0] : DownloadFiles.NewTempPath();
             m_currentAction = persisted.CurrentAction;
-            m_size = Math.Max(0, m_link.m_size);
+            m_size = m_link == null ? 0 : Math.Max(0, m_link.m_size);
             if (persisted.IsFinished)
             {
                 m_state = State.Finished;
@@ -77,7 +85,7 @@ namespace VideoDownloader.Model.Tasks
 
         public ISubtaskInfo Info
         {
-            get { return m_parameters.Info; }
+            get { return m_info; }
         }
 
         public List<string> TempPathes
@@ -157,7 +165,8 @@ namespace VideoDownloader.Model.Tasks
 
         public int Continue(int count)
         {
-            DownloadAction action;
+            DownloadAction action = null;
+            MediaFile media = null;
             lock (m_lock)
             {
                 if (count <= 0 || m_state != State.Waiting)
@@ -165,15 +174,23 @@ namespace VideoDownloader.Model.Tasks
                     return 0;
                 }
                 m_state = State.Working;
-                action = new DownloadAction(m_link, m_tempPath, Info.OutputName, m_fromStart, m_speedLimit, m_action);
-                m_fromStart = false;
-                action.Finished += ActionFinished;
-                action.Downloader.ProgressChanged += DownloaderProgressChanged;
-                action.Downloader.SizeKnown += DownloaderSizeKnown;
-                m_action = action;
+                if (m_link == null)
+                {
+                    media = m_media = new MediaFile(new List<Account>());
+                }
+                else
+                {
+                    action = NewAction();
+                }
             }
             // Working is told before the run starts, so it never comes after the run's outcome.
             OnStateChanged(State.Working);
+            if (media != null)
+            {
+                SetCurrentAction(TaskAction.Parse);
+                new Thread(Resolve) { IsBackground = true, Name = "Open " + Info.Url }.Start(media);
+                return 1;
+            }
             SetCurrentAction(TaskAction.Download);
             action.Start();
             return 1;
@@ -278,6 +295,69 @@ namespace VideoDownloader.Model.Tasks
             {
                 m_action.Cancel();
             }
+            if (m_media != null)
+            {
+                m_media.Cancel();
+            }
+        }
+
+        /// <summary>Under the lock: the run of m_link into the temp file, then to the output name.</summary>
+        private DownloadAction NewAction()
+        {
+            var action = new DownloadAction(m_link, m_tempPath, Info.OutputName, m_fromStart, m_speedLimit, m_action);
+            m_fromStart = false;
+            action.Finished += ActionFinished;
+            action.Downloader.ProgressChanged += DownloaderProgressChanged;
+            action.Downloader.SizeKnown += DownloaderSizeKnown;
+            return m_action = action;
+        }
+
+        /// <summary>
+        /// The run of a task without a link, on a thread of its own: the video's page is parsed and its
+        /// links detected, the preset's link taken and its extension given to the output name; then the
+        /// download goes on as for a link given up front. A failed open ends in Error; a run paused,
+        /// stopped or started again meanwhile ends here.
+        /// </summary>
+        private void Resolve(object state)
+        {
+            var media = (MediaFile)state;
+            var result = ParsingResult.ParseError;
+            media.DetectStarted += (s, e) => SetCurrentAction(TaskAction.Detect);
+            media.IsOpened += (s, r) => result = r;
+            media.Open(new WebsiteParser(Info.Url));
+            Link link = result != ParsingResult.Success ? null
+                : AutomationQualitySelector.SelectLink(media.Links, AutomationQualitySelector.GetMaxHeight(m_parameters.Quality));
+            DownloadAction action = null;
+            IError error = null;
+            lock (m_lock)
+            {
+                if (media != m_media || m_state != State.Working)
+                {
+                    return;
+                }
+                m_media = null;
+                if (link == null)
+                {
+                    m_error = error = new DownloadError(result == ParsingResult.NetworkError ? ErrorMessageCategory.Network
+                        : ErrorMessageCategory.LinkNotFound, "Opening " + Info.Url + ": " + result);
+                    m_state = State.Error;
+                }
+                else
+                {
+                    m_link = link.DownloadInfo;
+                    m_info = new TaskInfo(Info.Url, Info.Title, Info.Duration, Path.ChangeExtension(Info.OutputName, link.GetExtension()),
+                        OutputType.FromVideoFormat(link.VideoType), Info.SiteID);
+                    action = NewAction();
+                }
+            }
+            if (error != null)
+            {
+                SetCurrentAction(TaskAction.Default);
+                OnFinished(error);
+                return;
+            }
+            SetCurrentAction(TaskAction.Download);
+            action.Start();
         }
 
         private void ActionFinished(DownloadAction action, IError error)
@@ -296,9 +376,14 @@ namespace VideoDownloader.Model.Tasks
                     m_size = m_processed = action.Downloader.Size;
                 }
             }
+            OnFinished(error);
+        }
 
+        /// <summary>Tells a run's outcome, and the queue that its slot is free.</summary>
+        private void OnFinished(IError error)
+        {
             OnProgressChanged();
-            OnStateChanged(state);
+            OnStateChanged(error == null ? State.Finished : State.Error);
             if (error == null)
             {
                 var completed = Completed;

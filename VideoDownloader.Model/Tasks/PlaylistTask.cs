@@ -274,7 +274,8 @@ namespace VideoDownloader.Model.Tasks
         {
             if (info == null)
             {
-                OutputType outputType = OutputType.FromVideoFormat(quality.m_formatType);
+                // A video without a link takes the playlist's type until its own link is known.
+                OutputType outputType = quality == null ? Info.OutputType : OutputType.FromVideoFormat(quality.m_formatType);
                 string outputName = DownloadFiles.OutputFileName(Info.OutputName, video.m_title, outputType.GetFileExtension());
                 for (int i = 1; m_subtasks.Any(s => string.Equals(s.Info.OutputName, outputName, StringComparison.OrdinalIgnoreCase)); ++i)
                 {
@@ -286,7 +287,7 @@ namespace VideoDownloader.Model.Tasks
             }
 
             var map = new Dictionary<SingleVideoInfo, QualityInfo> { { video, quality } };
-            var subtask = new DownloadTask(new TaskParameters(info, map, saved), this);
+            var subtask = new DownloadTask(new TaskParameters(info, map, saved) { Quality = m_parameters.Quality }, this);
             m_subtasks.Add(subtask);
             subtask.StateChanged += SubtaskStateChanged;
             subtask.ActionChanged += SubtaskActionChanged;

@@ -149,6 +149,36 @@ namespace VideoDownloader.Tests
             Assert.Equal(Bytes(6000, 6), File.ReadAllBytes(Path.Combine(m_folder, "Video b.flv")));
         }
 
+        [Fact]
+        public void PlaylistVideosWithoutLinksAreOpenedAndTakeTheLinkOfThePreset()
+        {
+            m_web.Put("http://www.youtube.com/get_video_info?video_id=plvideo0001&hl=en&gl=US&ptk=vevo&el=detailpage",
+                "status=ok&title=A&length_seconds=10");
+            const string format = @"itag={0}\u0026url=http%3A%2F%2Fr1.example%2Fpl%3Fid%3D{0}\u0026quality=q\u0026fallback_host=f\u0026type=video%2Fmp4";
+            m_web.Put("http://www.youtube.com/watch?v=plvideo0001", @"<script>{""url_encoded_fmt_stream_map"": """ +
+                string.Format(format, 22) + "," + string.Format(format, 18) + @"""}</script>");
+            m_web.Put("http://www.youtube.com/get_video_info?video_id=plvideo0002&hl=en&gl=US&ptk=vevo&el=detailpage",
+                "status=fail&errorcode=100");
+            m_web.Put("http://r1.example/pl?id=22", Bytes(3000, 7));
+            m_web.Put("http://r1.example/pl?id=18", Bytes(2000, 3));
+            var map = new Dictionary<SingleVideoInfo, QualityInfo>();
+            foreach (string id in new[] { "plvideo0001", "plvideo0002" })
+            {
+                map.Add(new SingleVideoInfo { m_url = "http://www.youtube.com/watch?v=" + id, m_title = id, m_siteID = SiteID.YouTube }, null);
+            }
+            var info = new TaskInfo("http://www.youtube.com/playlist?list=PL1", "List", TimeSpan.Zero, m_folder, OutputType.FLV, SiteID.YouTube);
+            var task = (PlaylistTask)TaskFactory.CreateTask(new PlaylistTaskParameters(info, map) { Quality = PlaylistQuality.DVD },
+                DownloadManager.Instance);
+
+            Queue(task);
+
+            // The second was removed: its open fails.
+            Assert.Equal(State.Finished, WaitUntilDone(task));
+            Assert.Equal(1, task.GetCompletedTasksCount());
+            Assert.Equal(ErrorMessageCategory.LinkNotFound, task.Error.GetMessageCategory());
+            Assert.Equal(Bytes(2000, 3), File.ReadAllBytes(Path.Combine(m_folder, "plvideo0001.mp4")));
+        }
+
         private ITask CreateTask(string link, string fileName)
         {
             var video = new SingleVideoInfo { m_url = "http://vimeo.com/1", m_title = fileName, m_siteID = SiteID.Vimeo };

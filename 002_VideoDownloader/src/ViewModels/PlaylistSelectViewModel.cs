@@ -9,6 +9,7 @@ using NLog;
 using VideoDownloader.Common.Commands;
 using VideoDownloader.Interface;
 using VideoDownloader.Model;
+using VideoDownloader.Model.Automation;
 using VideoDownloader.Model.Download;
 using VideoDownloader.Model.Parsing;
 using VideoDownloader.Model.TaskParameter;
@@ -116,23 +117,21 @@ namespace VideoDownloader.ViewModels
 
         protected override bool DownloadCanExecute()
         {
-            return CheckedVideos().Any(video => ChooseQuality(video.Info) != null);
+            return CheckedVideos().Any();
         }
 
         /// <summary>
-        /// Builds the playlist task's parameters from the checked videos that have a link in the
-        /// chosen preset, remembers the preset, the folder and where this playlist went, and closes.
+        /// Builds the playlist task's parameters from the checked videos with their link in the
+        /// chosen preset (none for a video the list gave without links: its task opens it and takes
+        /// the preset's link then), remembers the preset, the folder and where this playlist went,
+        /// and closes.
         /// </summary>
         protected override void DownloadExecute()
         {
             var videoQualityInfoMap = new Dictionary<SingleVideoInfo, QualityInfo>();
             foreach (var video in CheckedVideos())
             {
-                QualityInfo quality = ChooseQuality(video.Info);
-                if (quality != null)
-                {
-                    videoQualityInfoMap[video.Info] = quality;
-                }
+                videoQualityInfoMap[video.Info] = ChooseQuality(video.Info);
             }
 
             if (videoQualityInfoMap.Count == 0)
@@ -141,10 +140,13 @@ namespace VideoDownloader.ViewModels
             }
 
             string folder = OutputFile.FilePath;
+            // Without a known link, the presets' format (MP4).
+            QualityInfo known = videoQualityInfoMap.Values.FirstOrDefault(quality => quality != null);
             var info = new TaskInfo(_playlistInfo.m_url, Title,
                 TimeSpan.FromSeconds(videoQualityInfoMap.Keys.Sum(video => video.m_duration)), folder,
-                OutputType.FromVideoFormat(videoQualityInfoMap.Values.First().m_formatType), _playlistInfo.m_siteID);
-            var result = new PlaylistSelectionResult(new PlaylistTaskParameters(info, videoQualityInfoMap));
+                known == null ? OutputType.MP4 : OutputType.FromVideoFormat(known.m_formatType), _playlistInfo.m_siteID);
+            var result = new PlaylistSelectionResult(
+                new PlaylistTaskParameters(info, videoQualityInfoMap) { Quality = SelectedQuality.Quality });
 
             Settings.LastSelectedPlaylistQuality = SelectedQuality.Quality;
             try
@@ -217,53 +219,30 @@ namespace VideoDownloader.ViewModels
             return info is SingleVideoInfo ? new[] { (SingleVideoInfo)info } : new SingleVideoInfo[0];
         }
 
-        /// <summary>
-        /// The largest frame height a preset allows, as its PresetSizeUpTo text shows it.
-        /// </summary>
-        private static int GetMaxHeight(PlaylistQuality quality)
-        {
-            switch (quality)
-            {
-                case PlaylistQuality.Full:
-                    return 1080;
-                case PlaylistQuality.HD:
-                    return 720;
-                case PlaylistQuality.DVD:
-                    return 480;
-                case PlaylistQuality.TV:
-                    return 360;
-                default:
-                    return 240;
-            }
-        }
-
         private IEnumerable<SingleVideoInfoWithBoolProperty> CheckedVideos()
         {
             return Videos.Concat(EarlyDownloadedVideos).Where(video => video.Checked);
         }
 
+        /// <summary>
+        /// The video's link in the preset, by the rule a playlist task takes it with; null for a
+        /// video without links.
+        /// </summary>
         private Link ChooseLink(SingleVideoInfo video)
         {
-            QualityInfo quality = ChooseQuality(video);
-            return quality == null ? null : new Link(quality, TimeSpan.FromSeconds(video.m_duration));
-        }
-
-        /// <summary>
-        /// The video's highest link within the preset's frame height, else its lowest one; null
-        /// for a video without links.
-        /// </summary>
-        private QualityInfo ChooseQuality(SingleVideoInfo video)
-        {
-            if (video.VideoLink == null || video.VideoLink.Count == 0 || SelectedQuality == null)
+            if (video.VideoLink == null || SelectedQuality == null)
             {
                 return null;
             }
 
-            int maxHeight = GetMaxHeight(SelectedQuality.Quality);
-            var fitting = video.VideoLink.Where(link => link.m_video.Height <= maxHeight).ToList();
-            return fitting.Count > 0
-                ? fitting.OrderByDescending(link => link.m_video.Height).First()
-                : video.VideoLink.OrderBy(link => link.m_video.Height).First();
+            return AutomationQualitySelector.SelectLink(video.VideoLink.Select(quality => new Link(quality,
+                TimeSpan.FromSeconds(video.m_duration))), AutomationQualitySelector.GetMaxHeight(SelectedQuality.Quality));
+        }
+
+        private QualityInfo ChooseQuality(SingleVideoInfo video)
+        {
+            Link link = ChooseLink(video);
+            return link == null ? null : link.DownloadInfo;
         }
 
         private void FillVideoLists()
