@@ -36,7 +36,7 @@ namespace VideoDownloader.HtmlParser
                 HttpWebRequest req = HttpGen.Instance().CreateRequest("https://www.google.com");
                 // Ten seconds, in milliseconds; a slow proxy fails this check.
                 req.Timeout = 10000;
-                HttpGen.Instance().GetResponse(req);
+                HttpGen.Instance().GetResponse(req).Close();
             }
             catch
             {

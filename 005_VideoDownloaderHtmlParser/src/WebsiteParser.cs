@@ -1,6 +1,7 @@
 using System.Net.Sockets;
 using VideoDownloader.Interface;
 using VideoDownloader.SupportedSite;
+using VideoDownloader.SupportedSite.SitesCommon.EventHandling;
 
 namespace VideoDownloader.HtmlParser
 {
@@ -42,13 +43,15 @@ namespace VideoDownloader.HtmlParser
         /// </summary>
         public AbstractInfo ParseSite(uint error, string errorMessage)
         {
+            // A parse that asked for a login logs in on the next try, when a login is stored.
+            bool loginAsked = Error == ERROR_CODE.PRIVATE_VIDEO || Error == (uint)SiteParserErrors.VideoIsPrivateLogined;
             Error = error;
             ErrorMessage = errorMessage;
             AbstractInfo info = null;
 
             for (int redirects = 0; _site != null; ++redirects)
             {
-                if (_site.MandatoryLogin && _site.LoginInfoExists())
+                if ((_site.MandatoryLogin || loginAsked) && _site.LoginInfoExists())
                 {
                     _site.Login(_url);
                 }

@@ -123,6 +123,7 @@ namespace VideoDownloader.Model.Parsing
             }
 
             AbstractInfo info = parser.ParseSite(0, null);
+            Site = parser.SiteID;
             if (NeedsLogin(parser.Error))
             {
                 info = ParseWithSavedAccounts(parser, accounts);

@@ -33,6 +33,7 @@ namespace VideoDownloader.Tests
         public void Dispose()
         {
             DownloadManager.Instance.MaxDownloadsString = DynamicSpeedLimitList.Unlimited;
+            DownloadManager.Instance.MaxSpeedString = DynamicSpeedLimitList.Unlimited;
             foreach (ITask task in m_queued)
             {
                 task.Stop();
@@ -65,7 +66,7 @@ namespace VideoDownloader.Tests
             const int length = 256 * 1024;
             m_web.Put("http://cdn.vimeo.com/v/2.flv", Bytes(length, 1));
             ITask task = CreateTask("http://cdn.vimeo.com/v/2.flv", "two.flv");
-            task.SpeedLimit = 64;
+            DownloadManager.Instance.MaxSpeedString = "64";
             var started = new ManualResetEventSlim();
             task.ProgressChanged += (s, e) => { if (task.Processed > 0) started.Set(); };
 
@@ -76,7 +77,7 @@ namespace VideoDownloader.Tests
 
             // What the server now sends differs, so the output shows which bytes came from the temp file.
             m_web.Put("http://cdn.vimeo.com/v/2.flv", Bytes(length, 2));
-            task.SpeedLimit = 0;
+            DownloadManager.Instance.MaxSpeedString = DynamicSpeedLimitList.Unlimited;
             task.Resume();
 
             Assert.Equal(State.Finished, WaitUntilDone(task));

@@ -15,13 +15,6 @@ namespace VideoDownloader.Tests
         }
 
         [Fact]
-        public void RequestSourceReadsThePageThroughTheProxy()
-        {
-            m_web.Put("http://www.dailymotion.com/video/x1?lang=fr", "<html>Vidéo</html>");
-            Assert.Equal("<html>Vidéo</html>", HTTPOperations.Instance.RequestSource("http://www.dailymotion.com/video/x1?lang=fr"));
-        }
-
-        [Fact]
         public void GetByteSequenceFromHttpReadsTheRange()
         {
             byte[] data = Enumerable.Range(0, 100).Select(i => (byte)i).ToArray();

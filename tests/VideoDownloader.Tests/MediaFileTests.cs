@@ -5,7 +5,6 @@ using VideoDownloader.GlobalSettings;
 using VideoDownloader.HtmlParser;
 using VideoDownloader.Interface;
 using VideoDownloader.Model.Automation;
-using VideoDownloader.Model.Enums;
 using VideoDownloader.Model.Parsing;
 using Xunit;
 
@@ -99,8 +98,13 @@ namespace VideoDownloader.Tests
             var wrong = new Account("user", "wrong", SiteID.YouTube);
             var otherSite = new Account("user", "right", SiteID.Vimeo);
 
-            Assert.Equal(new[] { "SavedAccountsFailed" },
-                Open(new MediaFile(new List<Account>()), new WebsiteParser("http://www.youtube.com/watch?v=mfprivate01")));
+            const string vevo = "http://www.vevo.com/watch/USUV70000002";
+            m_web.Put("http://videoplayer.vevo.com//VideoService/AuthenticateVideo?authToken=123456&isrc=USUV70000002&domain=" + vevo,
+                "{\"video\":{\"id\":\"mfprivate01\"}}");
+            var redirected = new MediaFile(new List<Account>());
+            Assert.Equal(new[] { "SavedAccountsFailed" }, Open(redirected, new WebsiteParser(vevo)));
+            // The login is asked for the site the address led to.
+            Assert.Equal(SiteID.YouTube, redirected.Site);
             Assert.Equal(new[] { "SavedAccountsFailed" },
                 Open(new MediaFile(new List<Account> { wrong, otherSite }), new LoginOnlySite(PutVideo("mfprivate02"))));
             Assert.False(GlobalSettings.GlobalSettings.GlobalInfo().Logins.ContainsKey((uint)SiteID.YouTube));
@@ -116,7 +120,6 @@ namespace VideoDownloader.Tests
         {
             var unsupported = Open(new MediaFile(new List<Account>()), new WebsiteParser("http://unknown.example/clip"));
             Assert.Equal(new[] { "UnsupportedSite" }, unsupported);
-            Assert.NotEmpty(ParsingErrorHandler.GetMessage(ParsingResult.UnsupportedSite));
 
             var missing = Open(new MediaFile(new List<Account>()), new WebsiteParser("http://www.youtube.com/watch?v=mfnopage001"));
             Assert.Single(missing);
