@@ -21,9 +21,19 @@ namespace VideoDownloader.Tests
         }
 
         [Fact]
-        public void JSONDecodeTurnsEscapesIntoText()
+        public void TotalSecondsReadsEachForm()
+        {
+            Assert.Equal(3723, Misc.TotalSeconds("1:02:03"));
+            Assert.Equal(125, Misc.TotalSeconds("2:05"));
+            Assert.Equal(42, Misc.TotalSeconds("42"));
+            Assert.Equal(0, Misc.TotalSeconds("soon"));
+        }
+
+        [Fact]
+        public void DecodersTurnEscapesIntoText()
         {
             Assert.Equal("Aé/b", HexOperations.JSONDecode("\\u0041\\u00e9\\/b"));
+            Assert.Equal("A-b\\x4", new PartialUtfUrlDecoder().Decode("\\x41-b\\x4"));
         }
     }
 }
