@@ -22,5 +22,15 @@ namespace VideoDownloader.Interface
 		{
 			return false;
 		}
+
+		protected void CopyInfoTo(AbstractInfo target)
+		{
+			target.m_url = m_url;
+			target.m_title = m_title;
+			target.m_thumbnail = m_thumbnail;
+			target.m_videoID = m_videoID;
+			target.m_redirectUrl = m_redirectUrl;
+			target.m_siteID = m_siteID;
+		}
 	}
 }

@@ -34,12 +34,7 @@ namespace VideoDownloader.Interface
 		/// </summary>
 		public void CopyTo(SingleVideoInfo target)
 		{
-			target.m_url = m_url;
-			target.m_title = m_title;
-			target.m_thumbnail = m_thumbnail;
-			target.m_videoID = m_videoID;
-			target.m_redirectUrl = m_redirectUrl;
-			target.m_siteID = m_siteID;
+			CopyInfoTo(target);
 			target.m_duration = m_duration;
 			target.m_date = m_date;
 			target.m_description = m_description;

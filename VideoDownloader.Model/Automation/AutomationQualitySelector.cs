@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
+using VideoDownloader.Model.Download;
 using VideoDownloader.Model.Parsing;
 
 namespace VideoDownloader.Model.Automation
@@ -16,8 +16,7 @@ namespace VideoDownloader.Model.Automation
             SelectedLink = SelectLink(mediaFile.Links, GetMaxHeight(parameters.Quality));
             SelectedType = SelectedLink == null ? OutputType.FLV : OutputType.FromVideoFormat(SelectedLink.VideoType);
             string name = string.IsNullOrWhiteSpace(mediaFile.Title) ? "Untitled" : mediaFile.Title;
-            name = Path.GetInvalidFileNameChars().Aggregate(name, (current, c) => current.Replace(c, '_'));
-            SelectedPath = Path.Combine(parameters.OutputFolder ?? string.Empty, name + SelectedType.GetFileExtension());
+            SelectedPath = DownloadFiles.OutputFileName(parameters.OutputFolder, name, SelectedType.GetFileExtension());
         }
 
         public Link SelectedLink { get; private set; }
