@@ -65,7 +65,7 @@ namespace VideoDownloader.SupportedSite
             req.Headers[HttpRequestHeader.AcceptEncoding] = "gzip, deflate";
             using (HttpWebResponse resp = HttpGen.Instance().GetResponse(req))
             {
-                if (resp.StatusCode == HttpStatusCode.Found && resp.Headers[HttpResponseHeader.Location] != null)
+                if (resp != null && resp.StatusCode == HttpStatusCode.Found && resp.Headers[HttpResponseHeader.Location] != null)
                 {
                     QualityInfo quality = new QualityInfo(resp.Headers[HttpResponseHeader.Location]);
                     // These headers are stored with the link and sent when the file itself is
@@ -91,7 +91,7 @@ namespace VideoDownloader.SupportedSite
             req.Headers[HttpRequestHeader.AcceptEncoding] = "gzip, deflate";
             using (HttpWebResponse resp = HttpGen.Instance().GetResponse(req))
             {
-                if (resp.StatusCode == HttpStatusCode.Found && resp.Headers[HttpResponseHeader.Location] != null)
+                if (resp != null && resp.StatusCode == HttpStatusCode.Found && resp.Headers[HttpResponseHeader.Location] != null)
                 {
                     QualityInfo quality = new QualityInfo(resp.Headers[HttpResponseHeader.Location]);
                     quality.m_headers[HttpRequestHeader.UserAgent] = "Mozilla/4.0 (compatible; MSIE 7.0; Windows NT 6.0) DravotoVideoDownloader";

@@ -389,7 +389,7 @@ namespace VideoDownloader.SupportedSite
             List<VideoInfo> videos = new List<VideoInfo>();
             
             const int maxResults = 50;
-            for (var startIndex = 0; startIndex*maxResults + 1 < limit; startIndex++)
+            for (var startIndex = 0; startIndex*maxResults + 1 <= limit; startIndex++)
             {
                 int requestStartIndex = startIndex*maxResults + 1;
 
@@ -645,11 +645,11 @@ namespace VideoDownloader.SupportedSite
                 return;
             }
 
-            // If the request returned an empty page, this loop never ends, because nothing changes
-            // infoPage.
-            while (string.IsNullOrEmpty(infoPage))
+            // An empty info page ends the parse as a missing video, like an unreadable one.
+            if (string.IsNullOrEmpty(infoPage))
             {
-                s::Thread.Sleep(100);
+                m_code = (uint) SiteParserErrors.VideoNotExists;
+                return;
             }
             
             if (infoPage.Contains("ptk=vevo") ||

@@ -1,5 +1,8 @@
+using System;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
+using VideoDownloader.HtmlParser;
 using VideoDownloader.Interface;
 using VideoDownloader.SupportedSite;
 using VideoDownloader.SupportedSite.SitesCommon.EventHandling;
@@ -61,6 +64,19 @@ namespace VideoDownloader.Tests
             Assert.Equal(62, list.m_videoInfo[1].m_duration);
         }
 
+        [Fact]
+        public void YouTubeSearchWithoutACountGivesOneVideo()
+        {
+            m_web.Put("http://gdata.youtube.com/feeds/api/videos?q=cats&max-results=50&start-index=1",
+                "<feed>" + Entry("fffffffffff", "Cat") + Entry("ggggggggggg", "Dog") + "</feed>");
+
+            var parser = new WebsiteParser("ytsearch:cats");
+            var list = (ListVideoInfo)Parse(parser);
+
+            Assert.Equal(0u, parser.Error);
+            Assert.Equal("Cat", list.m_videoInfo.Single().m_title);
+        }
+
         private static string Entry(string id, string title)
         {
             return "<entry><title>" + title + "</title><link rel='alternate' type='text/html' href='http://www.youtube.com/watch?v=" +
@@ -84,6 +100,12 @@ namespace VideoDownloader.Tests
             Assert.IsType<SingleVideoInfo>(info);
 
             Assert.Equal(ERROR_CODE.NOT_SUPPORTED_URL, new YouTube().Parse("http://www.youtube.com/about", out info));
+
+            // An empty info page ends the parse rather than waiting on it.
+            m_web.Put("http://www.youtube.com/get_video_info?video_id=sssssssssss" + InfoQuery, "");
+            var parser = new WebsiteParser("http://www.youtube.com/watch?v=sssssssssss");
+            Assert.True(Task.Run(() => Parse(parser)).Wait(TimeSpan.FromSeconds(5)));
+            Assert.Equal((uint)SiteParserErrors.VideoNotExists, parser.Error);
         }
 
         [Fact]
@@ -102,6 +124,21 @@ namespace VideoDownloader.Tests
             Assert.Equal(SiteID.Vimeo, video.m_siteID);
             Assert.Equal(new[] { "http://cdn.example/sd.mp4", "http://cdn.example/hd.mp4" }, video.VideoLink.Select(l => l.m_url));
             Assert.NotNull(video.VideoLink[0].m_headers[HttpRequestHeader.UserAgent]);
+
+            // No HD answer leaves that quality out.
+            m_web.Put("http://vimeo.com/456", "clip_id=456 \"signature\":\"ab\",\"timestamp\":99");
+            m_web.PutStatus(string.Format(redirect.Replace("123", "456"), "sd"), "302 http://cdn.example/sd456.mp4");
+            m_web.PutStatus(string.Format(redirect.Replace("123", "456"), "hd"), "404");
+            var parser = new WebsiteParser("http://vimeo.com/456");
+            video = (SingleVideoInfo)Parse(parser);
+            Assert.Equal(0u, parser.Error);
+            Assert.Equal("http://cdn.example/sd456.mp4", video.VideoLink.Single().m_url);
+        }
+
+        private static AbstractInfo Parse(WebsiteParser parser)
+        {
+            parser.GenerateSite();
+            return parser.ParseSite(parser.Error, parser.ErrorMessage);
         }
 
         [Fact]
