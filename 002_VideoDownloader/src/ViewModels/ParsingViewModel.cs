@@ -625,15 +625,15 @@ namespace VideoDownloader.ViewModels
         }
 
         /// <summary>
-        /// Opening runs on a thread pool thread. State is set after queuing, so a very fast open
-        /// could finish before Opening is set.
+        /// Opening runs on a thread pool thread. State is set before queuing, so a very fast open
+        /// that fails is not overwritten by Opening.
         /// </summary>
         public override void Start(object parameters)
         {
             var fileParser = new WebsiteParser(URL);
+            State = ParsingState.Opening;
             ThreadPool.QueueUserWorkItem(
                 obj => _mediaFile.Open(fileParser));
-            State = ParsingState.Opening;
         }
 
         public override void StartAndQueue()

@@ -52,6 +52,7 @@ namespace VideoDownloader.ViewModels
         private double _speed;
         private int _speedLimit;
         private State _state;
+        private DelegateCommand _stopCommand;
         private DelegateCommand _taskMoveBottomCommand;
         private DelegateCommand _taskMoveDownCommand;
         private DelegateCommand _taskMoveTopCommand;
@@ -488,6 +489,11 @@ namespace VideoDownloader.ViewModels
                 OnPropertyChanged("UnderProgressText");
                 OnPropertyChanged("IsSpeedVisible");
             }
+        }
+
+        public ICommand StopCommand
+        {
+            get { return _stopCommand ?? (_stopCommand = new DelegateCommand(Stop)); }
         }
 
         public override ITask Task
