@@ -53,6 +53,17 @@ namespace VideoDownloader.Views
         }
         
         /// <summary>
+        /// The box flags the user's typing; the first edit switches its text to the editable path.
+        /// </summary>
+        private void CmbOutputFileEdited(object sender, RoutedEventArgs e)
+        {
+            if (cmbOutputFile.TextCangedManual && !IsOutputPathChangedManual)
+            {
+                IsOutputPathChangedManual = true;
+            }
+        }
+
+        /// <summary>
         /// Restored default value
         /// </summary>
         private void CmbOutputFileLostFocus(object sender, RoutedEventArgs e)
@@ -64,6 +75,7 @@ namespace VideoDownloader.Views
                 // Clearing the control's manual flag restores the default path display; the event
                 // is marked handled so it goes no further.
                 cmbOutputFile.TextCangedManual = false;
+                IsOutputPathChangedManual = false;
                 e.Handled = true;
             }
         }

@@ -63,6 +63,17 @@ namespace VideoDownloader.Views
             Icon = BitmapFrame.Create(new Uri("pack://application:,,,/VideoDownloader.Resources;Component/Resources/vd_256.ico", UriKind.RelativeOrAbsolute));
         }
 
+        /// <summary>
+        /// The box flags the user's typing; the first edit switches its text to the editable path.
+        /// </summary>
+        private void CmbOutputFileEdited(object sender, RoutedEventArgs e)
+        {
+            if (cmbOutputFile.TextCangedManual && !IsOutputPathChangedManual)
+            {
+                IsOutputPathChangedManual = true;
+            }
+        }
+
         private void cmbOutputFile_LostFocus(object sender, RoutedEventArgs e)
         {
             // Manual mode ends only when focus leaves with the drop-down closed, which brings back
@@ -70,6 +81,7 @@ namespace VideoDownloader.Views
             if (cmbOutputFile.IsDropDownOpen == false && IsOutputPathChangedManual)
             {
                 cmbOutputFile.TextCangedManual = false;
+                IsOutputPathChangedManual = false;
                 e.Handled = true;
             }
         }
