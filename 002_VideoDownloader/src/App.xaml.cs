@@ -207,6 +207,26 @@ namespace VideoDownloader
             GlobalSettings.GlobalSettings.Init(info);
         }
 
+        /// <summary>
+        /// The EditAccountFields template's password box hands its text to the EditAccountViewModel,
+        /// and takes the view model's password back whenever it is shown again (after the plain-text
+        /// view, or after the fields were reset or restored).
+        /// </summary>
+        private void AccountPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            var box = (System.Windows.Controls.PasswordBox)sender;
+            ((EditAccountViewModel)box.DataContext).AccountPassword = box.Password;
+        }
+
+        private void AccountPasswordVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            var box = (System.Windows.Controls.PasswordBox)sender;
+            if (box.IsVisible)
+            {
+                box.Password = ((EditAccountViewModel)box.DataContext).AccountPassword;
+            }
+        }
+
         public static void SetCallStackVariable()
         {           
             try

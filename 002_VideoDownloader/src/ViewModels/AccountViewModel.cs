@@ -15,9 +15,15 @@ namespace VideoDownloader.ViewModels
         public AccountViewModel(Account account)
         {
             Account = account;
+            EditAccountViewModel = new EditAccountViewModel(account, false);
         }
 
-        public Account Account { get; private set; }
+        public Account Account { get; set; }
+
+        /// <summary>
+        /// The row's edit drop-out; CredentialsViewModel takes its Account when an edit is confirmed.
+        /// </summary>
+        public EditAccountViewModel EditAccountViewModel { get; private set; }
 
         public string Login
         {

@@ -30,6 +30,7 @@ namespace VideoDownloader.ViewModels {
             this._addAccountViewModel = new EditAccountViewModel(new Account(UserSettings.Instance.LastSelectedAccountType), true);
             Mediator<ViewModelMessage>.Instance.Register(this.AccountAdditionConfirmed, ViewModelMessage.AccountCreation);
             Mediator<ViewModelMessage>.Instance.Register(this.AccountChanged, ViewModelMessage.SettingsTabSelectionChanged);
+            Mediator<ViewModelMessage>.Instance.Register(this.AccountEdited, ViewModelMessage.AccountDataEntered);
             this.LoadAccounts();
         }
 
@@ -94,6 +95,19 @@ namespace VideoDownloader.ViewModels {
             UserSettings.Instance.Accounts.Clear();
             // The settings list is rebuilt in the regrouped display order.
             UserSettings.Instance.Accounts.AddRange(this.Accounts.Select(accountViewModel => accountViewModel.Account));
+        }
+
+        /// <summary>
+        /// A confirmed edit replaces its row's account, and the saved list is rebuilt from the rows.
+        /// </summary>
+        private void AccountEdited(object obj) {
+            var edited = this.Accounts.FirstOrDefault(accountViewModel => accountViewModel.EditAccountViewModel == obj);
+            if (edited == null) {
+                return;
+            }
+
+            edited.Account = edited.EditAccountViewModel.Account;
+            this.AccountChanged(null);
         }
 
         /// <summary>

@@ -34,6 +34,15 @@ namespace VideoDownloader.Views {
             ((ViewModels.LoginViewModel)DataContext).Password = pbPassword.Password;
         }
 
+        /// <summary>
+        /// The box takes back the password, perhaps edited as plain text, when it is shown again.
+        /// </summary>
+        void PasswordVisibleChanged (object sender, DependencyPropertyChangedEventArgs e) {
+            if (pbPassword.IsVisible) {
+                pbPassword.Password = ((ViewModels.LoginViewModel)DataContext).Password;
+            }
+        }
+
         static void SendCapsLockStatus() {
             Mediator<ViewModelMessage>.Instance.NotifyColleagues (ViewModelMessage.CapsChanged, Console.CapsLock);
         }

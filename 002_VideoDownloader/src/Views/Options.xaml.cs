@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using VideoDownloader.Common.Mediator;
 using VideoDownloader.CustomControls;
+using VideoDownloader.Settings;
 using VideoDownloader.Tools;
 using VideoDownloader.ViewModels;
 
@@ -26,6 +27,7 @@ namespace VideoDownloader.Views {
             Mediator<ViewModelMessage>.Instance.Register(AddAccountConfirmed, ViewModelMessage.AccountCreation);
             Mediator<ViewModelMessage>.Instance.Register(AddAccountCancelled, ViewModelMessage.AccountViewClose);
             Mediator<ViewModelMessage>.Instance.Register(CloseDropOut, ViewModelMessage.CloseDropOut);
+            pbProxyPassword.Password = UserSettings.Instance.Proxy.Password;
         }
 
         void AddAccountCancelled (object obj) {
@@ -73,11 +75,16 @@ namespace VideoDownloader.Views {
             }
         }
 
+        void ProxyPasswordChanged (object sender, RoutedEventArgs e) {
+            UserSettings.Instance.Proxy.Password = pbProxyPassword.Password;
+        }
+
         static void TabControlSelectionChanged (object sender, SelectionChangedEventArgs e) {
             // SelectionChanged bubbles from nested selectors such as the combo boxes; only a real
             // tab switch should close the drop-out.
             if (e.Source is TabControl) {
                 Mediator<ViewModelMessage>.Instance.NotifyColleagues (ViewModelMessage.CloseDropOut, null);
+                Mediator<ViewModelMessage>.Instance.NotifyColleagues (ViewModelMessage.SettingsTabSelectionChanged, null);
             }
         }
     }
