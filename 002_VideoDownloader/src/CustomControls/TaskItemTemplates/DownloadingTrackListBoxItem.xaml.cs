@@ -26,6 +26,12 @@ namespace VideoDownloader.CustomControls.TaskItemTemplates
 
 		private void ExecuteActiveButtonCommand()
 		{
+			if (PlayButton.Visibility == Visibility.Visible &&
+				PlayButton.Command != null && PlayButton.Command.CanExecute(null))
+				PlayButton.Command.Execute(null);
+			else if (PauseButton.Visibility == Visibility.Visible &&
+				PauseButton.Command != null && PauseButton.Command.CanExecute(null))
+				PauseButton.Command.Execute(null);
 		}
 
 		private void UserControl_MouseDoubleClick(object sender, MouseButtonEventArgs e)
