@@ -31,6 +31,7 @@ namespace VideoDownloader
         private readonly Size _defaultSize = new Size(895, 560);
 
         private static Semaphore _starterSemaphore;
+        private static Mutex _workingMutex;
         private static Logger _logger;
         private static Stopwatch _stopwatch;
         private static string _callStackTraceUiPath;
@@ -119,8 +120,9 @@ namespace VideoDownloader
                 _logger.ErrorException("Unhandled exception captured", e);
             }
             // This handler serves both the dispatcher and the AppDomain, so Current must still
-            // exist when it runs. Shutdown is forced because ShutdownMode is OnExplicitShutdown.
-            Current.Shutdown();            
+            // exist when it runs, and Shutdown runs on the dispatcher's thread whichever thread
+            // failed. Shutdown is forced because ShutdownMode is OnExplicitShutdown.
+            Current.Dispatcher.Invoke(new Action(Current.Shutdown));
         }
 
         /// <summary>
@@ -154,10 +156,9 @@ namespace VideoDownloader
             Mediator<ViewModelMessage>.Instance.NotifyColleagues(ViewModelMessage.ViewLoaded, null);
             viewModel.LoadPersistentTasks();
 
-            // The Mutex reference is kept only in a local variable, so the lock lasts only as long
-            // as the object stays alive and is not released. If the name already exists, ownership
-            // is not taken and only a warning is logged.
-            Mutex mutex = new Mutex(true, @"Global\DownloaderWorkingMutex", out mutexCreated);
+            // The Mutex is kept in a static field, so the lock lasts as long as the process. If
+            // the name already exists, ownership is not taken and only a warning is logged.
+            _workingMutex = new Mutex(true, @"Global\DownloaderWorkingMutex", out mutexCreated);
             
             if (!mutexCreated)
             {

@@ -289,10 +289,18 @@ namespace VideoDownloader.Settings
             byte[] passwordBytes = regedit.GetValue(ProxyPasswordKey, new byte[0]);
             string proxyPassword = string.Empty;
             // An empty byte array means no password was saved. Only non-empty data is passed to
-            // DPAPI, which can only decrypt it for the same Windows user.
+            // DPAPI, which can only decrypt it for the same Windows user; for another user the
+            // password stays empty and the loaders after this one still run.
             if (passwordBytes.Length > 0)
             {
-                proxyPassword = AccountProtectionExtensionsDPAPI.UnprotectByDPAPI(passwordBytes);
+                try
+                {
+                    proxyPassword = AccountProtectionExtensionsDPAPI.UnprotectByDPAPI(passwordBytes);
+                }
+                catch (Exception e)
+                {
+                    Logger.WarnException("Saved proxy password could not be read", e);
+                }
             }
 
             Proxy = new Proxy(proxyAddress, proxyPort, proxyLogin, proxyPassword, proxyAuthorizationRequired);

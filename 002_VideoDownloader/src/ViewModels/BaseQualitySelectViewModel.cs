@@ -338,10 +338,10 @@ namespace VideoDownloader.ViewModels {
 
             name = Common.Tools.FilenameTools.RemoveInvalidCharsFromPath(name);
 
-            var folderBrowser = new System.Windows.Forms.FolderBrowserDialog();
-
-            if (folderBrowser.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-                this.OutputFile = new OutputPathViewModel(name, folderBrowser.SelectedPath);
+            using (var folderBrowser = new System.Windows.Forms.FolderBrowserDialog()) {
+                if (folderBrowser.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
+                    this.OutputFile = new OutputPathViewModel(name, folderBrowser.SelectedPath);
+                }
             }
         }
 

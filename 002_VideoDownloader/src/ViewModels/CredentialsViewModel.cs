@@ -93,8 +93,8 @@ namespace VideoDownloader.ViewModels {
         private void AccountChanged(object obj) {
             this.RegroupAccounts(this.Accounts);
             UserSettings.Instance.Accounts.Clear();
-            // The settings list is rebuilt in the regrouped display order.
-            UserSettings.Instance.Accounts.AddRange(this.Accounts.Select(accountViewModel => accountViewModel.Account));
+            // The settings list is rebuilt in the regrouped display order, without the separators.
+            UserSettings.Instance.Accounts.AddRange(this.Accounts.Where(accountViewModel => accountViewModel != AccountViewModel.Empty).Select(accountViewModel => accountViewModel.Account));
         }
 
         /// <summary>

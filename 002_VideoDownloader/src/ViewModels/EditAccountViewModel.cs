@@ -203,9 +203,7 @@ namespace VideoDownloader.ViewModels
             else
             {
                 Mediator<ViewModelMessage>.Instance.NotifyColleagues(ViewModelMessage.AccountCreation, this);
-                // Throws if no account type is selected, because SelectedAccountType is null then.
-                // This runs after the creation message has already been sent.
-                UserSettings.Instance.LastSelectedAccountType = SelectedAccountType.Site;
+                UserSettings.Instance.LastSelectedAccountType = Site;
             }
         }
 

@@ -88,12 +88,14 @@ namespace VideoDownloader.ViewModels
             };
             loginView.Closed += LoginViewClosed;
             ViewRegistry.Instance.Register(result, loginView);
-            // These registrations are made on every prompt and are never removed here, so each
-            // further prompt adds another pair of handlers.
+            // Registered for this prompt only: the dialog's message is sent before ShowDialog
+            // returns, so later prompts of this or another item don't reach these handlers.
             Mediator<ViewModelMessage>.Instance.Register(ReopenMediaFile, ViewModelMessage.LoginApplied);
             Mediator<ViewModelMessage>.Instance.Register(LoginCancelled, ViewModelMessage.LoginCanceled);
 
             loginView.ShowDialog();
+            Mediator<ViewModelMessage>.Instance.Unregister(ReopenMediaFile, ViewModelMessage.LoginApplied);
+            Mediator<ViewModelMessage>.Instance.Unregister(LoginCancelled, ViewModelMessage.LoginCanceled);
         }
 
         private void LoginViewClosed(object sender, EventArgs e)
@@ -509,8 +511,8 @@ namespace VideoDownloader.ViewModels
 
         /// <summary>
         /// Automatic choice: picks a link from the automation parameters, then completes only if
-        /// there is enough free space. If the checker cannot be built, or space is short, the item
-        /// stays neither completed nor cancelled.
+        /// there is enough free space. If the checker cannot be built, the item ends in Error; if
+        /// space is short, it stays neither completed nor cancelled.
         /// </summary>
         private void SetSelectionResultByAutomationParameters()
         {
@@ -535,6 +537,8 @@ namespace VideoDownloader.ViewModels
             catch (Exception exc)
             {
                 _logger.WarnException("Argument exception", exc);
+                Error = exc.Message;
+                State = ParsingState.Error;
                 return;
             }
 
@@ -601,8 +605,8 @@ namespace VideoDownloader.ViewModels
             _qualitySelectView.DataContext = qualitySelectVeiwModel;
             ViewRegistry.Instance.GetView(Parent).Activate();
             _qualitySelectView.Show();
-            // Stop uses this flag to close the quality window later. It is never set for the
-            // playlist window.
+            // Stop uses this flag to close the quality window later. The playlist window is
+            // closed through its field instead.
             _isQualitySelectViewShowed = true;
         }
 
@@ -642,7 +646,7 @@ namespace VideoDownloader.ViewModels
         }
 
         /// <summary>
-        /// Cancels parsing, closes the quality window if it was shown, and marks the item Stopped.
+        /// Cancels parsing, closes the quality or playlist window if it was shown, and marks the item Stopped.
         /// A later login message is then ignored.
         /// </summary>
         public override void Stop()
@@ -654,6 +658,10 @@ namespace VideoDownloader.ViewModels
             if (_isQualitySelectViewShowed)
             {
                 _qualitySelectView.AnimatedClose();
+            }
+            if (_playlistSelectView != null)
+            {
+                _playlistSelectView.AnimatedClose();
             }
 
             State = ParsingState.Stopped;

@@ -96,10 +96,11 @@ namespace VideoDownloader.ViewModels
                 }
 
                 _currentAction = value;
-                // IsDetecting, IsQueuedAndNotDetecting and ActionString are computed from
+                // IsDetecting, IsQueued, IsQueuedAndNotDetecting and ActionString are computed from
                 // CurrentAction, so bindings to them need their own notification.
                 OnPropertyChanged("CurrentAction");
                 OnPropertyChanged("IsDetecting");
+                OnPropertyChanged("IsQueued");
                 OnPropertyChanged("IsQueuedAndNotDetecting");
                 OnPropertyChanged("ActionString");
             }
@@ -257,6 +258,7 @@ namespace VideoDownloader.ViewModels
 
                 UpdateCommands();
                 // Status is an alias of State, so both names are raised.
+                OnPropertyChanged("State");
                 OnPropertyChanged("Status");
                 OnPropertyChanged("IsQueuedAndNotDetecting");
                 OnPropertyChanged("StateString");

@@ -76,6 +76,8 @@ namespace VideoDownloader.ViewModels
             var ms = new MemoryStream();
 
             imagePicture.Save(ms, ImageFormat.Png);
+            imagePicture.Dispose();
+            ms.Position = 0;
             image.BeginInit();
             image.StreamSource = ms;
             image.EndInit();

@@ -157,8 +157,8 @@ namespace VideoDownloader.ViewModels
             Result = new VideoSelectionResult(_videoInfo, SelectedLink, outputPath, outputType, _duration,
                 TaskParameter.PersistentParameters.NotPersistent);
 
-            // If the checker cannot be built, the failure is only logged and the dialog stays
-            // open.
+            // If the checker cannot be built, the reason is shown, the choice is dropped and the
+            // dialog stays open.
             FreeSpaceChecker checker;
             try
             {
@@ -167,6 +167,8 @@ namespace VideoDownloader.ViewModels
             catch (Exception ex)
             {
                 _logger.WarnException("Argument exception", ex);
+                Result = null;
+                DravotoDialog.Show("Invalid output path", ex.Message);
                 return;
             }
 

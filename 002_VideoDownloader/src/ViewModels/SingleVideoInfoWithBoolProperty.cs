@@ -138,7 +138,11 @@ namespace VideoDownloader.ViewModels
             else
             {
                 // When the file is absent, Explorer opens its folder instead; nothing happens if
-                // that folder does not exist.
+                // no path was set yet or that folder does not exist.
+                if (string.IsNullOrEmpty(_outputPath))
+                {
+                    return;
+                }
                 string folder = Path.GetDirectoryName(_outputPath);
                 if (folder != null && !Directory.Exists(folder))
                 {

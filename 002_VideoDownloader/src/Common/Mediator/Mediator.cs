@@ -5,7 +5,7 @@ namespace VideoDownloader.Common.Mediator
 {
     /// <summary>
     /// Process-wide message hub: colleagues register a callback for a message, and every callback
-    /// registered for it runs when the message is sent. Registrations are never removed.
+    /// registered for it runs when the message is sent, until Unregister removes it.
     /// </summary>
     public class Mediator<T>
     {
@@ -30,6 +30,18 @@ namespace VideoDownloader.Common.Mediator
                 }
 
                 callbacks.Add(callback);
+            }
+        }
+
+        public void Unregister(Action<object> callback, T message)
+        {
+            lock (_colleagues)
+            {
+                List<Action<object>> callbacks;
+                if (_colleagues.TryGetValue(message, out callbacks))
+                {
+                    callbacks.Remove(callback);
+                }
             }
         }
 

@@ -24,7 +24,7 @@ namespace VideoDownloader.CustomControls.TaskItemTemplates
 
 		private void UserControl_MouseDoubleClick(object sender, MouseButtonEventArgs e)
 		{
-			if (e.ChangedButton == MouseButton.Left)
+			if (e.ChangedButton == MouseButton.Left && RetryBtn.Command != null && RetryBtn.Command.CanExecute(null))
 			{
 				RetryBtn.Command.Execute(null);
 			}
