@@ -26,9 +26,9 @@ namespace VideoDownloader.Miscellaneous
 
             try
             {
-                str = Uri.UnescapeDataString(hexCode);
-                // Runs after unescaping, so an encoded %2B also ends up as a space.
-                str = str.Replace('+', ' ');
+                // Runs before unescaping, so only a bare + is a space and an encoded %2B stays +.
+                str = hexCode.Replace('+', ' ');
+                str = Uri.UnescapeDataString(str);
 
                 return true;
             }

@@ -145,7 +145,7 @@ namespace VideoDownloader.Miscellaneous
                         {
                             // addPos is counted in the bound so that the longer Substring below
                             // stays inside the document.
-                            if (j + finalExpr.Length + addPos > htmlDoc.Length)
+                            if (j + Math.Max(finalExpr.Length, addPos) > htmlDoc.Length)
                             {
                                 htmlElement = null;
                                 return false;
@@ -170,7 +170,7 @@ namespace VideoDownloader.Miscellaneous
                         {
                             for (int j = i + startExpr.Length; j < htmlDoc.Length; ++j)
                             {
-                                if (j + finalExpr.Length + addPos > htmlDoc.Length)
+                                if (j + Math.Max(finalExpr.Length, addPos) > htmlDoc.Length)
                                 {
                                     htmlElement = null;
                                     return false;
@@ -268,9 +268,7 @@ namespace VideoDownloader.Miscellaneous
 
                     for (int j = i + startExpr.Length; j < videoUrl.Length; ++j)
                     {
-                        // Because of the >= test, a final marker that ends exactly at the end of
-                        // the URL is not matched.
-                        if (j + finalExpr.Length >= videoUrl.Length)
+                        if (j + finalExpr.Length > videoUrl.Length)
                         {
                             key = null;
                             return false;
@@ -627,11 +625,11 @@ namespace VideoDownloader.Miscellaneous
             fileReq.AddRange(startPos, finalPos);
             fileReq.Credentials = CredentialCache.DefaultCredentials;
             fileReq.Timeout = 99999000;
-            HttpWebResponse fileRes = HttpGen.Instance().GetResponse(fileReq);
-            BinaryReader reader = new BinaryReader(fileRes.GetResponseStream());
-            byteSeq = reader.ReadBytes(finalPos - startPos);
-            fileRes.Close();
-            reader.Close();
+            using (HttpWebResponse fileRes = HttpGen.Instance().GetResponse(fileReq))
+            using (BinaryReader reader = new BinaryReader(fileRes.GetResponseStream()))
+            {
+                byteSeq = reader.ReadBytes(finalPos - startPos);
+            }
 
             if (byteSeq == null)
                 return false;
@@ -752,9 +750,7 @@ namespace VideoDownloader.Miscellaneous
         public static double TotalBytes(string p)
         {
             double totalBytes = 0;
-            // The pattern can succeed with an empty match when the text does not start with a
-            // digit. The empty group then makes double.Parse throw.
-            var total = Regex.Match(p, @"(\d+,{0,1}\d+)*");
+            var total = Regex.Match(p, @"(\d+(,\d+)?)");
             if (total.Success)
             {
                 string size = total.Groups[1].ToString().Replace(",", ".");

@@ -185,7 +185,8 @@ namespace VideoDownloader.Miscellaneous
             if (match.Success)
             {
                 var temp = match.Groups[1].Value;
-                temp = temp.Replace("\u00A0", "");
+                // Thousands separators: no-break space, comma or period.
+                temp = Regex.Replace(temp, "[\u00A0,.]", "");
                 var match2 = Regex.Match(temp, @"([0-9]+)");
                 if (match2.Success)
                 {

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using VideoDownloader.Miscellaneous;
 using Xunit;
 
@@ -30,10 +31,28 @@ namespace VideoDownloader.Tests
         }
 
         [Fact]
+        public void TotalBytesReadsOneDigitSizes()
+        {
+            Assert.Equal(5 * 1024 * 1024, Misc.TotalBytes("5 Mb"));
+            Assert.Equal(1.5 * 1024, Misc.TotalBytes("1,5 Kb"));
+        }
+
+        [Fact]
+        public void VideoInfoReadsViewsWithThousandsSeparators()
+        {
+            Assert.Equal(1234567, new VideoInfo("<b>1,234,567 views</b>", popularityMatch: new Regex("<b>(.+?)</b>")).Views);
+            Assert.Equal(2500, new VideoInfo("<b>2.500</b>", popularityMatch: new Regex("<b>(.+?)</b>")).Views);
+        }
+
+        [Fact]
         public void DecodersTurnEscapesIntoText()
         {
             Assert.Equal("Aé/b", HexOperations.JSONDecode("\\u0041\\u00e9\\/b"));
             Assert.Equal("A-b\\x4", new PartialUtfUrlDecoder().Decode("\\x41-b\\x4"));
+
+            string text = null;
+            Assert.True(HexOperations.fromUTF8toString("a+b%2Bc", ref text));
+            Assert.Equal("a b+c", text);
         }
     }
 }
