@@ -66,7 +66,7 @@ namespace VideoDownloader.TrackDownloaderLib
             {
                 _type = UriType.NOT_DEF;
             }
-            else if (uri.Contains("http") || uri.Contains("www"))
+            else if (uri.StartsWith("http://") || uri.StartsWith("https://") || uri.StartsWith("www."))
             {
                 _type = UriType.HTTP_FILE;
             }
@@ -209,6 +209,7 @@ namespace VideoDownloader.TrackDownloaderLib
         		try
         		{
         			staticInfoCount = _chunkOffset.Count;
+        			sampleCountInOneChunkList.Clear();
         			// Hashtable keys come back in no fixed order, so they are sorted here by
         			// repeatedly removing the smallest. This leaves the last key in the list.
         			sampleToChunkStatic = new int[sampleCountInOneChunk.Count];
@@ -558,6 +559,8 @@ namespace VideoDownloader.TrackDownloaderLib
 							
 				try
 				{
+					_chunkOffset.Clear(); sampleCountInOneChunk.Clear(); sampleSize.Clear();
+					isStscProcessed = isStszProcessed = isStcoProcessed = false;
 					getLen = GetFileLength( ref fileSize );
 					
 					res_check = getLen;

@@ -188,8 +188,6 @@ namespace VideoDownloader.TrackDownloaderLib
                     return 1;
                 }
 				
-                // This call appends to the parser's list each time, so calling it twice on the
-                // same parser doubles the entries.
                 samlesToChunkArr = parser.GetSampleCountInOneChunkArray();
                 if (!(samlesToChunkArr != null && samlesToChunkArr.Count > 0))
                 {

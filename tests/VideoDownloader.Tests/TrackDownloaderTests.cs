@@ -45,6 +45,8 @@ namespace VideoDownloader.Tests
         public void OpenMapsTheAudioTrackChunks()
         {
             var path = Path.Combine(Path.GetTempPath(), "trackdownloader-" + Guid.NewGuid() + ".mp4");
+            // A local folder whose name holds "http" and "www" is still a local file.
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "http-www-" + Guid.NewGuid())).FullName;
             try
             {
                 var video = Trak(1, "vide", new[] { 1, 1, 1 }, new[] { 999, 888 }, new[] { 100, 5000 });
@@ -56,12 +58,14 @@ namespace VideoDownloader.Tests
                 Assert.Equal(new List<int> { 1000, 2000, 3000 }, downloader.StartPosition);
                 Assert.Equal(new List<int> { 30, 70, 50 }, downloader.ChunkSize);
                 Assert.Equal(150, downloader.TotalSize);
+                Assert.True(WriteMp4(Path.Combine(dir, "track.mp4"), video, audio).Open());
 
                 Assert.False(WriteMp4(path, video).Open());
             }
             finally
             {
                 File.Delete(path);
+                Directory.Delete(dir, true);
             }
         }
     }
