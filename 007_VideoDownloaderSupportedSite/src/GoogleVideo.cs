@@ -68,9 +68,9 @@ namespace VideoDownloader.SupportedSite
         }
 
         /// <summary>
-        /// For a URL with several "docid=" pairs, keeps only the last non-empty docid value:
-        /// "x?docid=1&amp;docid=2" gives "x?docid=2". Returns false and leaves url unchanged
-        /// otherwise.
+        /// For a URL with several "docid=" pairs, keeps what precedes the first one and only the
+        /// last non-empty docid value: "x?hl=en&amp;docid=1&amp;docid=2" gives "x?hl=en&amp;docid=2".
+        /// Returns false and leaves url unchanged otherwise.
         /// </summary>
         private bool detectOtherVideo(ref string url)
         {
@@ -98,7 +98,7 @@ namespace VideoDownloader.SupportedSite
                             // returns false.
                             if ((0 < i) && (!string.IsNullOrEmpty(split[i])) && (split[i-1].Substring(split[i-1].Length-reqNameValuePair.Length).Equals(reqNameValuePair)))
                             {
-                                url = String.Format("{0}={1}", split[0], split[i]);
+                                url = String.Format("{0}{1}={2}", url.Remove(url.IndexOf(reqNameValuePair + reqNamePair)), reqNameValuePair, split[i]);
                                 return true;
                             }
                         }
@@ -153,6 +153,11 @@ namespace VideoDownloader.SupportedSite
             page.m_data = HTTPOperations.Instance.RequestSource(url_);
             match = Regex.Match(page.m_data, "videoUrl=(.*?)\\\\u0026");
             url_ = Uri.UnescapeDataString(match.Groups[1].ToString());
+            if (string.IsNullOrEmpty(url_))
+            {
+                m_code = ERROR_CODE.PARSE_FAILED;
+                return;
+            }
 
             singleVideoInfo.AddVideoLinkInfo(new QualityInfo(url_));
             

@@ -48,13 +48,14 @@ namespace VideoDownloader.SupportedSite
 		}
 
 		/// <summary>
-		/// The file is JSON whose property names match FilePlaylistInfo and Entry. The reader
-		/// opened here is not disposed in this method.
+		/// The file is JSON whose property names match FilePlaylistInfo and Entry.
 		/// </summary>
 		void ParseData(string path, VideoDownloader.Interface.ListVideoInfo playListInfo)
 		{
 			var serializer = new Newtonsoft.Json.JsonSerializer();
-			var playlist = (FilePlaylistInfo)serializer.Deserialize(File.OpenText(path), typeof(FilePlaylistInfo));
+			FilePlaylistInfo playlist;
+			using (var reader = File.OpenText(path))
+				playlist = (FilePlaylistInfo)serializer.Deserialize(reader, typeof(FilePlaylistInfo));
 			playListInfo.m_title = playlist.Title;
 			// Select is lazy, but AddRange enumerates it at once, so every entry is copied here.
 			// If the file has no "Entries", the list is null and Select throws.

@@ -113,6 +113,8 @@ namespace VideoDownloader.SupportedSite
             }
             List<String> names = new List<String>();
             List<String> urls = new List<String>();
+            // The place of each kept link in the whole listing, which filmId and filmPos count.
+            List<int> positions = new List<int>();
             // The listing comes back as escaped JSON text, so the quotes inside the anchor appear
             // as \" and the pattern has to match the backslash before each quote.
             MatchCollection matches = Regex.Matches(jsonString, "<a class=\\\\\"b-pseudo-link\\\\\".*?title=\\\\\"(.+?)\\\\\"\\s*href=\\\\\"(.+?)\\\\\"");
@@ -121,42 +123,46 @@ namespace VideoDownloader.SupportedSite
 
                 names.Add(match.Groups[1].ToString());
                 urls.Add(match.Groups[2].ToString());
+                positions.Add(positions.Count);
             }
-            // names and urls are kept index-aligned. Each removal steps i back by one so that the
-            // element shifted into slot i is checked too.
+            // names, urls and positions are kept index-aligned. Each removal steps i back by one so
+            // that the element shifted into slot i is checked too.
             for (int i = 0; i < urls.Count; i++)
             {
                 if (!urls[i].Contains("youtube") && !urls[i].Contains("rutube") && !urls[i].Contains("video.yandex") && !urls[i].Contains("video.mail"))
                 {
                     urls.RemoveAt(i);
                     names.RemoveAt(i);
+                    positions.RemoveAt(i);
                     i--;
                 }
             }
             List<String> ids = new List<String>();
             // The film ids are collected from the same listing in page order, so a matching
-            // position in ids is taken to be a position in urls.
+            // position in ids is a position in the whole listing.
             matches = Regex.Matches(jsonString, "{'b\\\\\\\\-video':{name:'b\\\\\\\\-video',&quot;filmId&quot;:&quot;(.+?)&quot;");
             foreach (Match match in matches)
             {
                 ids.Add(match.Groups[1].ToString());
             }
-            // When no id equals idData, index stays 0 and the first kept link is used.
+            // When no id equals idData, index stays 0 and the first kept link is used; an id whose
+            // link was removed gives -1, which fails the parse below.
             int index = 0;
             for (int i = 0; i < ids.Count; i++)
             {
                 if (ids[i] != idData) continue;
-                index = i;
+                index = positions.IndexOf(i);
                 break;
             }
             if (page.m_url.Contains("#top"))
             {
 
                 // For the bare "#top" page there is no filmPos and the first link is used.
-                // Otherwise filmPos counts from 1, so filmPos=3 picks urls[2].
+                // Otherwise filmPos counts from 1 in the whole listing, so filmPos=3 picks its third
+                // link, and fails the parse when that link was removed.
                 if (page.m_url != "http://video.yandex.ru/#top")
                 {
-                    singleVideoInfo.m_redirectUrl = urls[Int32.Parse(idData) - 1];
+                    singleVideoInfo.m_redirectUrl = urls[positions.IndexOf(Int32.Parse(idData) - 1)];
                 }
                 else
                     singleVideoInfo.m_redirectUrl = urls[0];

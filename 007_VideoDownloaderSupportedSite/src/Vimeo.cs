@@ -37,14 +37,14 @@ namespace VideoDownloader.SupportedSite
             string clipId = null;
             page.m_data = HTTPOperations.Instance.RequestSource(page.m_url);
             // The clip id is taken from "clip_id=" first. Failing that, the first run of digits
-            // anywhere on the page is used.
+            // in the page address is used.
             if (Regex.Match(page.m_data, "clip_id=(\\d+)", RegexOptions.Singleline).Success)
             {
                 clipId = Regex.Match(page.m_data, "clip_id=(\\d+)", RegexOptions.Singleline).Groups[1].ToString();
             }
-            else if (Regex.Match(page.m_data, "(\\d+)", RegexOptions.Singleline).Success)
+            else if (Regex.Match(page.m_url, "(\\d+)", RegexOptions.Singleline).Success)
             {
-                clipId = Regex.Match(page.m_data, "(\\d+)", RegexOptions.Singleline).Groups[1].ToString();
+                clipId = Regex.Match(page.m_url, "(\\d+)", RegexOptions.Singleline).Groups[1].ToString();
             }
             singleVideoInfo.m_title = Regex.Match(page.m_data, "<h1 itemprop=\"name\">(.+?)</h1>", RegexOptions.Singleline).Groups[1].ToString();
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
@@ -133,6 +134,66 @@ namespace VideoDownloader.Tests
             video = (SingleVideoInfo)Parse(parser);
             Assert.Equal(0u, parser.Error);
             Assert.Equal("http://cdn.example/sd456.mp4", video.VideoLink.Single().m_url);
+
+            // Without a clip_id marker the id comes from the address, not from the page's first digits.
+            m_web.Put("http://vimeo.com/789", "<meta charset=\"utf-8\"> \"signature\":\"ab\",\"timestamp\":99");
+            m_web.PutStatus(string.Format(redirect.Replace("123", "789"), "sd"), "302 http://cdn.example/sd789.mp4");
+            Assert.Equal(0u, new Vimeo().Parse("http://vimeo.com/789", out info));
+            Assert.Equal("http://cdn.example/sd789.mp4", ((SingleVideoInfo)info).VideoLink.Single().m_url);
+        }
+
+        [Fact]
+        public void GoogleVideoKeepsTheLastDocidAndFailsWithoutALink()
+        {
+            const string docinfo = "http://video.google.com//docinfo?{{\"docid\":\"{0}\",\"source\":1,\"autoplay\":true,\"hl\":\"ru\",\"title_len\":128,\"desc_len\":1024}}";
+            m_web.Put("http://video.google.com/videoplay?hl=en&docid=22", "<title>Clip</title>");
+            m_web.Put(string.Format(docinfo, "22"), @"videoUrl=http%3A%2F%2Fcdn.example%2F22.flv\u0026");
+
+            AbstractInfo info;
+            Assert.Equal(0u, new GoogleVideo().Parse("http://video.google.com/videoplay?hl=en&docid=1&docid=22", out info));
+            Assert.Equal("Clip", info.m_title);
+            Assert.Equal("http://cdn.example/22.flv", ((SingleVideoInfo)info).VideoLink.Single().m_url);
+
+            m_web.Put("http://video.google.com/videoplay?docid=33", "<title>Gone</title>");
+            m_web.Put(string.Format(docinfo, "33"), "{}");
+            Assert.Equal(ERROR_CODE.PARSE_FAILED, new GoogleVideo().Parse("http://video.google.com/videoplay?docid=33", out info));
+            Assert.Empty(((SingleVideoInfo)info).VideoLink);
+        }
+
+        [Fact]
+        public void VideoYandexListingsRedirectToTheChosenVideo()
+        {
+            string listing = YandexEntry("111", "http://vimeo.com/1") + YandexEntry("222", "http://www.youtube.com/watch?v=two") +
+                             YandexEntry("333", "http://rutube.ru/three");
+            m_web.Put("http://video.yandex.ru/ru/json/_search?frg=1&text=cats&filmId=222", listing);
+            m_web.Put("http://video.yandex.ru/ru/json/_top?frg=1&filmPos=2", listing);
+
+            // Positions count the whole listing, the unsupported first link included.
+            AbstractInfo info;
+            Assert.Equal(ERROR_CODE.RETRY_REDIRECT, new VideoYandex().Parse("http://video.yandex.ru/#search?text=cats&filmId=222", out info));
+            Assert.Equal("http://www.youtube.com/watch?v=two", info.m_redirectUrl);
+            Assert.Equal(ERROR_CODE.RETRY_REDIRECT, new VideoYandex().Parse("http://video.yandex.ru/#top?filmPos=2", out info));
+            Assert.Equal("http://www.youtube.com/watch?v=two", info.m_redirectUrl);
+        }
+
+        private static string YandexEntry(string id, string url)
+        {
+            return @"{'b\\-video':{name:'b\\-video',&quot;filmId&quot;:&quot;" + id + @"&quot;}}<a class=\""b-pseudo-link\"" title=\""T\"" href=\""" +
+                   url + @"\""></a>";
+        }
+
+        [Fact]
+        public void UrlFileReadsThePlaylistAndClosesTheFile()
+        {
+            // A drive-relative path, which here is a file in the current folder.
+            string path = "C:" + Guid.NewGuid().ToString("N") + ".json";
+            File.WriteAllText(path, "{\"Title\":\"Saved\",\"Entries\":[{\"Url\":\"http://www.youtube.com/watch?v=hhhhhhhhhhh\",\"Title\":\"H\"}]}");
+
+            AbstractInfo info;
+            Assert.Equal(0u, new UrlFile().Parse(path, out info));
+            Assert.Equal("H", ((ListVideoInfo)info).m_videoInfo.Single().m_title);
+            File.WriteAllText(path, "");
+            File.Delete(path);
         }
 
         private static AbstractInfo Parse(WebsiteParser parser)
