@@ -83,6 +83,7 @@ namespace VideoDownloader.SupportedSite
                 request1.AllowAutoRedirect = false;
                 var resp1 = HttpGen.Instance().GetResponse(request1);
                 var location = resp1.Headers[HttpResponseHeader.Location];
+                resp1.Close();
 
                 match = Regex.Match(location, "config=(.+?)&");
                 var configPath = Uri.UnescapeDataString(match.Groups[1].ToString());

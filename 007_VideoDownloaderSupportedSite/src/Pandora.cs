@@ -82,10 +82,10 @@ namespace VideoDownloader.SupportedSite
 			var request = WebRequest.Create(url1);
 
 			//2. getting responce from the server
-			var responce = request.GetResponse();
-
+			using (var responce = request.GetResponse())
 			//3. Converting responce stream into string representation
-			return new StreamReader(responce.GetResponseStream()).ReadToEnd();
+			using (var reader = new StreamReader(responce.GetResponseStream()))
+				return reader.ReadToEnd();
 		}
 		
 		private string GetUrlBase(string request)

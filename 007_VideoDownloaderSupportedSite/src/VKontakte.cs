@@ -143,9 +143,8 @@ namespace VideoDownloader.SupportedSite
             byte[] data = Encoding.GetEncoding(1251).GetBytes(requestData);
             webRequest.ContentLength = data.Length;
 
-            Stream dataStream = webRequest.GetRequestStream();
-            dataStream.Write(data, 0, data.Length);
-            dataStream.Close();
+            using (Stream dataStream = webRequest.GetRequestStream())
+                dataStream.Write(data, 0, data.Length);
 
             using (HttpWebResponse webresponse = HttpGen.Instance().GetResponse(webRequest))
             {

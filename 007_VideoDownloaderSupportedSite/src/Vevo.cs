@@ -36,7 +36,7 @@ namespace VideoDownloader.SupportedSite
 			}
 			
 			
-			var url = string.Format("http://videoplayer.vevo.com//VideoService/AuthenticateVideo?authToken=123456&isrc={0}&domain={1}", videoId, page.m_url);
+			var url = string.Format("http://videoplayer.vevo.com//VideoService/AuthenticateVideo?authToken=123456&isrc={0}&domain={1}", videoId, Uri.EscapeDataString(page.m_url));
 			page.m_data = HTTPOperations.Instance.RequestSource(url);
 			if (page.m_data.Contains("video is not available")) {
 				m_code = VideoDownloader.Interface.ERROR_CODE.PRIVATE_VIDEO;

@@ -315,9 +315,8 @@ namespace VideoDownloader.SupportedSite
             req.ContentType = "application/x-www-form-urlencoded";
             req.ContentLength = postdata_binary.Length;
 
-            Stream s = req.GetRequestStream();
-            s.Write(postdata_binary, 0, postdata_binary.Length);
-            s.Close();
+            using (Stream s = req.GetRequestStream())
+                s.Write(postdata_binary, 0, postdata_binary.Length);
 
 
             String location;

@@ -160,9 +160,8 @@ namespace VideoDownloader.SupportedSite
                 if (match.Success) break;
             }
 
-            // match is null only when ThumbnailParsers is empty; a failed last match gives an
-            // empty group, not null.
-            if (match == null) return "";
+            // No pattern matching gives no thumbnail.
+            if (match == null || !match.Success) return "";
 
             string thumbnail = match.Groups[1].ToString();
 
@@ -700,6 +699,7 @@ namespace VideoDownloader.SupportedSite
             }
             catch (WebException)
             {
+                m_code = ERROR_CODE.PARSE_FAILED;
                 return;
             }
 

@@ -491,9 +491,9 @@ namespace VideoDownloader.SupportedSite
                 single = _singleVideoInfos[i];
                 for (j = 0; j < single.VideoLink.Count; j++)
                 {
-                    // Relies on every segment holding its quality entries in the same order and
-                    // count as the first one.
-                    CopyQualityInfo(_singleVideoInfos[0].VideoLink[j], single.VideoLink[j]);
+                    // The first segment holds an entry of every format, so each entry copies the
+                    // one of its own format.
+                    CopyQualityInfo(_singleVideoInfos[0].VideoLink.Find(q => q.m_formatType == single.VideoLink[j].m_formatType), single.VideoLink[j]);
                 }
             }
         }

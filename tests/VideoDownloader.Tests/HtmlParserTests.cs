@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using VideoDownloader.HtmlParser;
 using VideoDownloader.Interface;
@@ -25,7 +26,7 @@ namespace VideoDownloader.Tests
         public void VevoPageEndsWithTheYouTubeVideosLinks()
         {
             const string vevo = "http://www.vevo.com/watch/USUV70000001";
-            m_web.Put("http://videoplayer.vevo.com//VideoService/AuthenticateVideo?authToken=123456&isrc=USUV70000001&domain=" + vevo,
+            m_web.Put("http://videoplayer.vevo.com//VideoService/AuthenticateVideo?authToken=123456&isrc=USUV70000001&domain=" + Uri.EscapeDataString(vevo),
                 "{\"video\":{\"id\":\"eeeeeeeeeee\"}}");
             m_web.Put("http://www.youtube.com/get_video_info?video_id=eeeeeeeeeee&hl=en&gl=US&ptk=vevo&el=detailpage",
                 "status=ok&title=Song&length_seconds=200");

@@ -99,7 +99,7 @@ namespace VideoDownloader.Tests
             var otherSite = new Account("user", "right", SiteID.Vimeo);
 
             const string vevo = "http://www.vevo.com/watch/USUV70000002";
-            m_web.Put("http://videoplayer.vevo.com//VideoService/AuthenticateVideo?authToken=123456&isrc=USUV70000002&domain=" + vevo,
+            m_web.Put("http://videoplayer.vevo.com//VideoService/AuthenticateVideo?authToken=123456&isrc=USUV70000002&domain=" + Uri.EscapeDataString(vevo),
                 "{\"video\":{\"id\":\"mfprivate01\"}}");
             var redirected = new MediaFile(new List<Account>());
             Assert.Equal(new[] { "SavedAccountsFailed" }, Open(redirected, new WebsiteParser(vevo)));
