@@ -71,9 +71,9 @@ namespace VideoDownloader.Detector
 					if (r.QualityInfo.m_audio.SampleRate == 0) r.QualityInfo.m_audio.SampleRate = 44100;
 					if (r.QualityInfo.m_audio.Channels == 0) r.QualityInfo.m_audio.Channels = 2;
 					// The first probe preview wins. Without one, the thumbnail address is fetched,
-					// and this happens again for every later live result.
+					// until a preview is stored.
 					if (m_videoInfo.PreviewBitmap == null && r.preview != null) m_videoInfo.PreviewBitmap = r.preview;
-					else if (!String.IsNullOrEmpty(m_videoInfo.m_thumbnail))
+					else if (m_videoInfo.PreviewBitmap == null && !String.IsNullOrEmpty(m_videoInfo.m_thumbnail))
 						m_videoInfo.PreviewBitmap = ProcessPreview(m_videoInfo.m_thumbnail, r.QualityInfo);
 				}
 				--m_needProcess;

@@ -83,8 +83,9 @@ namespace VideoDownloader.Detector
 				r.isAlive = true;
 				DetectResult dRes = r;				
 
+				string tempFile = null;
 				try {
-					var tempFile = System.IO.Path.GetTempFileName();
+					tempFile = System.IO.Path.GetTempFileName();
 					using (System.IO.Stream respStream = GetResponceStream(dRes))
 					using (System.IO.FileStream fs = new System.IO.FileStream(tempFile, System.IO.FileMode.Open, System.IO.FileAccess.Write)) {
 						bool found = false;
@@ -116,7 +117,10 @@ namespace VideoDownloader.Detector
 					dRes.isAlive = false;
 					return dRes;
 				}
-				mSource.Close();
+				finally {
+					mSource.Close();
+					if (tempFile != null) System.IO.File.Delete(tempFile);
+				}
 				return dRes;
 			}
 		}
@@ -174,11 +178,13 @@ namespace VideoDownloader.Detector
 			// The first line size is used as the bitmap stride.
 			var stride = md[0];
 			Byte[] bytes = (Byte[])md.GetSafeArray();
-			// The bitmap wraps unmanaged memory without copying it, so the block must outlive the
-			// bitmap.
+			// A bitmap over unmanaged memory does not copy it, so the preview is a copy of that
+			// bitmap and the block is freed.
 			IntPtr barr = Marshal.AllocHGlobal(bytes.Length);
 			Marshal.Copy(bytes, 0, barr, bytes.Length);
-			r.preview = new System.Drawing.Bitmap(md.Width, md.Height, stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, barr);			
+			using (var frame = new System.Drawing.Bitmap(md.Width, md.Height, stride, System.Drawing.Imaging.PixelFormat.Format24bppRgb, barr))
+				r.preview = new System.Drawing.Bitmap(frame);
+			Marshal.FreeHGlobal(barr);
 		}
 
 		private static void ProcessRTMPDetect(QualityInfo l, DetectResult r)
@@ -207,11 +213,10 @@ namespace VideoDownloader.Detector
 					l.m_video.Height = ExtractInt(output, "height.+?(\\d+)");
 					l.m_video.Width = ExtractInt(output, "width.+?(\\d+)");
 					var extractedInt = ExtractInt(output, "videocodecid.+?(\\d+)");
-					// Codec ids are compared against the numbers 2, 4 and 7 for video and 2 and 10
-					// for audio; any other value leaves the codec unchanged.
-					if (extractedInt == 2) l.m_video.CodecID = CodecID.MPEG4;
-					else if (extractedInt == 4) l.m_video.CodecID = CodecID.H264;
-					else if (extractedInt == 7) l.m_video.CodecID = CodecID.FLV1;
+					// FLV codec ids: 2 (Sorenson, FLV1) and 7 (AVC, H264) for video, 2 (MP3) and 10
+					// (AAC) for audio; any other value, such as 4 (VP6), leaves the codec unchanged.
+					if (extractedInt == 2) l.m_video.CodecID = CodecID.FLV1;
+					else if (extractedInt == 7) l.m_video.CodecID = CodecID.H264;
 					var internInt = ExtractInt(output, "audiocodecid.+?(\\d+)");
 					if (internInt == 2) l.m_audio.CodecID = CodecID.MP3;
 					else if (internInt == 10) l.m_audio.CodecID = CodecID.AAC;

@@ -55,11 +55,15 @@ namespace VideoDownloader.Tests
         }
 
         [Fact]
-        public void RtmpLinkThatRtmpdumpCannotOpenIsRemoved()
+        public void RtmpLinkThatRtmpdumpCannotOpenIsRemovedAndLiveOnesTakeTheirCodecs()
         {
-            var info = Info(SiteID.RtlNow, "rtmp://127.0.0.1:1/app/x");
-            Detect(info, DetectMode.Normal);
-            Assert.Empty(info.VideoLink);
+            using (var server = new RtmpStandIn()) {
+                // The stand-in's stream name is the FLV video codec id it announces.
+                string live = "rtmp://127.0.0.1:" + server.Port + "/app/";
+                var info = Info(SiteID.RtlNow, "rtmp://127.0.0.1:1/app/x", live + "2", live + "7");
+                Detect(info, DetectMode.Normal);
+                Assert.Equal(new[] { CodecID.FLV1, CodecID.H264 }, info.VideoLink.Select(l => l.m_video.CodecID).ToArray());
+            }
         }
     }
 }
