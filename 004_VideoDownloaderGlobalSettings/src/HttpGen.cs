@@ -83,9 +83,8 @@ namespace VideoDownloader.GlobalSettings {
           var cookie = new CookieContainer();
           _cookieContainer.Add(id, cookie);
         }
+        return _cookieContainer[id];
       }
-      // Read outside the lock, so it can run while another thread is adding its own entry.
-      return _cookieContainer[id];
     }
 
     public HttpWebResponse GetResponse(HttpWebRequest req) {
