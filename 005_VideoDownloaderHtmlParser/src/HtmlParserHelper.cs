@@ -55,7 +55,7 @@ namespace VideoDownloader.HtmlParser
             Uri uri = new Uri( url );
             // Only proves a TCP connection opens; a refused connection throws a SocketException to
             // the caller.
-            new TcpClient( uri.Host, uri.Port );            
+            new TcpClient( uri.Host, uri.Port ).Close();
         }
 
         /// <summary>
