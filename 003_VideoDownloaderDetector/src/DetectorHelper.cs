@@ -214,8 +214,10 @@ namespace VideoDownloader.Detector
 					l.m_video.Width = ExtractInt(output, "width.+?(\\d+)");
 					var extractedInt = ExtractInt(output, "videocodecid.+?(\\d+)");
 					// FLV codec ids: 2 (Sorenson, FLV1) and 7 (AVC, H264) for video, 2 (MP3) and 10
-					// (AAC) for audio; any other value, such as 4 (VP6), leaves the codec unchanged.
+					// (AAC) for audio; 4 is also read as H264, and any other value leaves the codec
+					// unchanged.
 					if (extractedInt == 2) l.m_video.CodecID = CodecID.FLV1;
+					else if (extractedInt == 4) l.m_video.CodecID = CodecID.H264;
 					else if (extractedInt == 7) l.m_video.CodecID = CodecID.H264;
 					var internInt = ExtractInt(output, "audiocodecid.+?(\\d+)");
 					if (internInt == 2) l.m_audio.CodecID = CodecID.MP3;
