@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Threading;
 using VideoDownloader.GlobalSettings;
 using WebStandIn;
 using Xunit;
@@ -23,6 +24,12 @@ namespace VideoDownloader.Tests
 
         public WebStandInFixture()
         {
+            // Mono's synchronous HttpWebRequest finishes its work on pool threads, and the program blocks
+            // pool threads on such requests (one per link while detecting); with the pool's default
+            // minimum of one thread per core those requests wait for the pool to grow.
+            int workers, ports;
+            ThreadPool.GetMinThreads(out workers, out ports);
+            ThreadPool.SetMinThreads(Math.Max(workers, 32), ports);
             Directory.CreateDirectory(m_root);
             m_server = new WebStandInServer(m_root, 0);
             m_server.Start();

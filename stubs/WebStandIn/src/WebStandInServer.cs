@@ -87,7 +87,9 @@ namespace WebStandIn
                 {
                     return; // Stop closed the listener
                 }
-                ThreadPool.QueueUserWorkItem(Serve, client);
+                // Each connection has its own thread: the program blocks pool threads on its requests,
+                // so answers queued on the pool would wait for the pool to grow.
+                new Thread(Serve) { IsBackground = true, Name = "WebStandIn client" }.Start(client);
             }
         }
 
