@@ -14,7 +14,8 @@
 // is sent instead of 200, with Location when given and, for codes of 400 and up, the file's bytes as body
 // when the file exists. No file and no sidecar: 404.
 // Content-Type goes by the path's extension, Content-Length always, Range "bytes=a-" / "bytes=a-b" gives
-// 206 with Content-Range (416 past the end). Every answer says "Connection: close" and closes.
+// 206 with Content-Range (416 past the end). Every answer says "Connection: close" (and
+// "Proxy-Connection: close") and closes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -270,7 +271,8 @@ namespace WebStandIn
             if (extra != null)
                 foreach (string header in extra)
                     head.Append(header).Append("\r\n");
-            head.Append("Connection: close\r\n\r\n");
+            // Mono keeps a proxied connection open unless Proxy-Connection says close.
+            head.Append("Connection: close\r\nProxy-Connection: close\r\n\r\n");
             byte[] bytes = Encoding.ASCII.GetBytes(head.ToString());
             output.Write(bytes, 0, bytes.Length);
         }
