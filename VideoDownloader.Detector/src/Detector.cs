@@ -24,7 +24,7 @@ namespace VideoDownloader.Detector
 			// isCompleted turns true only after every queued item reports back.
 			m_needProcess = info.VideoLink.Count;
 			m_videoInfo = info;
-			DetectorHelper.AssingProtocol(m_videoInfo);
+			DetectorHelper.AssignProtocol(m_videoInfo);
 			// With a proxy in use the FFMpeg probe is never used, so every link gets the plain
 			// response check.
 			if (HttpGen.Instance().UseProxy && level==DetectMode.FFMpeg)

@@ -20,13 +20,13 @@ namespace VideoDownloader.Detector
 
 		private static readonly object Lock = new object();
 		
-		public static void AssingProtocol(SingleVideoInfo vInfo)
+		public static void AssignProtocol(SingleVideoInfo vInfo)
 		{
 			foreach (QualityInfo l in vInfo.VideoLink)
-				AssingProtocol(ref l.m_protocol, l.m_url);
+				AssignProtocol(ref l.m_protocol, l.m_url);
 		}
 
-		public static void AssingProtocol(ref Protocol protocol, string p)
+		public static void AssignProtocol(ref Protocol protocol, string p)
 		{
 			if (System.Text.RegularExpressions.Regex.Match(p, "^http://").Success)
 				protocol = Protocol.Http;
@@ -64,7 +64,7 @@ namespace VideoDownloader.Detector
 		/// Side effect: the link size is set from Content-Length, which is -1 when the server sends
 		/// none.
 		/// </summary>
-		private static System.IO.Stream GetResponceStream(DetectResult r)
+		private static System.IO.Stream GetResponseStream(DetectResult r)
 		{
 			var req = HttpGen.Instance().CreateRequest(r.QualityInfo.m_url, SerializeableCookie.Convert(r.QualityInfo.m_cookie));
 			Misc.SetHeadersToWebRequest(req, r.QualityInfo.GetHeaders());
@@ -86,7 +86,7 @@ namespace VideoDownloader.Detector
 				string tempFile = null;
 				try {
 					tempFile = System.IO.Path.GetTempFileName();
-					using (System.IO.Stream respStream = GetResponceStream(dRes))
+					using (System.IO.Stream respStream = GetResponseStream(dRes))
 					using (System.IO.FileStream fs = new System.IO.FileStream(tempFile, System.IO.FileMode.Open, System.IO.FileAccess.Write)) {
 						bool found = false;
 						int readed = 0;
