@@ -11,18 +11,18 @@ namespace VideoDownloader.Detector
 		/// </summary>
 		private static void ProcessOpen(FMMediaSourceLib.MediaSourceFile mSource, DetectResult dRes)
 		{
-			QualityInfo l = dRes.QualityInfo;
+			QualityInfo qInfo = dRes.QualityInfo;
 			dRes.duration = Convert.ToInt64(mSource.Duration);
-			l.m_video.Width = mSource.VideoWidth;
-			l.m_video.Height = mSource.VideoHeight;
-			l.m_video.FrameRate = mSource.VideoFrameRate;
-			l.m_video.CodecBSTR = mSource.VideoCodec;
+			qInfo.m_video.Width = mSource.VideoWidth;
+			qInfo.m_video.Height = mSource.VideoHeight;
+			qInfo.m_video.FrameRate = mSource.VideoFrameRate;
+			qInfo.m_video.CodecBSTR = mSource.VideoCodec;
 			CodecID codec;
-			if (Enum.TryParse(mSource.VideoCodec, true, out codec)) l.m_video.CodecID = codec;
-			l.m_audio.Channels = mSource.AudioChannels;
-			l.m_audio.SampleRate = mSource.AudioSampleRate;
-			l.m_audio.CodecBSTR = mSource.AudioCodec;
-			if (Enum.TryParse(mSource.AudioCodec, true, out codec)) l.m_audio.CodecID = codec;
+			if (Enum.TryParse(mSource.VideoCodec, true, out codec)) qInfo.m_video.CodecID = codec;
+			qInfo.m_audio.Channels = mSource.AudioChannels;
+			qInfo.m_audio.SampleRate = mSource.AudioSampleRate;
+			qInfo.m_audio.CodecBSTR = mSource.AudioCodec;
+			if (Enum.TryParse(mSource.AudioCodec, true, out codec)) qInfo.m_audio.CodecID = codec;
 		}
 	}
 }

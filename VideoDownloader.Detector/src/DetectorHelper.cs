@@ -22,15 +22,15 @@ namespace VideoDownloader.Detector
 		
 		public static void AssignProtocol(SingleVideoInfo vInfo)
 		{
-			foreach (QualityInfo l in vInfo.VideoLink)
-				AssignProtocol(ref l.m_protocol, l.m_url);
+			foreach (QualityInfo qInfo in vInfo.VideoLink)
+				AssignProtocol(ref qInfo.m_protocol, qInfo.m_url);
 		}
 
-		public static void AssignProtocol(ref Protocol protocol, string p)
+		public static void AssignProtocol(ref Protocol protocol, string url)
 		{
-			if (System.Text.RegularExpressions.Regex.Match(p, "^http://").Success)
+			if (System.Text.RegularExpressions.Regex.Match(url, "^http://").Success)
 				protocol = Protocol.Http;
-			else if (System.Text.RegularExpressions.Regex.Match(p, @"^rtmp.?://").Success)
+			else if (System.Text.RegularExpressions.Regex.Match(url, @"^rtmp.?://").Success)
 				protocol = Protocol.RTMP;
 		}
 
@@ -73,13 +73,13 @@ namespace VideoDownloader.Detector
 			return resp.GetResponseStream();
 		}
 
-		internal static DetectResult ProcessFFMpegDetect(QualityInfo l, FMMediaSourceLib.MediaSourceFile mSource)
+		internal static DetectResult ProcessFFMpegDetect(QualityInfo qInfo, FMMediaSourceLib.MediaSourceFile mSource)
 		{
 			// One shared lock serialises every FFMpeg and RTMP probe in the process, even though
 			// they are queued in parallel.
 			lock (Lock) {
 				DetectResult r = new DetectResult();
-				r.QualityInfo = l;
+				r.QualityInfo = qInfo;
 				r.isAlive = true;
 				DetectResult dRes = r;				
 
@@ -89,17 +89,17 @@ namespace VideoDownloader.Detector
 					using (System.IO.Stream respStream = GetResponseStream(dRes))
 					using (System.IO.FileStream fs = new System.IO.FileStream(tempFile, System.IO.FileMode.Open, System.IO.FileAccess.Write)) {
 						bool found = false;
-						int readed = 0;
+						int totalRead = 0;
 						// Downloads in 20 KB chunks up to 10 MB (10 << 20). The media source opens
 						// the file only after 128 KB arrive, and is retried after each further
 						// chunk.
 						while (!found && respStream.CanRead && fs.Position < (10 << 20)) {
 							var buffer = new Byte[20 * 1024];
-							var rd = respStream.Read(buffer, 0, buffer.Length);
-							if (rd == 0) break;
-							fs.Write(buffer, 0, rd);
-							readed += rd;
-							if (readed < 128 * 1024) continue;
+							var read = respStream.Read(buffer, 0, buffer.Length);
+							if (read == 0) break;
+							fs.Write(buffer, 0, read);
+							totalRead += read;
+							if (totalRead < 128 * 1024) continue;
 							found = mSource.Open(tempFile) == 0;
 							if (!found) continue;
 							ProcessOpen(mSource, dRes);							
@@ -125,12 +125,12 @@ namespace VideoDownloader.Detector
 			}
 		}
 
-		internal static DetectResult ProcessNormalDetect(QualityInfo l)
+		internal static DetectResult ProcessNormalDetect(QualityInfo qInfo)
 		{
-			var r = new DetectResult() { isAlive = true, QualityInfo = l };
+			var r = new DetectResult() { isAlive = true, QualityInfo = qInfo };
 			DetectResult dRes = r;
-			if (l.m_protocol == Protocol.Http) {
-				var oReq = HttpGen.Instance().CreateRequest(l.m_url, SerializeableCookie.Convert(l.m_cookie));
+			if (qInfo.m_protocol == Protocol.Http) {
+				var oReq = HttpGen.Instance().CreateRequest(qInfo.m_url, SerializeableCookie.Convert(qInfo.m_cookie));
 				oReq.Timeout = 30000;
 				System.Net.HttpWebResponse webResponse = null;
 				try {
@@ -138,12 +138,12 @@ namespace VideoDownloader.Detector
 				}
 				catch (Exception) { dRes.isAlive = false; }
 				if (dRes.isAlive && webResponse != null)
-					l.m_size = webResponse.ContentLength;
+					qInfo.m_size = webResponse.ContentLength;
 				else dRes.isAlive = false;
 				if (webResponse != null) webResponse.Close();
 			}
-			else if (l.m_protocol == Protocol.RTMP) {
-				ProcessRTMPDetect(l, dRes);
+			else if (qInfo.m_protocol == Protocol.RTMP) {
+				ProcessRTMPDetect(qInfo, dRes);
 			}
 			return dRes;
 		}
@@ -172,9 +172,9 @@ namespace VideoDownloader.Detector
 			resize.SetCrop(100, 0, 0, 0, 0);
 			resize.PixelFormat = 3;
 			resize.PutData(md);
-			var rszRez = resize.GetData() as FMMediaFormatsLib.IMediaDataVideo;
+			var resized = resize.GetData() as FMMediaFormatsLib.IMediaDataVideo;
 			System.Runtime.InteropServices.Marshal.ReleaseComObject(md);
-			md = rszRez as FMMediaFormatsLib.IMediaDataVideo;
+			md = resized as FMMediaFormatsLib.IMediaDataVideo;
 			// The first line size is used as the bitmap stride.
 			var stride = md[0];
 			Byte[] bytes = (Byte[])md.GetSafeArray();
@@ -187,17 +187,17 @@ namespace VideoDownloader.Detector
 			Marshal.FreeHGlobal(barr);
 		}
 
-		private static void ProcessRTMPDetect(QualityInfo l, DetectResult r)
+		private static void ProcessRTMPDetect(QualityInfo qInfo, DetectResult r)
 		{
 			lock (Lock) {
-				var streamer = new VideoDownloader.SmartDownloader.Extension.Protocols.RtmpProtocolStream(l);
+				var streamer = new VideoDownloader.SmartDownloader.Extension.Protocols.RtmpProtocolStream(qInfo);
 				try {
 					byte[] buffer = new byte[1024];
 					// Reads until rtmpdump reports progress; a zero-byte read before that counts
 					// as a dead link.
 					while (!streamer.ProgressIsStarted) {
-						var red = streamer.Read(buffer, 0, 1024);
-						if (red == 0) throw new Exception();
+						var read = streamer.Read(buffer, 0, 1024);
+						if (read == 0) throw new Exception();
 						System.Threading.Thread.Sleep(100);
 					}
 				}
@@ -210,18 +210,18 @@ namespace VideoDownloader.Detector
 				if (r.isAlive) {
 					String output = streamer.RTMPDumpOutput;
 
-					l.m_video.Height = ExtractInt(output, "height.+?(\\d+)");
-					l.m_video.Width = ExtractInt(output, "width.+?(\\d+)");
-					var extractedInt = ExtractInt(output, "videocodecid.+?(\\d+)");
+					qInfo.m_video.Height = ExtractInt(output, "height.+?(\\d+)");
+					qInfo.m_video.Width = ExtractInt(output, "width.+?(\\d+)");
+					var videoCodecId = ExtractInt(output, "videocodecid.+?(\\d+)");
 					// FLV codec ids: 2 (Sorenson, FLV1) and 7 (AVC, H264) for video, 2 (MP3) and 10
 					// (AAC) for audio; 4 is also read as H264, and any other value leaves the codec
 					// unchanged.
-					if (extractedInt == 2) l.m_video.CodecID = CodecID.FLV1;
-					else if (extractedInt == 4) l.m_video.CodecID = CodecID.H264;
-					else if (extractedInt == 7) l.m_video.CodecID = CodecID.H264;
-					var internInt = ExtractInt(output, "audiocodecid.+?(\\d+)");
-					if (internInt == 2) l.m_audio.CodecID = CodecID.MP3;
-					else if (internInt == 10) l.m_audio.CodecID = CodecID.AAC;
+					if (videoCodecId == 2) qInfo.m_video.CodecID = CodecID.FLV1;
+					else if (videoCodecId == 4) qInfo.m_video.CodecID = CodecID.H264;
+					else if (videoCodecId == 7) qInfo.m_video.CodecID = CodecID.H264;
+					var audioCodecId = ExtractInt(output, "audiocodecid.+?(\\d+)");
+					if (audioCodecId == 2) qInfo.m_audio.CodecID = CodecID.MP3;
+					else if (audioCodecId == 10) qInfo.m_audio.CodecID = CodecID.AAC;
 					// These patterns need a decimal point, so a whole-number rate or duration is
 					// read as 0.
 					Double videoDataRate = ExtractDouble(output, "videodatarate.+?(\\d+?\\.\\d+)");
@@ -232,16 +232,16 @@ namespace VideoDownloader.Detector
 					// 128 over 60 s gives 116 × 60 × 1024 = 7,127,040 bytes.
 					Double avDataRate = (videoDataRate + audioDataRate) / 8;
 
-					if (avDataRate > 0) l.m_size = (Int64)(avDataRate * duration * 1024);
-					l.m_video.FrameRate = ExtractDouble(output, "videoframerate.+?(\\d+?\\.\\d+)");
-					l.m_audio.Channels = ExtractInt(output, "audiochannels.+?(\\d+)");
+					if (avDataRate > 0) qInfo.m_size = (Int64)(avDataRate * duration * 1024);
+					qInfo.m_video.FrameRate = ExtractDouble(output, "videoframerate.+?(\\d+?\\.\\d+)");
+					qInfo.m_audio.Channels = ExtractInt(output, "audiochannels.+?(\\d+)");
 					// When no channel count is given, a "stereo TRUE" flag implies 2 channels;
 					// otherwise 0 stays and the default applies later.
-					if (l.m_audio.Channels == 0) {
+					if (qInfo.m_audio.Channels == 0) {
 						var m = System.Text.RegularExpressions.Regex.Match(output, "stereo\\s+TRUE");
-						l.m_audio.Channels = m.Success ? 2 : 0;
+						qInfo.m_audio.Channels = m.Success ? 2 : 0;
 					}
-					l.m_audio.SampleRate = ExtractInt(output, "audiosamplerate.+?(\\d+)");
+					qInfo.m_audio.SampleRate = ExtractInt(output, "audiosamplerate.+?(\\d+)");
 				}
 			}
 		}
