@@ -78,10 +78,9 @@ namespace VideoDownloader.Detector
 			// One shared lock serialises every FFMpeg and RTMP probe in the process, even though
 			// they are queued in parallel.
 			lock (Lock) {
-				DetectResult r = new DetectResult();
-				r.QualityInfo = qInfo;
-				r.isAlive = true;
-				DetectResult dRes = r;				
+				DetectResult dRes = new DetectResult();
+				dRes.QualityInfo = qInfo;
+				dRes.isAlive = true;
 
 				string tempFile = null;
 				try {
@@ -127,8 +126,7 @@ namespace VideoDownloader.Detector
 
 		internal static DetectResult ProcessNormalDetect(QualityInfo qInfo)
 		{
-			var r = new DetectResult() { isAlive = true, QualityInfo = qInfo };
-			DetectResult dRes = r;
+			var dRes = new DetectResult() { isAlive = true, QualityInfo = qInfo };
 			if (qInfo.m_protocol == Protocol.Http) {
 				var oReq = HttpGen.Instance().CreateRequest(qInfo.m_url, SerializeableCookie.Convert(qInfo.m_cookie));
 				oReq.Timeout = 30000;
@@ -174,7 +172,7 @@ namespace VideoDownloader.Detector
 			resize.PutData(md);
 			var resized = resize.GetData() as FMMediaFormatsLib.IMediaDataVideo;
 			System.Runtime.InteropServices.Marshal.ReleaseComObject(md);
-			md = resized as FMMediaFormatsLib.IMediaDataVideo;
+			md = resized;
 			// The first line size is used as the bitmap stride.
 			var stride = md[0];
 			Byte[] bytes = (Byte[])md.GetSafeArray();
