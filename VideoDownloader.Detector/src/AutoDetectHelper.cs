@@ -11,11 +11,10 @@ namespace VideoDownloader.Detector
 		internal static void Detect(SingleVideoInfo vInfo, out DetectMode mode)
 		{
 			mode = DetectMode.FFMpeg;
-			SiteID l = vInfo.m_siteID;
+			SiteID siteId = vInfo.m_siteID;
 			// Ids up to 29 go through the switch; above that only two ids are handled explicitly.
-			if ((int)l <= 29) {
-				SiteID n = l;
-				switch (n) {
+			if (siteId <= SiteID.Globotv) {
+				switch (siteId) {
 				case SiteID.Badongo:
 					mode = DetectMode.Normal;
 					return;
@@ -35,8 +34,7 @@ namespace VideoDownloader.Detector
 					mode = DetectMode.FFMpeg;
 					return;
 				default:
-					n = l;
-					switch (n) {
+					switch (siteId) {
 					case SiteID.Birdysex:
 						mode = DetectMode.Normal;
 						return;
@@ -87,10 +85,10 @@ namespace VideoDownloader.Detector
 					}
 					break;
 				}
-			} else if (l == SiteID.Auengate) {
+			} else if (siteId == SiteID.Auengate) {
 				mode = DetectMode.Normal;
 				return;
-			} else if (l == SiteID.Movshare) {
+			} else if (siteId == SiteID.Movshare) {
 				mode = DetectMode.NotNeeded;
 				return;
 			}
