@@ -169,8 +169,6 @@ namespace VideoDownloader.Miscellaneous
 
             if (duration.Length < 7)
             {
-                var isValid = duration.Length < 7;
-                if (!isValid) throw new ArgumentException();
                 var ts = TimeSpan.Parse("0:" + duration);
                 return Convert.ToInt64(ts.TotalSeconds);
             }
