@@ -747,21 +747,21 @@ namespace VideoDownloader.Miscellaneous
         /// Parses a size like "1,5 Mb", where the comma is a decimal mark, into bytes using 1024
         /// multiples: 1.5 * 1024 * 1024 = 1572864.
         /// </summary>
-        public static double TotalBytes(string p)
+        public static double TotalBytes(string sizeText)
         {
             double totalBytes = 0;
-            var total = Regex.Match(p, @"(\d+(,\d+)?)");
+            var total = Regex.Match(sizeText, @"(\d+(,\d+)?)");
             if (total.Success)
             {
                 string size = total.Groups[1].ToString().Replace(",", ".");
                 totalBytes = double.Parse(size, CultureInfo.InvariantCulture);
             }
 
-            if (p.Contains("Mb"))
+            if (sizeText.Contains("Mb"))
             {
                 totalBytes = totalBytes * 1024 * 1024;
             }
-            else if (p.Contains("Kb"))
+            else if (sizeText.Contains("Kb"))
             {
                 totalBytes = totalBytes * 1024;
             }
