@@ -314,7 +314,7 @@ namespace VideoDownloader.Miscellaneous
                 xmlDoc.Load(strReader);
                 XmlNodeList xmlNodeList = xmlDoc.GetElementsByTagName(tagName);
 
-                // No Docment Match Tag Name
+                // No Document Match Tag Name
                 if (xmlNodeList.Count == 0)
                     return false;
 

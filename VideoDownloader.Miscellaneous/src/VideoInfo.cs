@@ -83,7 +83,7 @@ namespace VideoDownloader.Miscellaneous
         /// and Regex objects for each field
         /// </summary>
         /// <param name="source"> The string from which to extract all of the fields </param>
-        /// <param name="urlMatch"> The Regex obejct that matches the url information </param>
+        /// <param name="urlMatch"> The Regex object that matches the url information </param>
         /// <param name="titleMatch"> The Regex object that matches the title information </param>
         /// <param name="thumbnailMatch"> The Regex object that matches the thumbnail Url information </param>
         /// <param name="durationMatch"> The Regex object that matches the duration information </param>
