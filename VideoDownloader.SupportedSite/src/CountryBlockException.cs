@@ -5,12 +5,12 @@ namespace VideoDownloader.SupportedSite
     /// <summary>
     /// Country block exception. Thrown when script detects that video is blocked in country.
     /// </summary>
-    public class ContryBlockException : Exception
+    public class CountryBlockException : Exception
     {
         /// <summary>
-        /// Default constructor for ContryBlockException instance creation.
+        /// Default constructor for CountryBlockException instance creation.
         /// </summary>
-        public ContryBlockException()
+        public CountryBlockException()
         {
         }
     }
