@@ -83,8 +83,8 @@ namespace VideoDownloader.SupportedSite
 
                 if (url.Contains(reqNameValuePair + reqNamePair))
                 {
-                    char[] charSeerator = new char[] { reqNamePair };
-                    string[] split = url.Split(charSeerator);
+                    char[] charSeparator = new char[] { reqNamePair };
+                    string[] split = url.Split(charSeparator);
 
                     int length = split.Length;
                     // At least three parts means at least two '=' signs; a single docid is left as

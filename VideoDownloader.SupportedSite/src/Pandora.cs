@@ -81,10 +81,10 @@ namespace VideoDownloader.SupportedSite
 				"HIT=off&player=channel&count=on&dummy=70615";
 			var request = WebRequest.Create(url1);
 
-			//2. getting responce from the server
-			using (var responce = request.GetResponse())
-			//3. Converting responce stream into string representation
-			using (var reader = new StreamReader(responce.GetResponseStream()))
+			//2. getting response from the server
+			using (var response = request.GetResponse())
+			//3. Converting response stream into string representation
+			using (var reader = new StreamReader(response.GetResponseStream()))
 				return reader.ReadToEnd();
 		}
 		
@@ -143,18 +143,18 @@ namespace VideoDownloader.SupportedSite
 		
 		private void UpdateUrlBase(ref string urlBase, QualityUrlProperties qProp)
 		{
-			var defaulQuality = GetDefaultQuality(urlBase);
+			var defaultQuality = GetDefaultQuality(urlBase);
 			
 			// "flvcdn2" is tested first because replacing "flvcdn" would also match inside
 			// "flvcdn2".
 			if (urlBase.Contains("flvcdn2")) {
-				if (qProp.Quality != defaulQuality) {
+				if (qProp.Quality != defaultQuality) {
 					urlBase = urlBase.Replace("flvcdn2", "flvchmt2");
 				} else {
 					urlBase = urlBase.Replace("flvcdn2", "flvorgx2");
 				}
 			} else {
-				if (qProp.Quality != defaulQuality) {
+				if (qProp.Quality != defaultQuality) {
 					urlBase = urlBase.Replace("flvcdn", "flvchmt");
 				} else {
 					urlBase = urlBase.Replace("flvcdn", "flvorgx");
@@ -163,7 +163,7 @@ namespace VideoDownloader.SupportedSite
 
 			// Swaps the quality folder, e.g. "/sd/" becomes "/hd/". Nothing changes if that folder
 			// is not in the path.
-			urlBase = urlBase.Replace("/" + defaulQuality + "/", "/" + qProp.Quality + "/");
+			urlBase = urlBase.Replace("/" + defaultQuality + "/", "/" + qProp.Quality + "/");
 		}
 
 		List<string> GetQualityUrls(string request)

@@ -50,7 +50,7 @@ namespace VideoDownloader.SupportedSite
         /// </summary>
         private static bool CheckVideoUrl(string p)
         {
-            bool returntResult = true;
+            bool result = true;
 
             try
             {
@@ -59,16 +59,16 @@ namespace VideoDownloader.SupportedSite
                 {
                     if (!webresponse.ContentType.Contains("video"))
                     {
-                        returntResult = false;
+                        result = false;
                     }
                 }
             }
             catch (Exception)
             {
-                returntResult = false;
+                result = false;
             }
 
-            return returntResult;
+            return result;
         }
 
         private List<string> GetAllVideoUrls(string content)

@@ -94,8 +94,8 @@ namespace VideoDownloader.SupportedSite
         /// </summary>
         private static string GetFavoritesPlaylistBaseUrl(PageData page)
         {
-            string[] discriptionSplited = Regex.Match(page.m_data, "<meta name=\"description\"(.+?)\">").Groups[1].ToString().Split(' ');
-            string id = discriptionSplited[discriptionSplited.Length - 1];
+            string[] descriptionSplit = Regex.Match(page.m_data, "<meta name=\"description\"(.+?)\">").Groups[1].ToString().Split(' ');
+            string id = descriptionSplit[descriptionSplit.Length - 1];
             return "http://gdata.youtube.com/feeds/api/users/" + id + "/favorites";
         }
         
@@ -141,7 +141,7 @@ namespace VideoDownloader.SupportedSite
             return Uri.UnescapeDataString(fmtMapMatch.Groups[1].ToString());
         }
 
-        private static string GetStandartPlaylistBaseUrl(string playlistId)
+        private static string GetStandardPlaylistBaseUrl(string playlistId)
         {
             return "http://gdata.youtube.com/feeds/api/playlists/" + playlistId;
         }
@@ -369,9 +369,9 @@ namespace VideoDownloader.SupportedSite
         {
             LoginInfo info = HttpGen.Instance().GlobalInfo.Logins[(uint)SiteID.YouTube];
             
-            var logoner = new YoutubeLoginService();
+            var loginService = new YoutubeLoginService();
             
-            return logoner.Login(info, HTTPOperations.Instance);
+            return loginService.Login(info, HTTPOperations.Instance);
         }
 
         public override bool LoginInfoExists()
@@ -546,7 +546,7 @@ namespace VideoDownloader.SupportedSite
                 case "SP":
                 case "EC":
                 case "FL":
-                    string standardPlaylistBaseUrl = GetStandartPlaylistBaseUrl(playlistId);
+                    string standardPlaylistBaseUrl = GetStandardPlaylistBaseUrl(playlistId);
                     Parse(playListInfo, standardPlaylistBaseUrl, ref playListInfo.m_title);
                     break;
                 case "AL":

@@ -222,7 +222,7 @@ namespace VideoDownloader.SupportedSite
                 return Data[0].Segs.Flv[index].Seconds;
             }
 
-            public string FlVKey(int index)
+            public string FlvKey(int index)
             {
                 return Data[0].Segs.Flv[index].K;
             }
@@ -360,7 +360,7 @@ namespace VideoDownloader.SupportedSite
             string[] flvUrls = new string[length];
             for (int i = 0; i < length; i++)
             {
-                string k = _videoInfoJson.FlVKey(i);
+                string k = _videoInfoJson.FlvKey(i);
                 string url = GetMovieString(i);
                 // The decoded id is split around characters 8 and 9, which GetMovieString replaces
                 // with the two-digit hex segment index; the id must be at least 10 characters
