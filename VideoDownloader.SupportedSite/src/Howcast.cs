@@ -101,7 +101,7 @@ namespace VideoDownloader.SupportedSite
 
             if (string.IsNullOrEmpty(videoUrl))
             {
-                throw new ParseException(66);
+                throw new ParseException(ERROR_CODE.PARSE_FAILED);
             }
 
             if (!videoUrlIsAbsolute)
@@ -154,7 +154,7 @@ namespace VideoDownloader.SupportedSite
 
                 if (playlistApiData == null)
                 {
-                    throw new ParseException(66);
+                    throw new ParseException(ERROR_CODE.PARSE_FAILED);
                 }
 
                 XmlDocument xmlDoc = new XmlDocument();
@@ -183,7 +183,7 @@ namespace VideoDownloader.SupportedSite
 	        }
 	        catch (Exception)
 	        {
-                m_code = 66;
+                m_code = ERROR_CODE.PARSE_FAILED;
 	        }
 	    }
 
@@ -205,7 +205,7 @@ namespace VideoDownloader.SupportedSite
 
                 if (videoApiData == null)
                 {
-                    throw new ParseException(66);
+                    throw new ParseException(ERROR_CODE.PARSE_FAILED);
                 }
 
                 XmlDocument xmlDoc = new XmlDocument();
@@ -215,7 +215,7 @@ namespace VideoDownloader.SupportedSite
                 
                 if (videoNode == null)
                 {
-                    throw new ParseException(66);
+                    throw new ParseException(ERROR_CODE.PARSE_FAILED);
                 }
 
                 FillSingleVideoInfo(page.m_url, videoNode, singleVideoInfo);
@@ -226,7 +226,7 @@ namespace VideoDownloader.SupportedSite
             }
             catch (Exception)
             {
-                m_code = 66;
+                m_code = ERROR_CODE.PARSE_FAILED;
             }
         }
     }

@@ -44,7 +44,7 @@ namespace VideoDownloader.SupportedSite
 
             try
             {
-                LoginInfo login = HttpGen.Instance().GlobalInfo.Logins[41];
+                LoginInfo login = HttpGen.Instance().GlobalInfo.Logins[(uint)SiteID.MySpace];
                 string loginForm = FindLoginForm(loginPage);
                 SetLoginAndPassword(ref loginForm, login.m_login, login.m_password);
                 SubmitForm(loginForm);
@@ -59,7 +59,7 @@ namespace VideoDownloader.SupportedSite
 
         public override bool LoginInfoExists()
         {
-            return HttpGen.Instance().GlobalInfo.Logins.ContainsKey(41);
+            return HttpGen.Instance().GlobalInfo.Logins.ContainsKey((uint)SiteID.MySpace);
         }
 
         protected override void ParseSingleVideo(PageData page, SingleVideoInfo singleVideoInfo)
@@ -92,7 +92,7 @@ namespace VideoDownloader.SupportedSite
                 match = Regex.Match(configData, "a href=\"(http://movieclips.com.+?)\"");
 
                 singleVideoInfo.m_redirectUrl = match.Groups[1].ToString();
-                this.m_code = 74;
+                this.m_code = ERROR_CODE.RETRY_REDIRECT;
             }
             else
             {

@@ -80,7 +80,7 @@ namespace VideoDownloader.SupportedSite
             if (!string.IsNullOrEmpty(url))
             {
                 singleVideoInfo.m_redirectUrl = url;
-                m_code = 74;
+                m_code = ERROR_CODE.RETRY_REDIRECT;
                 return;
             }
 

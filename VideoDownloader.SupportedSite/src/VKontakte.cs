@@ -14,7 +14,7 @@ namespace VideoDownloader.SupportedSite
 {
     public class VKontakte : AbstractSite
     {
-        private const uint LoginKey = 35;
+        private const uint LoginKey = (uint)SiteID.VKontakte;
 
         private readonly IHttpOperations _operations;
         private static readonly List<string> _qualities;
@@ -140,7 +140,7 @@ namespace VideoDownloader.SupportedSite
             // The from_host value follows the host of the page URL: vk.com when it contains
             // "vk.com", vkontakte.ru otherwise.
             string requestData = string.Format(new Uri(url).Host.Contains("vk.com") ? "act=login&q=1&al_frame=1&expire=&captcha_sid=&captcha_key=&from_host=vk.com&email={0}&pass={1}" : "act=login&q=1&al_frame=1&expire=&captcha_sid=&captcha_key=&from_host=vkontakte.ru&email={0}&pass={1}", Uri.EscapeDataString(loginInfo.m_login), Misc.EscapeByteArray(passBytes));
-            byte[] data = Encoding.GetEncoding(1251).GetBytes(requestData);
+            byte[] data = cp1251.GetBytes(requestData);
             webRequest.ContentLength = data.Length;
 
             using (Stream dataStream = webRequest.GetRequestStream())

@@ -68,7 +68,7 @@ namespace VideoDownloader.SupportedSite
             {
                 // Credentials for this site are stored under key 38; LoginInfoExists checks the
                 // same key.
-                LoginInfo login = HttpGen.Instance().GlobalInfo.Logins[38];
+                LoginInfo login = HttpGen.Instance().GlobalInfo.Logins[(uint)SiteID.VideoYandex];
                 String form = FindLoginForm(source);
                 SetLoginAndPassword(ref form, login.m_login, login.m_password);
 
@@ -83,7 +83,7 @@ namespace VideoDownloader.SupportedSite
         }
         public override bool LoginInfoExists()
         {
-            return HttpGen.Instance().GlobalInfo.Logins.ContainsKey(38);
+            return HttpGen.Instance().GlobalInfo.Logins.ContainsKey((uint)SiteID.VideoYandex);
         }
         protected override void ParseSingleVideo(PageData page, SingleVideoInfo singleVideoInfo)
         {
@@ -172,7 +172,7 @@ namespace VideoDownloader.SupportedSite
                 singleVideoInfo.m_redirectUrl = urls[index];
             }
             singleVideoInfo.m_redirectUrl = singleVideoInfo.m_redirectUrl.Replace("\\", "");
-            m_code = 74;
+            m_code = ERROR_CODE.RETRY_REDIRECT;
         }
 
         /// <summary>
