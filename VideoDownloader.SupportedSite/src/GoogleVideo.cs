@@ -39,7 +39,6 @@ namespace VideoDownloader.SupportedSite
                 strResult = htmlDoc.Substring(i, j - i);
 
                 //Work around [60 -> 00] and 50 mins vid show for some reason
-                int strVal=0;
                 int hour = 0; int min = 0; int sec = 0;
                 int hLen = strResult.Length - ":".Length; int mLen = 0;
                 // hLen ends at the last colon, or at 0 when there is none, in which case the whole
@@ -60,8 +59,7 @@ namespace VideoDownloader.SupportedSite
                     if (mLen != 0) hour = Convert.ToInt32(strResult.Substring(0, mLen));
                 }
 
-                strVal = hour*3600 + min*60 + sec;
-                result = strVal;
+                result = hour*3600 + min*60 + sec;
             }
             catch { result = -1; }
             return result;

@@ -56,8 +56,7 @@ namespace VideoDownloader.SupportedSite
 			string[] splitedUrl = url.Split(splitters);
 			
 			foreach (var partialUrl in splitedUrl) {
-				var tmp = partialUrl;
-				string[] varValue = tmp.Split(new char[]{ '=' });
+				string[] varValue = partialUrl.Split(new char[]{ '=' });
 				string var = varValue[0];
 				switch (var) {
 					case "ch_userid":

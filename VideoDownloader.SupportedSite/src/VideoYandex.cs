@@ -7,7 +7,6 @@ using System.Net;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using NLog;
-using System.Text.RegularExpressions;
 using VideoDownloader.Interface;
 using VideoDownloader.GlobalSettings;
 using VideoDownloader.Miscellaneous;

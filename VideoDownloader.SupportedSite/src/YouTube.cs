@@ -12,7 +12,6 @@ using VideoDownloader.Interface;
 using VideoDownloader.Miscellaneous;
 using VideoDownloader.SupportedSite.SitesCommon;
 using VideoDownloader.SupportedSite.SitesCommon.EventHandling;
-using s = System.Threading;
 
 namespace VideoDownloader.SupportedSite
 {

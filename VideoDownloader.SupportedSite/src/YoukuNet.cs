@@ -566,8 +566,7 @@ namespace VideoDownloader.SupportedSite
 
         private string GetJsonVideoInfoUrl()
         {
-            string url = "http://v.youku.com/player/getPlayList/VideoIDS/" + _videoId;
-            return url;
+            return "http://v.youku.com/player/getPlayList/VideoIDS/" + _videoId;
         }
 
         /// <summary>

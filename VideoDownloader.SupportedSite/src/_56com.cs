@@ -51,8 +51,7 @@ namespace VideoDownloader.SupportedSite
             {
                 if (!urlMatch.Contains("m3u8") && urlMatch.Contains("http:"))
                 {
-                    var urlMatch2 = urlMatch.Replace(@"""url"":", "");
-                    urls.Add(urlMatch2.Replace("\"", ""));
+                    urls.Add(urlMatch.Replace(@"""url"":", "").Replace("\"", ""));
                 }
             }
             return urls;
