@@ -47,18 +47,18 @@ namespace VideoDownloader.SupportedSite
 	    {
 	        var retlist = new List<string>();
 
-            string html = String.Empty;
+            string embedVideoUrl = String.Empty;
 	        Misc.GetHtmlElement(page.m_data,
 	            "name=\"embed_video_url\" content=\"",
-	            "\">", ref html);
+	            "\">", ref embedVideoUrl);
 
-            if (String.IsNullOrEmpty(html)) return retlist;
+            if (String.IsNullOrEmpty(embedVideoUrl)) return retlist;
 
             // Two embed URL shapes are accepted: host/embed/ID and embed.host/ID.
-            Match idMatch = Regex.Match(html, "http://[^/]*/embed/(?<VideoId>.*)");
+            Match idMatch = Regex.Match(embedVideoUrl, "http://[^/]*/embed/(?<VideoId>.*)");
             if (!idMatch.Success)
             {
-                idMatch = Regex.Match(html, "http://embed\\.[^/]*/(?<VideoId>.*)");
+                idMatch = Regex.Match(embedVideoUrl, "http://embed\\.[^/]*/(?<VideoId>.*)");
                 if(!idMatch.Success)
                 {
                     return retlist;
@@ -67,15 +67,15 @@ namespace VideoDownloader.SupportedSite
 
             var id = idMatch.Groups["VideoId"].Value;
 
-            var html3 = _operations.RequestSource("http://www.break.com/embed/" + id);
+            var embedPage = _operations.RequestSource("http://www.break.com/embed/" + id);
             // Without an AuthToken no links are returned.
-            idMatch = Regex.Match(html3, "\"AuthToken\": \"(?<AuthToken>[^\"]*)\"");
+            idMatch = Regex.Match(embedPage, "\"AuthToken\": \"(?<AuthToken>[^\"]*)\"");
             if (!idMatch.Success) return retlist;
 
             var authToken = idMatch.Groups["AuthToken"].Value;
 
-            var uriMatches = new Regex("\"uri\": \"(?<VideoUrl>[^\"]*)\"");
-            idMatch = uriMatches.Match(html3);
+            var uriRegex = new Regex("\"uri\": \"(?<VideoUrl>[^\"]*)\"");
+            idMatch = uriRegex.Match(embedPage);
             while (idMatch.Success)
             {
                 // Only URIs ending in mp4 or flv are kept. The token is appended as the whole

@@ -76,12 +76,12 @@ namespace VideoDownloader.SupportedSite
 
             try
             {
-                char reqNamePair = '=';
-                string reqNameValuePair = "docid";
+                char nameValueSeparator = '=';
+                string requestParameterName = "docid";
 
-                if (url.Contains(reqNameValuePair + reqNamePair))
+                if (url.Contains(requestParameterName + nameValueSeparator))
                 {
-                    char[] charSeparator = new char[] { reqNamePair };
+                    char[] charSeparator = new char[] { nameValueSeparator };
                     string[] split = url.Split(charSeparator);
 
                     int length = split.Length;
@@ -94,9 +94,9 @@ namespace VideoDownloader.SupportedSite
                             // Tests whether the part before this '=' ends with "docid"; an earlier
                             // part shorter than five characters makes Substring throw, which
                             // returns false.
-                            if ((0 < i) && (!string.IsNullOrEmpty(split[i])) && (split[i-1].Substring(split[i-1].Length-reqNameValuePair.Length).Equals(reqNameValuePair)))
+                            if ((0 < i) && (!string.IsNullOrEmpty(split[i])) && (split[i-1].Substring(split[i-1].Length-requestParameterName.Length).Equals(requestParameterName)))
                             {
-                                url = String.Format("{0}{1}={2}", url.Remove(url.IndexOf(reqNameValuePair + reqNamePair)), reqNameValuePair, split[i]);
+                                url = String.Format("{0}{1}={2}", url.Remove(url.IndexOf(requestParameterName + nameValueSeparator)), requestParameterName, split[i]);
                                 return true;
                             }
                         }

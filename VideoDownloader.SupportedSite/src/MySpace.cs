@@ -79,11 +79,11 @@ namespace VideoDownloader.SupportedSite
             {
                 match = Regex.Match(page.m_data, @"<embed.+?""(http://.+?)""");
                 string playerPath = match.Groups[1].ToString();
-                var request1 = HttpGen.Instance().CreateRequest(playerPath);
-                request1.AllowAutoRedirect = false;
-                var resp1 = HttpGen.Instance().GetResponse(request1);
-                var location = resp1.Headers[HttpResponseHeader.Location];
-                resp1.Close();
+                var playerRequest = HttpGen.Instance().CreateRequest(playerPath);
+                playerRequest.AllowAutoRedirect = false;
+                var playerResponse = HttpGen.Instance().GetResponse(playerRequest);
+                var location = playerResponse.Headers[HttpResponseHeader.Location];
+                playerResponse.Close();
 
                 match = Regex.Match(location, "config=(.+?)&");
                 var configPath = Uri.UnescapeDataString(match.Groups[1].ToString());

@@ -29,8 +29,8 @@ namespace VideoDownloader.SupportedSite
                 VideoDownloader.Miscellaneous.Misc.GetHtmlElement(page.m_data, @"<title>", @"</title>", ref singleVideoInfo.m_title);
             else
             {
-                string StringDecompose = match.Groups[1] + "' title=''>";
-                VideoDownloader.Miscellaneous.Misc.GetHtmlElement(page.m_data, StringDecompose, @"</a>", ref singleVideoInfo.m_title);
+                string titleStart = match.Groups[1] + "' title=''>";
+                VideoDownloader.Miscellaneous.Misc.GetHtmlElement(page.m_data, titleStart, @"</a>", ref singleVideoInfo.m_title);
                 if (string.IsNullOrEmpty(singleVideoInfo.m_title))
                     VideoDownloader.Miscellaneous.Misc.GetHtmlElement(page.m_data, @"<title>", @"</title>", ref singleVideoInfo.m_title);
             }

@@ -53,18 +53,18 @@ namespace VideoDownloader.SupportedSite
 		private static void ParseUrl(string url, ref string userid, ref string prgid)
 		{
 			var splitters = new char[]{ '?', '&' };
-			string[] splitedUrl = url.Split(splitters);
+			string[] urlParts = url.Split(splitters);
 			
-			foreach (var partialUrl in splitedUrl) {
-				string[] varValue = partialUrl.Split(new char[]{ '=' });
-				string var = varValue[0];
-				switch (var) {
+			foreach (var partialUrl in urlParts) {
+				string[] nameValue = partialUrl.Split(new char[]{ '=' });
+				string name = nameValue[0];
+				switch (name) {
 					case "ch_userid":
-						userid = varValue[1];
+						userid = nameValue[1];
 						break;
 					case "id":
 					case "prgid":
-						prgid = varValue[1];
+						prgid = nameValue[1];
 						break;
 					default:
 						break;
@@ -74,11 +74,11 @@ namespace VideoDownloader.SupportedSite
 		
 		private string GetRequest(string userid, string prgid)
 		{
-			var url1 = "http://channel.pandora.tv/video/php/php.player.query.php?" +
+			var url = "http://channel.pandora.tv/video/php/php.player.query.php?" +
 				"prgid=" + prgid + "&" +
 				"ch_userid=" + userid + "&" +
 				"HIT=off&player=channel&count=on&dummy=70615";
-			var request = WebRequest.Create(url1);
+			var request = WebRequest.Create(url);
 
 			//2. getting response from the server
 			using (var response = request.GetResponse())
@@ -99,20 +99,20 @@ namespace VideoDownloader.SupportedSite
 		private List<QualityUrlProperties> GetQualityUrlProperties(string request)
 		{
 			// {"limelight":{"sd":"20120121\/39128043.flv","hd":"20120121\/39128039.flv"}
-			string V = Regex.Match(request, ".*?\"limelight\".*?:(.+)", RegexOptions.Singleline).Groups[1].ToString();
+			string qualityMap = Regex.Match(request, ".*?\"limelight\".*?:(.+)", RegexOptions.Singleline).Groups[1].ToString();
 			
 			var splitters = new char[]{ '{', '}' };
 			// Keeps only the first {...} after "limelight", i.e. the quality map shown above.
-			V = V.Split(splitters)[1];
+			qualityMap = qualityMap.Split(splitters)[1];
 			
-			string[] Vs = V.Split(new char[]{ ',' });
+			string[] qualityPairs = qualityMap.Split(new char[]{ ',' });
 			List<QualityUrlProperties> ret = new List<QualityUrlProperties>();
 			
-			foreach (var _quality in Vs) {
+			foreach (var qualityPair in qualityPairs) {
 				// For a pair like "sd":"path.flv", splitting on quotes gives the key at index 1
 				// and the value at index 3.
-				string url = _quality.Split(new char[]{ '"' })[3];
-				string quality = _quality.Split(new char[]{ '"' })[1];
+				string url = qualityPair.Split(new char[]{ '"' })[3];
+				string quality = qualityPair.Split(new char[]{ '"' })[1];
 				ret.Add(new QualityUrlProperties(url, quality));
 			}
 			return ret;

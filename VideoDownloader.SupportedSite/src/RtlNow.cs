@@ -41,10 +41,10 @@ namespace VideoDownloader.SupportedSite
             }
             videoElement = Uri.UnescapeDataString(videoElement);
 
-            Uri tURL = new Uri(page.m_url);
+            Uri pageUri = new Uri(page.m_url);
             // The unescaped value is a path only, so the host of the page URL is prepended; the
             // scheme is always http regardless of the page URL.
-            videoElement = "http://" + tURL.Host + videoElement;
+            videoElement = "http://" + pageUri.Host + videoElement;
             page.m_data = HTTPOperations.Instance.RequestSource(videoElement);
 
             // Title, duration and thumbnail are read with regexes from the XML text before it is
@@ -62,9 +62,9 @@ namespace VideoDownloader.SupportedSite
             // With no resolver the loader does not fetch external DTDs or entities referenced by
             // the playlist.
             xDoc.XmlResolver = null;
-            using (StringReader swrTemp = new StringReader(page.m_data))
+            using (StringReader playlistReader = new StringReader(page.m_data))
             {
-                xDoc.Load(swrTemp);
+                xDoc.Load(playlistReader);
                 XmlElement pRoot = xDoc.DocumentElement;
                 // If the node is missing, xNode is null and the InnerText access throws.
                 XmlNode xNode = pRoot.SelectSingleNode("playlist/videoinfo/filename");

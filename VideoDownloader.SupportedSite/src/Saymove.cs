@@ -63,13 +63,13 @@ namespace VideoDownloader.SupportedSite
         {
             page.m_data = HTTPOperations.Instance.RequestSource(page.m_url, new System.Net.WebHeaderCollection(), null);
 
-            var video_id = Regex.Match(page.m_data, @"&video_id=(.+?)&", RegexOptions.Singleline);
-            var site = Regex.Match(page.m_data, @"&site=(.+?)&", RegexOptions.Singleline);
+            var videoIdMatch = Regex.Match(page.m_data, @"&video_id=(.+?)&", RegexOptions.Singleline);
+            var siteMatch = Regex.Match(page.m_data, @"&site=(.+?)&", RegexOptions.Singleline);
 
-            string videoTag = video_id.Groups[1].Value;
-            string siteTag = site.Groups[1].Value;
+            string videoTag = videoIdMatch.Groups[1].Value;
+            string siteTag = siteMatch.Groups[1].Value;
 
-            if (!video_id.Success || !site.Success)
+            if (!videoIdMatch.Success || !siteMatch.Success)
             {
                 return;
             }

@@ -48,13 +48,13 @@ namespace VideoDownloader.SupportedSite
         /// Returns false on any exception or on a response whose content type lacks "video"; one
         /// request is made per candidate URL.
         /// </summary>
-        private static bool CheckVideoUrl(string p)
+        private static bool CheckVideoUrl(string url)
         {
             bool result = true;
 
             try
             {
-                HttpWebRequest webRequest = HttpGen.Instance().CreateRequest(p);
+                HttpWebRequest webRequest = HttpGen.Instance().CreateRequest(url);
                 using (HttpWebResponse webresponse = HttpGen.Instance().GetResponse(webRequest))
                 {
                     if (!webresponse.ContentType.Contains("video"))
@@ -241,18 +241,18 @@ namespace VideoDownloader.SupportedSite
         {
             // The first pattern matches a plain embed link, the second the JSON-escaped form with
             // \/ separators; the plain form wins when both exist.
-            var regex1 = Regex.Match(content, @"http://www.youtube.com/embed/(.+?)\""");
-            var regex2 = Regex.Match(content, @"http:\\/\\/www.youtube.com\\/embed\\/(.+?)\\""");
+            var plainMatch = Regex.Match(content, @"http://www.youtube.com/embed/(.+?)\""");
+            var escapedMatch = Regex.Match(content, @"http:\\/\\/www.youtube.com\\/embed\\/(.+?)\\""");
 
-            if (regex1.Success)
+            if (plainMatch.Success)
             {
-                videoInfo.m_redirectUrl = "http://www.youtube.com/watch?v=" + regex1.Groups[1].Value;
+                videoInfo.m_redirectUrl = "http://www.youtube.com/watch?v=" + plainMatch.Groups[1].Value;
                 return (uint)Misc.ErrorCode.GO_TO_REDIRECTURL;
             }
             
-            if(regex2.Success)
+            if(escapedMatch.Success)
             {
-                videoInfo.m_redirectUrl = "http://www.youtube.com/watch?v=" + regex2.Groups[1].Value;
+                videoInfo.m_redirectUrl = "http://www.youtube.com/watch?v=" + escapedMatch.Groups[1].Value;
                 return (uint)Misc.ErrorCode.GO_TO_REDIRECTURL;
             }
 

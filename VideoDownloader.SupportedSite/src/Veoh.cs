@@ -52,12 +52,12 @@ namespace VideoDownloader.SupportedSite
 				}
 			}
 			
-			string newM_url = @"http://www.veoh.com/rest/video/" + videoKey + "/details";
+			string detailsUrl = @"http://www.veoh.com/rest/video/" + videoKey + "/details";
 			List<string> keys = new List<string>(){
 				"aowPermalink", "fullPreviewHashPath", "fullPreviewHashLowPath",
 				"title", "length", "fullHighResImagePath"};
 			Hashtable ht = new Hashtable();
-			if(!Misc.ParseXml(newM_url, "video", keys, ref ht))
+			if(!Misc.ParseXml(detailsUrl, "video", keys, ref ht))
 			{
 				m_code = VideoDownloader.Interface.ERROR_CODE.NOT_SUPPORTED_URL;
 			}
@@ -66,12 +66,12 @@ namespace VideoDownloader.SupportedSite
 				// extracted and the work is handed over.
 				if (((string)ht["aowPermalink"]) != "")
 				{
-					var tmp = (Convert.ToString(ht["aowPermalink"]));
-					if (!string.IsNullOrEmpty(tmp))
+					var permalink = (Convert.ToString(ht["aowPermalink"]));
+					if (!string.IsNullOrEmpty(permalink))
 					{
-						singleVideoInfo.m_redirectUrl = tmp;
+						singleVideoInfo.m_redirectUrl = permalink;
 					}
-					// Only reached when tmp is non-empty, so m_redirectUrl was just set. Youtube
+					// Only reached when permalink is non-empty, so m_redirectUrl was just set. Youtube
 					// targets are retried as a redirect, anything else moves on to the next
 					// handler.
 					if (singleVideoInfo.m_redirectUrl.Contains("youtube")){

@@ -203,28 +203,28 @@ namespace VideoDownloader.SupportedSite
             videoInfo.m_title = matcher.Groups[1].ToString();
             // The 450x334 flv link is always added first, before the optional qualities that
             // depend on tags in the 0h.xml description.
-            string sourceMp4Xml = Miscellaneous.HTTPOperations.Instance.RequestSource("http://streaming.video.yandex.ru/get-location" + globalId + "m450x334.flv?token=" + token);
-            matcher = Regex.Match(sourceMp4Xml, "<video-location>(.+?)</video-location>");
+            string sourceLocationXml = Miscellaneous.HTTPOperations.Instance.RequestSource("http://streaming.video.yandex.ru/get-location" + globalId + "m450x334.flv?token=" + token);
+            matcher = Regex.Match(sourceLocationXml, "<video-location>(.+?)</video-location>");
             QualityInfo qualityInfo = new QualityInfo(WebUtility.HtmlDecode(matcher.Groups[1].ToString()));
             videoInfo.AddVideoLinkInfo(qualityInfo);
             if (sourceXml.Contains("</flv_h264_hd_720p>"))
             {
-                sourceMp4Xml = HTTPOperations.Instance.RequestSource("http://streaming.video.yandex.ru/get-location" + globalId + "m1280x720.flv?token=" + token + "&kbytes-per-second=412&unlimited-prefix-kbytes=4120");
-                matcher = Regex.Match(sourceMp4Xml, "<video-location>(.+?)</video-location>");
+                sourceLocationXml = HTTPOperations.Instance.RequestSource("http://streaming.video.yandex.ru/get-location" + globalId + "m1280x720.flv?token=" + token + "&kbytes-per-second=412&unlimited-prefix-kbytes=4120");
+                matcher = Regex.Match(sourceLocationXml, "<video-location>(.+?)</video-location>");
                 qualityInfo = new QualityInfo(WebUtility.HtmlDecode(matcher.Groups[1].ToString()));
                 videoInfo.AddVideoLinkInfo(qualityInfo);
             }
             if (sourceXml.Contains("</flv_h264_med>"))
             {
-                sourceMp4Xml = HTTPOperations.Instance.RequestSource("http://streaming.video.yandex.ru/get-location" + globalId + "medium.flv?token=" + token + "&kbytes-per-second=412&unlimited-prefix-kbytes=4120");
-                matcher = Regex.Match(sourceMp4Xml, "<video-location>(.+?)</video-location>");
+                sourceLocationXml = HTTPOperations.Instance.RequestSource("http://streaming.video.yandex.ru/get-location" + globalId + "medium.flv?token=" + token + "&kbytes-per-second=412&unlimited-prefix-kbytes=4120");
+                matcher = Regex.Match(sourceLocationXml, "<video-location>(.+?)</video-location>");
                 qualityInfo = new QualityInfo(WebUtility.HtmlDecode(matcher.Groups[1].ToString()));
                 videoInfo.AddVideoLinkInfo(qualityInfo);
             }
             if (sourceXml.Contains("</mpeg4_low>"))
             {
-                sourceMp4Xml = HTTPOperations.Instance.RequestSource("http://streaming.video.yandex.ru/get-location" + globalId + "0.mp4?token=" + token + "&kbytes-per-second=412&unlimited-prefix-kbytes=4120");
-                matcher = Regex.Match(sourceMp4Xml, "<video-location>(.+?)</video-location>");
+                sourceLocationXml = HTTPOperations.Instance.RequestSource("http://streaming.video.yandex.ru/get-location" + globalId + "0.mp4?token=" + token + "&kbytes-per-second=412&unlimited-prefix-kbytes=4120");
+                matcher = Regex.Match(sourceLocationXml, "<video-location>(.+?)</video-location>");
                 qualityInfo = new QualityInfo(WebUtility.HtmlDecode(matcher.Groups[1].ToString()));
                 // The size is set by hand for the mp4 streams, and canUseFFMpegDetect is turned
                 // off so these preset values are kept.
@@ -237,8 +237,8 @@ namespace VideoDownloader.SupportedSite
             // such as "</mpeg4_med_...>".
             if (sourceXml.Contains("</mpeg4_med"))
             {
-                sourceMp4Xml = HTTPOperations.Instance.RequestSource("http://streaming.video.yandex.ru/get-location" + globalId + "medium.mp4?token=" + token + "&kbytes-per-second=412&unlimited-prefix-kbytes=4120");
-                matcher = Regex.Match(sourceMp4Xml, "<video-location>(.+?)</video-location>");
+                sourceLocationXml = HTTPOperations.Instance.RequestSource("http://streaming.video.yandex.ru/get-location" + globalId + "medium.mp4?token=" + token + "&kbytes-per-second=412&unlimited-prefix-kbytes=4120");
+                matcher = Regex.Match(sourceLocationXml, "<video-location>(.+?)</video-location>");
                 qualityInfo = new QualityInfo(WebUtility.HtmlDecode(matcher.Groups[1].ToString()));
                 qualityInfo.m_video.Width = 1024;
                 qualityInfo.m_video.Height = 768;

@@ -45,13 +45,13 @@ namespace VideoDownloader.SupportedSite
             // Takes rfiles up to the first "}]," and splits it on commas. Each piece is one
             // "key":value pair, not a whole object.
             string data = Regex.Match(json, @"""rfiles"":(.+?)}],", RegexOptions.Singleline).Groups[1].ToString();
-            string[] urlMatches = data.Split(',');
+            string[] pairs = data.Split(',');
             List<string> urls = new List<string>();
-            foreach (var urlMatch in urlMatches)
+            foreach (var pair in pairs)
             {
-                if (!urlMatch.Contains("m3u8") && urlMatch.Contains("http:"))
+                if (!pair.Contains("m3u8") && pair.Contains("http:"))
                 {
-                    urls.Add(urlMatch.Replace(@"""url"":", "").Replace("\"", ""));
+                    urls.Add(pair.Replace(@"""url"":", "").Replace("\"", ""));
                 }
             }
             return urls;
