@@ -65,7 +65,7 @@ namespace VideoDownloader.SupportedSite
 
             try
             {
-                // Credentials for this site are stored under key 38; LoginInfoExists checks the
+                // Credentials for this site are stored under its SiteID; LoginInfoExists checks the
                 // same key.
                 LoginInfo login = HttpGen.Instance().GlobalInfo.Logins[(uint)SiteID.VideoYandex];
                 String form = FindLoginForm(source);
@@ -250,7 +250,7 @@ namespace VideoDownloader.SupportedSite
         }
         private void SetLoginAndPassword(ref String loginForm, String login, String password)
         {
-            // Backslashes and dollar signs are doubled in the replacement string, so a "$" in a
+            // Dollar signs are doubled in the replacement string, so a "$" in a
             // login or password is inserted literally rather than read as a group reference like
             // "$1".
             String safeLogin = (login ?? String.Empty).Replace("$", "$$");
