@@ -47,7 +47,7 @@ namespace VideoDownloader.Interface
 		public const uint PRIVATE_VIDEO = 60;
 		public const uint NOT_SUPPORTED_URL = 62;
 		public const uint TRY_NEXT_USER = 64;
-		/// <summary>Parsing stopped on an unexpected error (the literal Howcast uses for any exception).</summary>
+		/// <summary>Parsing stopped on an unexpected error (Howcast reports it for any exception).</summary>
 		public const uint PARSE_FAILED = 66;
 		/// <summary>The info's m_redirectUrl holds a page to parse instead.</summary>
 		public const uint RETRY_REDIRECT = 74;
