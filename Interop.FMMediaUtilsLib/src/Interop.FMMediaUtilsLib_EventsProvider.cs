@@ -34,13 +34,13 @@ namespace FMMediaUtilsLib
                 }
                 IFMAutoCropEvents_SinkHelper helper = new IFMAutoCropEvents_SinkHelper();
                 int dwCookie = 0;
-                // eventint.tmp - Insert the sink into the Connection Point.
+                // Insert the sink into the Connection Point.
                 m_ConnectionPoint.Advise(helper, out dwCookie);
                 // The cookie is kept so remove_OnDone can Unadvise exactly this sink.
                 helper.m_dwCookie = dwCookie;
-                // eventint.tmp - Chain the local Event to the matching event defined in the Sink.
+                // Chain the local Event to the matching event defined in the Sink.
                 helper.m_OnDoneDelegate = handler;
-                // eventint.tmp - Save away the SinkHelper.
+                // Save away the SinkHelper.
                 m_aEventSinkHelpers.Add(helper);
             }
         }
@@ -64,7 +64,7 @@ namespace FMMediaUtilsLib
                         {
                             m_aEventSinkHelpers.RemoveAt(Index);
                             m_ConnectionPoint.Unadvise(helper.m_dwCookie);
-                            // eventint.tmp - Release when the last sink is removed.
+                            // Release when the last sink is removed.
                             if ((numHelpers == 1))
                             {
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
@@ -82,7 +82,7 @@ namespace FMMediaUtilsLib
             }
         }
     
-        // eventint.tmp - Class Constructors
+        // Class Constructors
         public IFMAutoCropEvents_EventProvider(object CP)
         {
             m_ConnectionPointContainer = ((IConnectionPointContainer)(CP));
