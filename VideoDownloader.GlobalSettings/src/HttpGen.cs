@@ -51,8 +51,7 @@ namespace VideoDownloader.GlobalSettings {
       lock(typeof(HttpGen)) {
         if (_cookieContainer.ContainsKey(id)) {
           _cookieContainer.Remove(id);
-          var cookie = new CookieContainer();
-          _cookieContainer.Add(id, cookie);
+          _cookieContainer.Add(id, new CookieContainer());
         }
       }
     }
@@ -80,8 +79,7 @@ namespace VideoDownloader.GlobalSettings {
       var id = Thread.CurrentThread.ManagedThreadId;
       lock(typeof(HttpGen)) {
         if (!_cookieContainer.ContainsKey(id)) {
-          var cookie = new CookieContainer();
-          _cookieContainer.Add(id, cookie);
+          _cookieContainer.Add(id, new CookieContainer());
         }
         return _cookieContainer[id];
       }
