@@ -16,7 +16,7 @@ namespace VideoDownloader.GlobalSettings {
     /// Keyed by ManagedThreadId; entries are never removed, so a new thread reusing an id gets the
     /// old cookies.
     /// </summary>
-    Dictionary<int, CookieContainer> _cookieContainer = new Dictionary<int, System.Net.CookieContainer>();
+    Dictionary<int, CookieContainer> _cookieContainers = new Dictionary<int, System.Net.CookieContainer>();
     private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
     GlobalInfo m_globalInfo;
     public CookieContainer Cookie {
@@ -49,9 +49,9 @@ namespace VideoDownloader.GlobalSettings {
     public void ClearCookie() {
       var id = Thread.CurrentThread.ManagedThreadId;
       lock(typeof(HttpGen)) {
-        if (_cookieContainer.ContainsKey(id)) {
-          _cookieContainer.Remove(id);
-          _cookieContainer.Add(id, new CookieContainer());
+        if (_cookieContainers.ContainsKey(id)) {
+          _cookieContainers.Remove(id);
+          _cookieContainers.Add(id, new CookieContainer());
         }
       }
     }
@@ -78,10 +78,10 @@ namespace VideoDownloader.GlobalSettings {
     CookieContainer GetCookieContainerPerThread() {
       var id = Thread.CurrentThread.ManagedThreadId;
       lock(typeof(HttpGen)) {
-        if (!_cookieContainer.ContainsKey(id)) {
-          _cookieContainer.Add(id, new CookieContainer());
+        if (!_cookieContainers.ContainsKey(id)) {
+          _cookieContainers.Add(id, new CookieContainer());
         }
-        return _cookieContainer[id];
+        return _cookieContainers[id];
       }
     }
 
