@@ -177,7 +177,7 @@ namespace VideoDownloader.TrackDownloaderLib
             	}
 	            
 				fileLength = fileSize;
-	            ret = State.ErrorCode.ALL_RIGTH;
+	            ret = State.ErrorCode.ALL_RIGHT;
         	}
         	catch
         	{
@@ -429,7 +429,7 @@ namespace VideoDownloader.TrackDownloaderLib
                                                                                     isStscProcessed = true;
                                                                                     if (isStcoProcessed && isStscProcessed && isStszProcessed)
                                                                                     {
-                                                                                        ret = State.ErrorCode.ALL_RIGTH;
+                                                                                        ret = State.ErrorCode.ALL_RIGHT;
                                                                                         return ret;
                                                                                     }
                                                                                 }
@@ -470,7 +470,7 @@ namespace VideoDownloader.TrackDownloaderLib
                                                                                         isStszProcessed = true;
                                                                                         if (isStcoProcessed && isStscProcessed && isStszProcessed)
                                                                                         {
-                                                                                            ret = State.ErrorCode.ALL_RIGTH;
+                                                                                            ret = State.ErrorCode.ALL_RIGHT;
                                                                                             return ret;
                                                                                         }
                                                                                     }
@@ -508,7 +508,7 @@ namespace VideoDownloader.TrackDownloaderLib
                                                                                     // been seen, in whatever order they appear.
                                                                                     if (isStcoProcessed && isStscProcessed && isStszProcessed)
                                                                                     {
-                                                                                        ret = State.ErrorCode.ALL_RIGTH;
+                                                                                        ret = State.ErrorCode.ALL_RIGHT;
                                                                                         return ret;
                                                                                     }
                                                                                 }
@@ -535,7 +535,7 @@ namespace VideoDownloader.TrackDownloaderLib
                 }
 
                 if (isStcoProcessed && isStscProcessed && isStszProcessed)
-                    ret = State.ErrorCode.ALL_RIGTH;
+                    ret = State.ErrorCode.ALL_RIGHT;
                 else
                     ret = State.ErrorCode.CAN_NOT_PARSE_META_DATA;
             }
@@ -565,7 +565,7 @@ namespace VideoDownloader.TrackDownloaderLib
 					
 					res_check = getLen;
 					generalError = getLen;
-					if (res_check != State.ErrorCode.ALL_RIGTH)
+					if (res_check != State.ErrorCode.ALL_RIGHT)
 					{
 						ret = generalError;
 					}
@@ -600,7 +600,7 @@ namespace VideoDownloader.TrackDownloaderLib
 		                	}				
 						}
         		
-						if (Parse(buffer) != State.ErrorCode.ALL_RIGTH)
+						if (Parse(buffer) != State.ErrorCode.ALL_RIGHT)
 						{
 							ret = State.ErrorCode.CAN_NOT_PARSE_META_DATA;
 						}
@@ -619,7 +619,7 @@ namespace VideoDownloader.TrackDownloaderLib
 								_sampleCount = sampleSize.Count;
 								_chunkCount = _chunkOffset.Count;
                     
-								ret = State.ErrorCode.ALL_RIGTH;
+								ret = State.ErrorCode.ALL_RIGHT;
 							}
 						}
 					}

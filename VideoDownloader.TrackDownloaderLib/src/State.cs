@@ -11,7 +11,7 @@ namespace VideoDownloader.TrackDownloaderLib
         public enum ErrorCode
         {
             /// <summary>Все в порядке, ошибок нет.</summary>
-            ALL_RIGTH,
+            ALL_RIGHT,
             /// <summary>Значение (переменной) не определено.</summary>
             VAL_NOT_DEF,
             /// <summary>Невозможно получить последовательность байт с сервера.</summary>

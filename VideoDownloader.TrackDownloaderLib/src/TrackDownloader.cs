@@ -51,7 +51,7 @@ namespace VideoDownloader.TrackDownloaderLib
         private List<int> chunkSizeArr;
         private List<int> chunkOffsetArr;
         private List<int> sampleSizesArr;
-        private List<int> samlesToChunkArr;
+        private List<int> samplesToChunkArr;
         private List<int> newStartPos;
         private List<int> newFinalPos;
         private int totalAudioSize;
@@ -91,7 +91,7 @@ namespace VideoDownloader.TrackDownloaderLib
                     tempPos += chunkSizeArr[i];
                 }
 
-                ret = State.ErrorCode.ALL_RIGTH;
+                ret = State.ErrorCode.ALL_RIGHT;
             }
             catch
             {
@@ -143,11 +143,11 @@ namespace VideoDownloader.TrackDownloaderLib
                 parsing = parser.ParseAudioTable();
 
                 res_check = parsing;
-                if (parsing == State.ErrorCode.ALL_RIGTH)
+                if (parsing == State.ErrorCode.ALL_RIGHT)
                 { 
                     // ConfigThreads only reports 0 or 1, so any failure there collapses into
                     // CAN_NOT_CONFIG_THREADS.
-                    ret = ConfigThreads(parser) == 0 ? State.ErrorCode.ALL_RIGTH : State.ErrorCode.CAN_NOT_CONFIG_THREADS;
+                    ret = ConfigThreads(parser) == 0 ? State.ErrorCode.ALL_RIGHT : State.ErrorCode.CAN_NOT_CONFIG_THREADS;
                 }
                 else  
                 {
@@ -188,8 +188,8 @@ namespace VideoDownloader.TrackDownloaderLib
                     return 1;
                 }
 				
-                samlesToChunkArr = parser.GetSampleCountInOneChunkArray();
-                if (!(samlesToChunkArr != null && samlesToChunkArr.Count > 0))
+                samplesToChunkArr = parser.GetSampleCountInOneChunkArray();
+                if (!(samplesToChunkArr != null && samplesToChunkArr.Count > 0))
                 {
                     return 1;
                 }
@@ -221,7 +221,7 @@ namespace VideoDownloader.TrackDownloaderLib
                         return 1;
                     }
                     
-                    ret = (CalcNewPositions() == State.ErrorCode.ALL_RIGTH ? 0 : 1);
+                    ret = (CalcNewPositions() == State.ErrorCode.ALL_RIGHT ? 0 : 1);
                 }
                 else
                 {
@@ -245,7 +245,7 @@ namespace VideoDownloader.TrackDownloaderLib
             {
                 // The size below is computed even when configuration fails. In that case
                 // totalAudioSize may still be 0.
-                if ( ConfigThreadModel() != State.ErrorCode.ALL_RIGTH )
+                if ( ConfigThreadModel() != State.ErrorCode.ALL_RIGHT )
                         ret = false;
                 
                 // Converts bytes to whole KiB, rounding down. For example, 3,000 bytes gives 2.
