@@ -196,9 +196,9 @@ namespace VideoDownloader.TrackDownloaderLib
         /// </summary>
         public List<int> GetSampleCountInOneChunkArray(){
 				List<int> ret;
-				int staticInfoCount, arrLen, staticIndex, chunkIndex;
-				int[] sampleToChunkStatic;
-				List<int> sampleTypeChunkCountAll;
+				int chunkCount, smallestFirstChunk, sortedIndex, chunkIndex;
+				int[] sortedFirstChunks;
+				List<int> firstChunks;
 				
         		if (!(_chunkOffset != null && _chunkOffset.Count > 0 &&
                 	  sampleCountInOneChunk != null && sampleCountInOneChunk.Count > 0))
@@ -208,50 +208,50 @@ namespace VideoDownloader.TrackDownloaderLib
         			
         		try
         		{
-        			staticInfoCount = _chunkOffset.Count;
+        			chunkCount = _chunkOffset.Count;
         			sampleCountInOneChunkList.Clear();
         			// Hashtable keys come back in no fixed order, so they are sorted here by
         			// repeatedly removing the smallest. This leaves the last key in the list.
-        			sampleToChunkStatic = new int[sampleCountInOneChunk.Count];
-        			sampleTypeChunkCountAll = new List<int>();
+        			sortedFirstChunks = new int[sampleCountInOneChunk.Count];
+        			firstChunks = new List<int>();
         			foreach( int key in sampleCountInOneChunk.Keys )
         			{
-        				sampleTypeChunkCountAll.Add(key);
+        				firstChunks.Add(key);
 					}
 				
-					staticIndex = 0;
-					while (sampleTypeChunkCountAll.Count > 1)
+					sortedIndex = 0;
+					while (firstChunks.Count > 1)
 					{
-						arrLen = sampleTypeChunkCountAll[0];
-						for (int i = 0; i < sampleTypeChunkCountAll.Count; ++i)
+						smallestFirstChunk = firstChunks[0];
+						for (int i = 0; i < firstChunks.Count; ++i)
 						{
-							if ( sampleTypeChunkCountAll[i] < arrLen )
+							if ( firstChunks[i] < smallestFirstChunk )
         					{
-								arrLen = sampleTypeChunkCountAll[i];
+								smallestFirstChunk = firstChunks[i];
 							}
 						}
-						sampleToChunkStatic[staticIndex] = arrLen;
-						sampleTypeChunkCountAll.Remove(arrLen);
-						++staticIndex;
+						sortedFirstChunks[sortedIndex] = smallestFirstChunk;
+						firstChunks.Remove(smallestFirstChunk);
+						++sortedIndex;
 					}
 					
-					sampleToChunkStatic[staticIndex] = sampleTypeChunkCountAll[0];
+					sortedFirstChunks[sortedIndex] = firstChunks[0];
 
 					chunkIndex = 0;
-					for (int j = 0; j < sampleToChunkStatic.Length - 1; ++j)
+					for (int j = 0; j < sortedFirstChunks.Length - 1; ++j)
 					{
 						// Fills chunks until just before the next run's 1-based start. This
 						// converts the start to 0-based.
-						for (; chunkIndex < sampleToChunkStatic[j + 1] - 1; ++chunkIndex)
+						for (; chunkIndex < sortedFirstChunks[j + 1] - 1; ++chunkIndex)
 						{
-							sampleCountInOneChunkList.Add( Convert.ToInt32(sampleCountInOneChunk[sampleToChunkStatic[j]]) );
+							sampleCountInOneChunkList.Add( Convert.ToInt32(sampleCountInOneChunk[sortedFirstChunks[j]]) );
 						}                    
 					}
 					
 					// The last run covers every remaining chunk up to the number of stco entries.
-					for (; chunkIndex < staticInfoCount; ++chunkIndex)
+					for (; chunkIndex < chunkCount; ++chunkIndex)
 					{
-						sampleCountInOneChunkList.Add( Convert.ToInt32(sampleCountInOneChunk[sampleToChunkStatic[sampleToChunkStatic.Length-1]]) );
+						sampleCountInOneChunkList.Add( Convert.ToInt32(sampleCountInOneChunk[sortedFirstChunks[sortedFirstChunks.Length-1]]) );
 					}
 					ret = sampleCountInOneChunkList;
 				}
@@ -402,7 +402,7 @@ namespace VideoDownloader.TrackDownloaderLib
                                                                                     // buffer.
                                                                                     for (int ii = 0; ii < count && k + 24 * (ii + 1) < buffer.Length; ++ii)
                                                                                     {
-                                                                                        #region Получение значений sampleType, chankCount
+                                                                                        #region Получение значений samplesPerChunk, firstChunk
                                                                                         tmpArr = new byte[4]; 
                                                                                         tmpArr[0] = buffer[k + 12 * (ii + 1)];
                                                                                         tmpArr[1] = buffer[k + 12 * (ii + 1) + 1];
@@ -410,7 +410,7 @@ namespace VideoDownloader.TrackDownloaderLib
                                                                                         tmpArr[3] = buffer[k + 12 * (ii + 1) + 3];
                                                                                         byte[] bufTempArr = tmpArr;
                                                                                         System.Array.Reverse(bufTempArr);
-                                                                                        int chankCount = BitConverter.ToInt32(bufTempArr, 0);
+                                                                                        int firstChunk = BitConverter.ToInt32(bufTempArr, 0);
                                                                                         tmpArr = new byte[4]; 
                                                                                         tmpArr[0] = buffer[k + 16 + ii * 12];
                                                                                         tmpArr[1] = buffer[k + 16 + ii * 12 + 1];
@@ -418,12 +418,12 @@ namespace VideoDownloader.TrackDownloaderLib
                                                                                         tmpArr[3] = buffer[k + 16 + ii * 12 + 3];
                                                                                         bufTempArr = tmpArr;
                                                                                         System.Array.Reverse(bufTempArr);
-                                                                                        int sampleType = BitConverter.ToInt32(bufTempArr, 0);
+                                                                                        int samplesPerChunk = BitConverter.ToInt32(bufTempArr, 0);
                                                                                         #endregion
                                                                                         // Hashtable.Add throws on a duplicate first-chunk
                                                                                         // key. That exception is turned into
                                                                                         // PARSING_META_DATA_FATAL_ERROR.
-                                                                                        sampleCountInOneChunk.Add(chankCount, sampleType);
+                                                                                        sampleCountInOneChunk.Add(firstChunk, samplesPerChunk);
                                                                                     }
                                                                                     #endregion
                                                                                     isStscProcessed = true;
@@ -456,16 +456,16 @@ namespace VideoDownloader.TrackDownloaderLib
                                                                                         // end of the buffer, so the list may be shorter than
                                                                                         // the count.
                                                                                         bufTemp = new byte[4]; bufTemp[0] = buffer[k + 12]; bufTemp[1] = buffer[k + 13]; bufTemp[2] = buffer[k + 14]; bufTemp[3] = buffer[k + 15]; bufTempArr = bufTemp; Array.Reverse(bufTempArr);
-                                                                                        var size = BitConverter.ToInt32(bufTempArr, 0);
-                                                                                        for (var ii = 0; ii < size; ++ii)
+                                                                                        var sampleCount = BitConverter.ToInt32(bufTempArr, 0);
+                                                                                        for (var ii = 0; ii < sampleCount; ++ii)
                                                                                         {
                                                                                             if ( !(k + 20 + ii*4 < buffer.Length) )
                                                                                             {
                                                                                                 break;
                                                                                             }
                                                                                             bufTemp = new byte[ 4 ]; bufTemp[0] = buffer[k + 16 + ii * 4]; bufTemp[1] = buffer[k + 16 + ii * 4 + 1]; bufTemp[2] = buffer[k + 16 + ii * 4 + 2]; bufTemp[3] = buffer[k + 16 + ii * 4 + 3]; bufTempArr = bufTemp; Array.Reverse(bufTempArr);
-                                                                                            var sampleInChunk = BitConverter.ToInt32(bufTempArr, 0);
-                                                                                            sampleSize.Add(sampleInChunk);
+                                                                                            var sampleSizeEntry = BitConverter.ToInt32(bufTempArr, 0);
+                                                                                            sampleSize.Add(sampleSizeEntry);
                                                                                         }
                                                                                         isStszProcessed = true;
                                                                                         if (isStcoProcessed && isStscProcessed && isStszProcessed)
