@@ -549,7 +549,7 @@ namespace VideoDownloader.TrackDownloaderLib
         /// Функция считывает метеданные потокового видео .mp4.
         /// </summary>
         public State.ErrorCode ParseAudioTable()	{
-				State.ErrorCode ret, getLen, res_check;
+				State.ErrorCode ret, getLen;
 				byte[] buffer;
 				
 				if (!(_uri != null && _uri.Length > 0 && _type != UriType.NOT_DEF))
@@ -563,9 +563,8 @@ namespace VideoDownloader.TrackDownloaderLib
 					isStscProcessed = isStszProcessed = isStcoProcessed = false;
 					getLen = GetFileLength( ref fileSize );
 					
-					res_check = getLen;
 					generalError = getLen;
-					if (res_check != State.ErrorCode.ALL_RIGHT)
+					if (getLen != State.ErrorCode.ALL_RIGHT)
 					{
 						ret = generalError;
 					}

@@ -133,7 +133,7 @@ namespace VideoDownloader.TrackDownloaderLib
         /// </summary>
         private State.ErrorCode ConfigThreadModel()
         {
-            State.ErrorCode ret, parsing, res_check;
+            State.ErrorCode ret, parsing;
             if (!(videoUrl != null && videoUrl.Length > 0))
                 return State.ErrorCode.VAL_NOT_DEF;
 
@@ -142,7 +142,6 @@ namespace VideoDownloader.TrackDownloaderLib
                 parser = new AudioTableParser(videoUrl, trackID); 
                 parsing = parser.ParseAudioTable();
 
-                res_check = parsing;
                 if (parsing == State.ErrorCode.ALL_RIGHT)
                 { 
                     // ConfigThreads only reports 0 or 1, so any failure there collapses into
@@ -153,7 +152,7 @@ namespace VideoDownloader.TrackDownloaderLib
                 {
                     // Parse errors pass through unchanged, so the caller can tell a network or
                     // disk failure from a bad file.
-                    ret = res_check;
+                    ret = parsing;
                 }
             }
             catch
