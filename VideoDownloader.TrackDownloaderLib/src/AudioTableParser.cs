@@ -311,12 +311,11 @@ namespace VideoDownloader.TrackDownloaderLib
                                     idBuf[1] = buffer[i + 17];
                                     idBuf[2] = buffer[i + 18];
                                     idBuf[3] = buffer[i + 19];
-                                    byte[] trackIDArr = idBuf;
                                     // MP4 fields are big-endian. Reversing the bytes assumes a
                                     // little-endian host for BitConverter.
-                                    System.Array.Reverse( trackIDArr );
+                                    System.Array.Reverse( idBuf );
                                     #endregion
-                                    if( BitConverter.ToInt32(trackIDArr, 0) == _trackID )
+                                    if( BitConverter.ToInt32(idBuf, 0) == _trackID )
                                     {
                                         #region Определение, является ли это правильными символами "hdlr" с индентификатором "soun"
                                         // Searches forward from tkhd for hdlr. The handler type
@@ -392,9 +391,8 @@ namespace VideoDownloader.TrackDownloaderLib
                                                                                     cnt[1] = buffer[k + 9];
                                                                                     cnt[2] = buffer[k + 10];
                                                                                     cnt[3] = buffer[k + 11];
-                                                                                    byte[] tmpArr = cnt;
-                                                                                    Array.Reverse(tmpArr);
-                                                                                    int count = BitConverter.ToInt32(tmpArr, 0);
+                                                                                    Array.Reverse(cnt);
+                                                                                    int count = BitConverter.ToInt32(cnt, 0);
                                                                                     // The first chunk of entry ii is read at
                                                                                     // k+12*(ii+1), which lands at k+12+12*ii. Samples
                                                                                     // per chunk is read at k+16+12*ii. The 24*(ii+1)
@@ -403,22 +401,20 @@ namespace VideoDownloader.TrackDownloaderLib
                                                                                     for (int ii = 0; ii < count && k + 24 * (ii + 1) < buffer.Length; ++ii)
                                                                                     {
                                                                                         #region Получение значений samplesPerChunk, firstChunk
-                                                                                        tmpArr = new byte[4]; 
+                                                                                        byte[] tmpArr = new byte[4]; 
                                                                                         tmpArr[0] = buffer[k + 12 * (ii + 1)];
                                                                                         tmpArr[1] = buffer[k + 12 * (ii + 1) + 1];
                                                                                         tmpArr[2] = buffer[k + 12 * (ii + 1) + 2];
                                                                                         tmpArr[3] = buffer[k + 12 * (ii + 1) + 3];
-                                                                                        byte[] bufTempArr = tmpArr;
-                                                                                        System.Array.Reverse(bufTempArr);
-                                                                                        int firstChunk = BitConverter.ToInt32(bufTempArr, 0);
+                                                                                        System.Array.Reverse(tmpArr);
+                                                                                        int firstChunk = BitConverter.ToInt32(tmpArr, 0);
                                                                                         tmpArr = new byte[4]; 
                                                                                         tmpArr[0] = buffer[k + 16 + ii * 12];
                                                                                         tmpArr[1] = buffer[k + 16 + ii * 12 + 1];
                                                                                         tmpArr[2] = buffer[k + 16 + ii * 12 + 2];
                                                                                         tmpArr[3] = buffer[k + 16 + ii * 12 + 3];
-                                                                                        bufTempArr = tmpArr;
-                                                                                        System.Array.Reverse(bufTempArr);
-                                                                                        int samplesPerChunk = BitConverter.ToInt32(bufTempArr, 0);
+                                                                                        System.Array.Reverse(tmpArr);
+                                                                                        int samplesPerChunk = BitConverter.ToInt32(tmpArr, 0);
                                                                                         #endregion
                                                                                         // Hashtable.Add throws on a duplicate first-chunk
                                                                                         // key. That exception is turned into
@@ -440,11 +436,11 @@ namespace VideoDownloader.TrackDownloaderLib
                                                                                     {
                                                                                         break;
                                                                                     }
-                                                                                    byte[] bufTemp = new byte[4]; bufTemp[0] = buffer[k + 8]; bufTemp[1] = buffer[k + 9]; bufTemp[2] = buffer[k + 10]; bufTemp[3] = buffer[k + 11]; byte[] bufTempArr = bufTemp; Array.Reverse(bufTempArr);
+                                                                                    byte[] bufTemp = new byte[4]; bufTemp[0] = buffer[k + 8]; bufTemp[1] = buffer[k + 9]; bufTemp[2] = buffer[k + 10]; bufTemp[3] = buffer[k + 11]; Array.Reverse(bufTemp);
                                                                                     // A non-zero uniform sample size means there is no
                                                                                     // per-sample table. That layout is rejected rather
                                                                                     // than expanded.
-                                                                                    if (BitConverter.ToInt32(bufTempArr, 0) != 0)
+                                                                                    if (BitConverter.ToInt32(bufTemp, 0) != 0)
                                                                                     {
                                                                                         ret = State.ErrorCode.CAN_NOT_PARSE_META_DATA;
                                                                                         return ret;
@@ -455,16 +451,16 @@ namespace VideoDownloader.TrackDownloaderLib
                                                                                         // follows from k+16. Reading stops quietly at the
                                                                                         // end of the buffer, so the list may be shorter than
                                                                                         // the count.
-                                                                                        bufTemp = new byte[4]; bufTemp[0] = buffer[k + 12]; bufTemp[1] = buffer[k + 13]; bufTemp[2] = buffer[k + 14]; bufTemp[3] = buffer[k + 15]; bufTempArr = bufTemp; Array.Reverse(bufTempArr);
-                                                                                        var sampleCount = BitConverter.ToInt32(bufTempArr, 0);
+                                                                                        bufTemp = new byte[4]; bufTemp[0] = buffer[k + 12]; bufTemp[1] = buffer[k + 13]; bufTemp[2] = buffer[k + 14]; bufTemp[3] = buffer[k + 15]; Array.Reverse(bufTemp);
+                                                                                        var sampleCount = BitConverter.ToInt32(bufTemp, 0);
                                                                                         for (var ii = 0; ii < sampleCount; ++ii)
                                                                                         {
                                                                                             if ( !(k + 20 + ii*4 < buffer.Length) )
                                                                                             {
                                                                                                 break;
                                                                                             }
-                                                                                            bufTemp = new byte[ 4 ]; bufTemp[0] = buffer[k + 16 + ii * 4]; bufTemp[1] = buffer[k + 16 + ii * 4 + 1]; bufTemp[2] = buffer[k + 16 + ii * 4 + 2]; bufTemp[3] = buffer[k + 16 + ii * 4 + 3]; bufTempArr = bufTemp; Array.Reverse(bufTempArr);
-                                                                                            var sampleSizeEntry = BitConverter.ToInt32(bufTempArr, 0);
+                                                                                            bufTemp = new byte[ 4 ]; bufTemp[0] = buffer[k + 16 + ii * 4]; bufTemp[1] = buffer[k + 16 + ii * 4 + 1]; bufTemp[2] = buffer[k + 16 + ii * 4 + 2]; bufTemp[3] = buffer[k + 16 + ii * 4 + 3]; Array.Reverse(bufTemp);
+                                                                                            var sampleSizeEntry = BitConverter.ToInt32(bufTemp, 0);
                                                                                             sampleSize.Add(sampleSizeEntry);
                                                                                         }
                                                                                         isStszProcessed = true;
@@ -490,15 +486,15 @@ namespace VideoDownloader.TrackDownloaderLib
                                                                                     {
                                                                                         break;
                                                                                     }
-                                                                                    byte[] bufTemp = new byte[ 4 ]; bufTemp[0] = buffer[k + 8]; bufTemp[1] = buffer[k + 9]; bufTemp[2] = buffer[k + 10]; bufTemp[3] = buffer[k + 11]; byte[] bufTempArr = bufTemp; Array.Reverse(bufTempArr);
-                                                                                    int maxsize = BitConverter.ToInt32(bufTempArr, 0);
+                                                                                    byte[] bufTemp = new byte[ 4 ]; bufTemp[0] = buffer[k + 8]; bufTemp[1] = buffer[k + 9]; bufTemp[2] = buffer[k + 10]; bufTemp[3] = buffer[k + 11]; Array.Reverse(bufTemp);
+                                                                                    int maxsize = BitConverter.ToInt32(bufTemp, 0);
                                                                                     // The stco count is at k+8 and the 32-bit offsets
                                                                                     // follow from k+12. The co64 64-bit table is never
                                                                                     // recognised, so files that use it fail to parse.
                                                                                     for (int ii = 0; ii < maxsize && k + 16 + ii * 4 < buffer.Length; ++ii)
                                                                                     {
-                                                                                        bufTemp = new byte[4]; bufTemp[0] = buffer[k + 12 + ii * 4]; bufTemp[1] = buffer[k + 12 + ii * 4 + 1]; bufTemp[2] = buffer[k + 12 + ii * 4 + 2]; bufTemp[3] = buffer[k + 12 + ii * 4 + 3]; bufTempArr = bufTemp; Array.Reverse(bufTempArr);
-                                                                                        int currentposition = BitConverter.ToInt32(bufTempArr, 0);
+                                                                                        bufTemp = new byte[4]; bufTemp[0] = buffer[k + 12 + ii * 4]; bufTemp[1] = buffer[k + 12 + ii * 4 + 1]; bufTemp[2] = buffer[k + 12 + ii * 4 + 2]; bufTemp[3] = buffer[k + 12 + ii * 4 + 3]; Array.Reverse(bufTemp);
+                                                                                        int currentposition = BitConverter.ToInt32(bufTemp, 0);
                                                                                         _chunkOffset.Add(currentposition);
                                                                                     }
 
