@@ -16,7 +16,7 @@ namespace VideoDownloader.ViewModels {
     #endregion
 
     public class AutomationViewModel : ViewModelBase {
-        private const int MAX_SAVEF_FOLDERS_COUNT = 5;
+        private const int MAX_SAVED_FOLDERS_COUNT = 5;
 
         private readonly System.Collections.Generic.List<AutoQuality> _qualitiesEnumMembers;
 

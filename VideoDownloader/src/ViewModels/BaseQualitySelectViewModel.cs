@@ -281,7 +281,7 @@ namespace VideoDownloader.ViewModels {
 
         protected abstract void FillSizes();
 
-        protected abstract bool IsNothingSelect();
+        protected abstract bool IsNothingSelected();
 
         protected abstract void UpdateBrushes();
 
@@ -399,7 +399,7 @@ namespace VideoDownloader.ViewModels {
             return string.Empty;
         }
 
-        protected void InitalizeOutputFiles() {
+        protected void InitializeOutputFiles() {
             // The index is set to -1 first so that assigning 0 below gets past the setter's
             // equality check and actually sets OutputFile.
             this._outputFileIndex = -1;
@@ -456,7 +456,7 @@ namespace VideoDownloader.ViewModels {
         }
 
         protected void UpdateNamesExecute() {
-            if ((this.OutputFile == null) || this.IsNothingSelect()) {
+            if ((this.OutputFile == null) || this.IsNothingSelected()) {
                 return;
             }
 

@@ -22,7 +22,7 @@ namespace VideoDownloader.ViewModels {
 
         private bool _listBoxVisibility;
 
-        private DelegateCommand<AccountViewModel> _removeAccountCommmand;
+        private DelegateCommand<AccountViewModel> _removeAccountCommand;
 
         public CredentialsViewModel() {
             this._listBoxVisibility = false;
@@ -66,7 +66,7 @@ namespace VideoDownloader.ViewModels {
 
         public ICommand RemoveAccountCommand {
             get {
-                return this._removeAccountCommmand ?? (this._removeAccountCommmand = new DelegateCommand<AccountViewModel>(this.RemoveAccount));
+                return this._removeAccountCommand ?? (this._removeAccountCommand = new DelegateCommand<AccountViewModel>(this.RemoveAccount));
             }
         }
 

@@ -43,7 +43,7 @@ namespace VideoDownloader.ViewModels
         /// </summary>
         private static readonly object _locker = new object();
         private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
-        private Func<AutomationParameters> _automationParamaters;
+        private Func<AutomationParameters> _automationParameters;
         private DelegateCommand _cancelParseCommand;
         /// <summary>
         /// Runs when the media file reports that no saved account could open a private video. The
@@ -155,12 +155,12 @@ namespace VideoDownloader.ViewModels
         public ParsingViewModel(
             string url,
             Func<bool> isAutomationEnabled,
-            Func<AutomationParameters> automationParamaters)
+            Func<AutomationParameters> automationParameters)
         {
             this.URL = url;
             ThreadPool.QueueUserWorkItem(obj => SetCoverAndIcon());
             _isQualitySelectViewShowed = false;
-            InitAutomationParameters(isAutomationEnabled, automationParamaters);
+            InitAutomationParameters(isAutomationEnabled, automationParameters);
             InitializeMediaFile();
         }
 
@@ -346,10 +346,10 @@ namespace VideoDownloader.ViewModels
 
         private void InitAutomationParameters(
          Func<bool> isAutomationEnabled,
-         Func<AutomationParameters> automationParamaters)
+         Func<AutomationParameters> automationParameters)
         {
             _isAutomationEnabled = isAutomationEnabled;
-            _automationParamaters = automationParamaters;
+            _automationParameters = automationParameters;
         }
 
         /// <summary>
@@ -390,7 +390,7 @@ namespace VideoDownloader.ViewModels
 
             Cover = _mediaFile.Cover;
             OriginalSizeCover = _mediaFile.OriginalSizeCover;
-            ParsingResutProcessing(result);
+            ParsingResultProcessing(result);
             if (State == ParsingState.Completed)
             {
                 CompleteParsing();
@@ -445,7 +445,7 @@ namespace VideoDownloader.ViewModels
         /// the login prompt instead. Every unlisted result is shown as an error with a readable
         /// message.
         /// </summary>
-        private void ParsingResutProcessing(VideoDownloader.Model.Enums.ParsingResult result)
+        private void ParsingResultProcessing(VideoDownloader.Model.Enums.ParsingResult result)
         {
             System.Diagnostics.Trace.WriteLine("Processing media file result");
             _logger.Info("ParsingViewModel is processing parsing result for url: {0}", URL);
@@ -517,7 +517,7 @@ namespace VideoDownloader.ViewModels
         private void SetSelectionResultByAutomationParameters()
         {
             var quality =
-                new AutomationQualitySelector(_mediaFile, _automationParamaters());
+                new AutomationQualitySelector(_mediaFile, _automationParameters());
             var selectionResult = new VideoSelectionResult(
                 _mediaFile.VideoInfo,
                 quality.SelectedLink,
@@ -599,10 +599,10 @@ namespace VideoDownloader.ViewModels
                 _mediaFile.VideoInfo,
                 _mediaFile.Links,
                 _mediaFile.Duration);
-            var qualitySelectVeiwModel = qualitySelectViewModelBuilder.CreateQualitySelectViewModel();
-            qualitySelectVeiwModel.RequestClose =
+            var qualitySelectViewModel = qualitySelectViewModelBuilder.CreateQualitySelectViewModel();
+            qualitySelectViewModel.RequestClose =
                 new DelegateCommand<object>((result) => HandleQualitySelectViewClosing(result, _qualitySelectView));
-            _qualitySelectView.DataContext = qualitySelectVeiwModel;
+            _qualitySelectView.DataContext = qualitySelectViewModel;
             ViewRegistry.Instance.GetView(Parent).Activate();
             _qualitySelectView.Show();
             // Stop uses this flag to close the quality window later. The playlist window is

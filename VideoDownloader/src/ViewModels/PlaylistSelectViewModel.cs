@@ -48,7 +48,7 @@ namespace VideoDownloader.ViewModels
             Videos = new ObservableCollection<SingleVideoInfoWithBoolProperty>();
             EarlyDownloadedVideos = new ObservableCollection<SingleVideoInfoWithBoolProperty>();
             FillVideoLists();
-            InitalizeOutputFiles();
+            InitializeOutputFiles();
             SetLastAction();
         }
 
@@ -172,7 +172,7 @@ namespace VideoDownloader.ViewModels
             }
         }
 
-        protected override bool IsNothingSelect()
+        protected override bool IsNothingSelected()
         {
             return !CheckedVideos().Any();
         }

@@ -98,7 +98,7 @@ namespace VideoDownloader.ViewModels
             SiteID = _task.Info.SiteID;
             Cover = cover;
             OriginalSizeCover = originalSizeCover;
-            ChoosenItems = new ObservableCollection<PlaylistItemViewModel>();
+            ChosenItems = new ObservableCollection<PlaylistItemViewModel>();
             Items = new ObservableCollection<PlaylistItemViewModel>();
             _task.ForEach(subtask =>
                 {
@@ -116,7 +116,7 @@ namespace VideoDownloader.ViewModels
             // nothing here. This call then sends one Reset, which computes the stats once. With no
             // subtasks, that Reset finds Items empty and executes RemoveCommand on this view model
             // while the constructor is still running.
-            SubcribeToItemCollectionEvents();
+            SubscribeToItemCollectionEvents();
 
             CurrentAction = _task.CurrentAction;
             State = _task.State;
@@ -127,7 +127,7 @@ namespace VideoDownloader.ViewModels
 
         #region Properties
 
-        public ObservableCollection<PlaylistItemViewModel> ChoosenItems { get; set; }
+        public ObservableCollection<PlaylistItemViewModel> ChosenItems { get; set; }
 
         public sealed override TaskAction CurrentAction
         {
@@ -725,10 +725,10 @@ namespace VideoDownloader.ViewModels
         /// </summary>
         private void RemoveSelectedItems()
         {
-            UnSubcribeFromItemCollectionEvents();
-            // Works on a copy, because removing from Items can change ChoosenItems while it is
+            UnsubscribeFromItemCollectionEvents();
+            // Works on a copy, because removing from Items can change ChosenItems while it is
             // being walked.
-            var items = ChoosenItems.ToList();
+            var items = ChosenItems.ToList();
 
             foreach (var item in items)
             {
@@ -737,9 +737,9 @@ namespace VideoDownloader.ViewModels
                 Items.Remove(item);
             }
 
-            // Clears only the local copy; ChoosenItems itself is left as it was.
+            // Clears only the local copy; ChosenItems itself is left as it was.
             items.Clear();
-            SubcribeToItemCollectionEvents();
+            SubscribeToItemCollectionEvents();
         }
 
         private void RemoveSelectedTaskExecute()
@@ -826,7 +826,7 @@ namespace VideoDownloader.ViewModels
         /// <summary>
         /// With sendEvent left true, a synthetic Reset recomputes the stats right after attaching.
         /// </summary>
-        private void SubcribeToItemCollectionEvents(bool sendEvent = true)
+        private void SubscribeToItemCollectionEvents(bool sendEvent = true)
         {
             Items.CollectionChanged += TasksCollectionChanged;
 
@@ -950,7 +950,7 @@ namespace VideoDownloader.ViewModels
             }
         }
 
-        private void UnSubcribeFromItemCollectionEvents()
+        private void UnsubscribeFromItemCollectionEvents()
         {
             Items.CollectionChanged -= TasksCollectionChanged;
         }

@@ -67,8 +67,8 @@ namespace VideoDownloader.ViewModels
 
             // Order matters: links are sorted and output files prepared before a link is selected,
             // because the SelectedLink setter reads OriginalLinks and renames output files.
-            InitalizeOriginalLinks(links);
-            InitalizeOutputFiles();
+            InitializeOriginalLinks(links);
+            InitializeOutputFiles();
             SetLastSelectedLink();
             // Repeats the estimate after selection; it returns at once when no link was selected.
             UpdateEstimatedVideoSize();
@@ -143,7 +143,7 @@ namespace VideoDownloader.ViewModels
 
         #endregion
 
-        #region overriden
+        #region overridden
 
         protected override bool DownloadCanExecute()
         {
@@ -215,7 +215,7 @@ namespace VideoDownloader.ViewModels
             return videoFormat;
         }
 
-        private void InitalizeOriginalLinks(List<Link> links)
+        private void InitializeOriginalLinks(List<Link> links)
         {
             OriginalLinks = new ObservableCollection<Link>();
             // The size column is shown only if at least one link has a non-empty VideoSize.
@@ -230,7 +230,7 @@ namespace VideoDownloader.ViewModels
             }
         }
 
-        protected override bool IsNothingSelect()
+        protected override bool IsNothingSelected()
         {
             return SelectedLink == null;
         }

@@ -65,7 +65,7 @@ namespace VideoDownloader.Views {
             }
         }
 
-        void ClosePersistentDwonloadsDropOut (object obj) {
+        void ClosePersistentDownloadsDropOut (object obj) {
             dropOutPersistentDownloadsInfo.IsShown = false;
         }
 
@@ -187,7 +187,7 @@ namespace VideoDownloader.Views {
             Mediator<ViewModelMessage>.Instance.Register (ActivateWindow, ViewModelMessage.ActivateMainWindow);
             Mediator<ViewModelMessage>.Instance.Register (SetAutomationViewDataContext, ViewModelMessage.SendAutomationViewModel);
             Mediator<ViewModelMessage>.Instance.Register (SetCollapsePanelDataContext, ViewModelMessage.SendCollapsePanelViewModel);
-            Mediator<ViewModelMessage>.Instance.Register (ClosePersistentDwonloadsDropOut, ViewModelMessage.ClosePersistentDownloadsInfoDropOut);
+            Mediator<ViewModelMessage>.Instance.Register (ClosePersistentDownloadsDropOut, ViewModelMessage.ClosePersistentDownloadsInfoDropOut);
             Mediator<ViewModelMessage>.Instance.Register( ClearSelection, ViewModelMessage.ClearSelection );
         }
 
