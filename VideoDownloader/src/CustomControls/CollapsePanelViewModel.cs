@@ -113,7 +113,7 @@ namespace VideoDownloader.CustomControls
             }
         }
 
-        public bool RegSquareVisible
+        public bool RedSquareVisible
         {
             get
             {

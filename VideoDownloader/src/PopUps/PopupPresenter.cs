@@ -14,9 +14,9 @@ namespace VideoDownloader.PopUps
     {
         private static readonly TimeSpan Lifetime = TimeSpan.FromSeconds(7);
 
-        public static void Show(PopupMessageType type, string message, string taskFolder)
+        public static void Show(PopupMessageType type, string message, string outputFilePath)
         {
-            var viewModel = new PopupMessageViewModel(type, message, Lifetime, taskFolder);
+            var viewModel = new PopupMessageViewModel(type, message, Lifetime, outputFilePath);
             var view = new PopupMessageView { DataContext = viewModel, ShowActivated = false, Topmost = true };
             viewModel.ShowRequest += sender =>
                 {

@@ -169,7 +169,7 @@ namespace VideoDownloader.ViewModels {
 
                 // This is true on the first assignment or when the file name differs from the
                 // previous one. Only then are the names in OutputFiles resynced.
-                var directoryChanged = (this._outputFile == null) || (this._outputFile.FileName != value.FileName);
+                var fileNameChanged = (this._outputFile == null) || (this._outputFile.FileName != value.FileName);
 
                 this._outputFile = value;
                 this.OnPropertyChanged("OutputFile");
@@ -177,7 +177,7 @@ namespace VideoDownloader.ViewModels {
                 this.UpdateCollection();
                 this.UpdateEstimatedVideoSize();
 
-                if (directoryChanged) {
+                if (fileNameChanged) {
                     this.UpdateNamesExecute();
                 }
 

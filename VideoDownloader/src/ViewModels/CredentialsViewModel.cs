@@ -137,11 +137,11 @@ namespace VideoDownloader.ViewModels {
             this.Accounts = new ObservableCollection<AccountViewModel>(GroupAccounts(accountsViewModelList));
             // The handler keeps ListBoxVisibility in step with the item count. During a regroup it
             // briefly turns false when the collection is cleared.
-            this.Accounts.CollectionChanged += this.NotifyCollectionChangedEventHandler;
+            this.Accounts.CollectionChanged += this.AccountsCollectionChanged;
             this.ListBoxVisibility = this.Accounts.Count > 0;
         }
 
-        private void NotifyCollectionChangedEventHandler(
+        private void AccountsCollectionChanged(
             object sender,
             NotifyCollectionChangedEventArgs e) {
             this.ListBoxVisibility = this.Accounts.Count > 0;

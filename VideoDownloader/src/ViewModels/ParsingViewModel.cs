@@ -516,13 +516,13 @@ namespace VideoDownloader.ViewModels
         /// </summary>
         private void SetSelectionResultByAutomationParameters()
         {
-            var quality =
+            var qualitySelector =
                 new AutomationQualitySelector(_mediaFile, _automationParameters());
             var selectionResult = new VideoSelectionResult(
                 _mediaFile.VideoInfo,
-                quality.SelectedLink,
-                quality.SelectedPath,
-                quality.SelectedType,
+                qualitySelector.SelectedLink,
+                qualitySelector.SelectedPath,
+                qualitySelector.SelectedType,
                 _mediaFile.Duration,
                 PersistentParameters.NotPersistent);
             var qualitySelectionResult = new QualitySelectionResult(
@@ -532,7 +532,7 @@ namespace VideoDownloader.ViewModels
             try
             {
                 freeSpaceChecker = new FreeSpaceChecker(selectionResult,
-                    quality.SelectedLink);
+                    qualitySelector.SelectedLink);
             }
             catch (Exception exc)
             {

@@ -38,7 +38,7 @@ namespace VideoDownloader.ViewModels
         private double _speedLimit;
 
         private ICommand _playFileCommand;
-        private ICommand _openTaskCommand;
+        private ICommand _openFolderCommand;
         private ICommand _retryCommand;
         private ICommand _resumeCommand;
         private ICommand _pauseCommand;
@@ -173,7 +173,7 @@ namespace VideoDownloader.ViewModels
 
         public ICommand OpenFolderCommand
         {
-            get { return _openTaskCommand ?? (_openTaskCommand = new DelegateCommand(OpenFolderExecute)); }
+            get { return _openFolderCommand ?? (_openFolderCommand = new DelegateCommand(OpenFolderExecute)); }
         }
 
         public ICommand PauseCommand
@@ -460,10 +460,10 @@ namespace VideoDownloader.ViewModels
         /// </summary>
         private void TryToOpenFolder(string outputName)
         {
-            string folderName;
+            string explorerArguments;
             if (File.Exists(outputName))
             {
-                folderName = "/select, \"" + Path.GetFullPath(outputName) + "\"";
+                explorerArguments = "/select, \"" + Path.GetFullPath(outputName) + "\"";
             }
             else
             {
@@ -473,10 +473,10 @@ namespace VideoDownloader.ViewModels
                     return;
                 }
 
-                folderName = directoryName;
+                explorerArguments = directoryName;
             }
 
-            Process.Start("explorer.exe", folderName);
+            Process.Start("explorer.exe", explorerArguments);
         }
 
         /// <summary>

@@ -36,7 +36,7 @@ namespace VideoDownloader.ViewModels
         private int _errorTracksNum;
         private TimeSpan _estimatedTime;
         private bool _isExpanded;
-        private DelegateCommand _openTaskCommand;
+        private DelegateCommand _openFolderCommand;
         private OutputType _outputType;
         private DelegateCommand _pauseAllTasksCommand;
         private DelegateCommand _prepareToDragDropCommand;
@@ -290,7 +290,7 @@ namespace VideoDownloader.ViewModels
 
         public ICommand OpenFolderCommand
         {
-            get { return _openTaskCommand ?? (_openTaskCommand = new DelegateCommand(OpenFolderExecute)); }
+            get { return _openFolderCommand ?? (_openFolderCommand = new DelegateCommand(OpenFolderExecute)); }
         }
 
         public OutputType OutputType

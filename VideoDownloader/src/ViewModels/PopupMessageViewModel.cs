@@ -36,9 +36,9 @@ namespace VideoDownloader.ViewModels
         private readonly PopupMessageType _messageType;
 
         /// <summary>
-        /// Task folder
+        /// The task's output file, which the popup's action shows in Explorer
         /// </summary>
-        private readonly string _taskFolder;
+        private readonly string _outputFilePath;
 
         private DelegateCommand _afterCloseCommand;
 
@@ -99,12 +99,12 @@ namespace VideoDownloader.ViewModels
         /// <param name="type">Message type</param>
         /// <param name="message">Message value</param>
         /// <param name="lifetime">Lifetime of message</param>
-        public PopupMessageViewModel(PopupMessageType type, string message, TimeSpan lifetime, string taskFolder)
+        public PopupMessageViewModel(PopupMessageType type, string message, TimeSpan lifetime, string outputFilePath)
             : this(type, message, lifetime)
         {
             // This is set after the chained constructor has run. Popups built with the
             // three-argument constructor keep it null, so their action only closes them.
-            _taskFolder = taskFolder;
+            _outputFilePath = outputFilePath;
         }
 
         #endregion
@@ -354,16 +354,16 @@ namespace VideoDownloader.ViewModels
                 return;
             }
 
-            if (!String.IsNullOrWhiteSpace(_taskFolder))
+            if (!String.IsNullOrWhiteSpace(_outputFilePath))
             {
                 // File.Exists is false for a directory or a missing path, so only an existing file
                 // is revealed. In every other case the popup just closes.
-                if (File.Exists(_taskFolder))
+                if (File.Exists(_outputFilePath))
                 {
                     // Explorer's "/select," switch opens the containing folder with the file
                     // highlighted. The quotes keep a path with spaces as one argument, e.g. C:\My
                     // Videos\clip.mp4 gives /select, "C:\My Videos\clip.mp4".
-                    string parentFolderArg = "/select, \"" + Path.GetFullPath(_taskFolder) + "\"";
+                    string parentFolderArg = "/select, \"" + Path.GetFullPath(_outputFilePath) + "\"";
                     try
                     {
                         Process.Start("explorer.exe", parentFolderArg);

@@ -157,16 +157,16 @@ namespace VideoDownloader.Views {
         void SmallScreenViewResizer() {
             // Uses the full primary screen bounds, taskbar included, so these thresholds compare
             // raw screen resolution.
-            System.Drawing.Rectangle workingArea = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
+            System.Drawing.Rectangle screenBounds = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
             // Screens up to 600 high force a 550 window; 768-high screens only lower the minimum
             // to 600 and keep the current height.
-            if (workingArea.Height <= 600) {
+            if (screenBounds.Height <= 600) {
                 MinHeight = 550.0;
                 Height = 550.0;
-            } else if (workingArea.Height == 768) {
+            } else if (screenBounds.Height == 768) {
                 MinHeight = 600.0;
             }
-            if (workingArea.Width <= 800) {
+            if (screenBounds.Width <= 800) {
                 MinWidth = 800.0;
                 Width = 800.0;
             }

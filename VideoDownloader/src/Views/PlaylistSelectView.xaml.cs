@@ -93,7 +93,7 @@ namespace VideoDownloader.Views
         /// Check state being applied during a drag; set by the item pressed first, then copied to
         /// every item the pointer enters with the left button held.
         /// </summary>
-        private bool _state=true;
+        private bool _dragCheckState=true;
         /// <summary>
         /// Clicking anywhere on a row toggles its check box, so the user need not hit the box
         /// itself.
@@ -120,8 +120,8 @@ namespace VideoDownloader.Views
             if (showInFolderButton != null && showInFolderButton.IsMouseOver)
                 return;
 
-            _state = !checkBox.IsChecked.Value;
-            checkBox.IsChecked = _state;
+            _dragCheckState = !checkBox.IsChecked.Value;
+            checkBox.IsChecked = _dragCheckState;
         }
         
 
@@ -138,7 +138,7 @@ namespace VideoDownloader.Views
                 var checkBox = li.Template.FindName("checkBox", li) as CheckBox;
                 if (checkBox == null)
                     return;
-                checkBox.IsChecked = _state;
+                checkBox.IsChecked = _dragCheckState;
             }
         }
 
