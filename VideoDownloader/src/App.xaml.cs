@@ -62,8 +62,8 @@ namespace VideoDownloader
             var fileTarget = NLog.LogManager.Configuration.FindTargetByName("file") as NLog.Targets.FileTarget;
             fileTarget.FileName = logFilepath;
 
-            var expUpdTraceFilePath = Path.Combine(appDataDirectory, "Trace.log");
-            Trace.Listeners.Add(new TextWriterTraceListener(expUpdTraceFilePath, "myListener"));
+            var traceFilePath = Path.Combine(appDataDirectory, "Trace.log");
+            Trace.Listeners.Add(new TextWriterTraceListener(traceFilePath, "myListener"));
             Trace.TraceInformation("Test message.");
             Trace.Flush();
             

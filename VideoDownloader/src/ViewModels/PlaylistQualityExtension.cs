@@ -62,17 +62,17 @@ namespace VideoDownloader.ViewModels
         /// </summary>
         public static BitmapImage GetImage(this PlaylistQuality quality)
         {
-            var o = Localization.ResourceManager.GetObject(GetImageString(quality));
+            var resource = Localization.ResourceManager.GetObject(GetImageString(quality));
             var image = new BitmapImage();
 
-            if (o == null)
+            if (resource == null)
             {
                 return image;
             }
 
             // Assumes the resource is a System.Drawing.Bitmap; any other type throws
             // InvalidCastException.
-            var imagePicture = (System.Drawing.Bitmap)o;
+            var imagePicture = (System.Drawing.Bitmap)resource;
             var ms = new MemoryStream();
 
             imagePicture.Save(ms, ImageFormat.Png);

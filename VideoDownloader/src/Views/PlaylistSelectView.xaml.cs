@@ -26,22 +26,22 @@ namespace VideoDownloader.Views
                 if (value)
                 {
                     _isOutputPathChangedManual = true;
-                    Binding b = new Binding("OutputFileEditablePath");
-                    b.Mode = BindingMode.TwoWay;
-                    b.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                    cmbOutputFile.SetBinding(ComboBoxEditWithImg.EditableTextProperty, b);
+                    Binding binding = new Binding("OutputFileEditablePath");
+                    binding.Mode = BindingMode.TwoWay;
+                    binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                    cmbOutputFile.SetBinding(ComboBoxEditWithImg.EditableTextProperty, binding);
                 }
                 else
                 {
                     _isOutputPathChangedManual = false;
                     // False returns to a one-way view of OutputFile.DisplayFilePath, so text typed
                     // into the box is not written back.
-                    Binding b = new Binding("OutputFile.DisplayFilePath");
-                    b.Mode = BindingMode.OneWay;
+                    Binding binding = new Binding("OutputFile.DisplayFilePath");
+                    binding.Mode = BindingMode.OneWay;
                     
                     // This clear before set binding fixing bug, that UI does not updated when binding changed
                     cmbOutputFile.SetBinding(ComboBoxEditWithImg.EditableTextProperty, "");
-                    cmbOutputFile.SetBinding(ComboBoxEditWithImg.EditableTextProperty, b);
+                    cmbOutputFile.SetBinding(ComboBoxEditWithImg.EditableTextProperty, binding);
                 }
             }
         }
@@ -101,12 +101,12 @@ namespace VideoDownloader.Views
         private void ListBoxItemClicked(object sender, RoutedEventArgs e)
         {
             
-            ListBoxItem li = sender as ListBoxItem;
+            ListBoxItem listBoxItem = sender as ListBoxItem;
             
-            if (li == null)
+            if (listBoxItem == null)
                 return;
 
-            var checkBox = li.Template.FindName("checkBox", li) as CheckBox;
+            var checkBox = listBoxItem.Template.FindName("checkBox", listBoxItem) as CheckBox;
             if (checkBox == null)
                 return;
 
@@ -114,7 +114,7 @@ namespace VideoDownloader.Views
             if (checkBox.IsChecked == null)
                 return;
 
-            var showInFolderButton = li.Template.FindName("showInFolderButton", li) as Button;
+            var showInFolderButton = listBoxItem.Template.FindName("showInFolderButton", listBoxItem) as Button;
             // A press on the show-in-folder button is left to that button and does not toggle the
             // row.
             if (showInFolderButton != null && showInFolderButton.IsMouseOver)
@@ -131,11 +131,11 @@ namespace VideoDownloader.Views
             // hovering changes nothing.
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                ListBoxItem li = sender as ListBoxItem;
-                if (li == null)
+                ListBoxItem listBoxItem = sender as ListBoxItem;
+                if (listBoxItem == null)
                     return;
 
-                var checkBox = li.Template.FindName("checkBox", li) as CheckBox;
+                var checkBox = listBoxItem.Template.FindName("checkBox", listBoxItem) as CheckBox;
                 if (checkBox == null)
                     return;
                 checkBox.IsChecked = _dragCheckState;

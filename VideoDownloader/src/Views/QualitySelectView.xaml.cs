@@ -26,34 +26,34 @@ namespace VideoDownloader.Views
                 if (value)
                 {
                     _isOutputPathChangedManual = true;
-                    Binding b = new Binding("OutputFileEditablePath");
-                    b.Mode = BindingMode.TwoWay;
-                    b.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                    cmbOutputFile.SetBinding(ComboBoxEditWithImg.EditableTextProperty, b);
+                    Binding binding = new Binding("OutputFileEditablePath");
+                    binding.Mode = BindingMode.TwoWay;
+                    binding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                    cmbOutputFile.SetBinding(ComboBoxEditWithImg.EditableTextProperty, binding);
 
                 }
                 else
                 {
                     _isOutputPathChangedManual = false;
-                    Binding b = new Binding("OutputFile.DisplayFilePath");
-                    b.Mode = BindingMode.OneWay;
+                    Binding binding = new Binding("OutputFile.DisplayFilePath");
+                    binding.Mode = BindingMode.OneWay;
                     // The binding must be cleared before the new one is set, or the displayed text
                     // does not update when the binding changes.
                     cmbOutputFile.SetBinding(ComboBoxEditWithImg.EditableTextProperty, ""); // Пока не отбиндишь, ничего не обновишь
-                    cmbOutputFile.SetBinding(ComboBoxEditWithImg.EditableTextProperty, b);
+                    cmbOutputFile.SetBinding(ComboBoxEditWithImg.EditableTextProperty, binding);
                 }
             }
         }
 
-        System.Windows.Window gs;
+        Window _windowToClose;
 
         /// <summary>
         /// Holds a window for callers to read back; this class never reads it.
         /// </summary>
         public Window WindowToClose
         {
-            get { return gs; }
-            set { gs = value; }
+            get { return _windowToClose; }
+            set { _windowToClose = value; }
         }
 
         public QualitySelectView()

@@ -31,11 +31,11 @@ namespace VideoDownloader.CustomControls.ParsingItemTemplates {
         {
             Window window = GetParentWindow();
 
-            var point2 = lblWhatToDo.TranslatePoint(new Point(0, 2), window);
+            var labelPosition = lblWhatToDo.TranslatePoint(new Point(0, 2), window);
 
             // Label centre, 8 pixels lower (2 above plus 6): an 80x20 label at (100,50) gives
             // (140,68).
-            var desiredPosition = new Point(point2.X + lblWhatToDo.ActualWidth / 2, point2.Y + lblWhatToDo.ActualHeight / 2 + 6);
+            var desiredPosition = new Point(labelPosition.X + lblWhatToDo.ActualWidth / 2, labelPosition.Y + lblWhatToDo.ActualHeight / 2 + 6);
 
             dropOutWhatToDo.PlacementPoint = desiredPosition;
 
