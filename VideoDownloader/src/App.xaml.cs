@@ -298,13 +298,11 @@ namespace VideoDownloader
         {                        
             // A saved size that is not positive, meaning none has been stored yet, uses the
             // default of 895 by 560.
-            var expData = ApplicationSettings.Instance.MainViewSize.Width > 0 ? ApplicationSettings.Instance.MainViewSize.Width : _defaultSize.Width;
-            view.Width = expData;
+            view.Width = ApplicationSettings.Instance.MainViewSize.Width > 0 ? ApplicationSettings.Instance.MainViewSize.Width : _defaultSize.Width;
 
-            double expMarkedWidth = ApplicationSettings.Instance.MainViewSize.Height > 0
-                                        ? ApplicationSettings.Instance.MainViewSize.Height
-                                        : _defaultSize.Height;
-            view.Height = expMarkedWidth;
+            view.Height = ApplicationSettings.Instance.MainViewSize.Height > 0
+                              ? ApplicationSettings.Instance.MainViewSize.Height
+                              : _defaultSize.Height;
         }
     }
 }

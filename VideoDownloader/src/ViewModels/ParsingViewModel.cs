@@ -122,9 +122,7 @@ namespace VideoDownloader.ViewModels
                 return;
             }
             // The mediator payload must be an Account; any other non-null type throws here.
-            var acc = (Account) account;
-
-            _mediaFile.Reopen(URL, acc, _mediaFile.Site, MediaFile.ReopeningMode.AfterLogin);
+            _mediaFile.Reopen(URL, (Account)account, _mediaFile.Site, MediaFile.ReopeningMode.AfterLogin);
         }
 
         private void CancelParse()
@@ -358,12 +356,9 @@ namespace VideoDownloader.ViewModels
         /// </summary>
         private void InitializeMediaFile()
         {
-            var setting = UserSettings.Instance;
-
-            var accounts = setting.Accounts;
-            _mediaFile = new MediaFile(accounts);
+            _mediaFile = new MediaFile(UserSettings.Instance.Accounts);
             _mediaFile.IsOpened += MediaFileIsOpened;
-                        _mediaFile.DetectStarted += MediaFileDetectStarted;
+            _mediaFile.DetectStarted += MediaFileDetectStarted;
         }
 
         private void MediaFileDetectStarted(object sender, EventArgs e)
@@ -383,7 +378,7 @@ namespace VideoDownloader.ViewModels
         {
             _logger.Info("Media file open finished");
 
-            if (Duration == TimeSpan.FromSeconds(0.0))
+            if (Duration == TimeSpan.Zero)
             {
                 Duration = _mediaFile.Duration;
             }

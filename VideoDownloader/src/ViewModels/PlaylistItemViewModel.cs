@@ -232,7 +232,7 @@ namespace VideoDownloader.ViewModels
             set
             {
                 _speedLimit = value;
-                _subtask.SpeedLimit = (int)value;
+                _subtask.SpeedLimit = value;
             }
         }
 

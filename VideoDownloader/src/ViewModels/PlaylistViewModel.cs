@@ -667,7 +667,7 @@ namespace VideoDownloader.ViewModels
 
             Trace.WriteLine("## Opening folder for task " + Title);
             Trace.Indent();
-            Trace.WriteLine("## Path to folder: " + @Path.GetDirectoryName(outputName));
+            Trace.WriteLine("## Path to folder: " + Path.GetDirectoryName(outputName));
             Trace.Unindent();
 
             try

@@ -56,8 +56,7 @@ namespace VideoDownloader.ViewModels
 
             // A null or empty title falls back to the localized "Untitled" text, which also
             // becomes the output name.
-            string untitled = string.IsNullOrEmpty(videoInfo.m_title) ? Resources.Resources.Untitled : videoInfo.m_title;
-            Title = untitled;
+            Title = string.IsNullOrEmpty(videoInfo.m_title) ? Resources.Resources.Untitled : videoInfo.m_title;
             SetOutputName(Title);
             _duration = duration;
 
@@ -211,8 +210,7 @@ namespace VideoDownloader.ViewModels
 
         private OutputType GetOutputType()
         {
-            OutputType videoFormat = OutputType.FromVideoFormat(_selectedLink.VideoType);
-            return videoFormat;
+            return OutputType.FromVideoFormat(_selectedLink.VideoType);
         }
 
         private void InitializeOriginalLinks(List<Link> links)
@@ -298,8 +296,7 @@ namespace VideoDownloader.ViewModels
             if (!_isSingleVideo)
                 return;
 
-            string currentExtension = SelectedLink.GetExtension();
-            ChangeOutputNames(currentExtension);
+            ChangeOutputNames(SelectedLink.GetExtension());
         }
 
         #endregion
