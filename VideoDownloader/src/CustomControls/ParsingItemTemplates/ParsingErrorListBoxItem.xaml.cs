@@ -24,8 +24,8 @@ namespace VideoDownloader.CustomControls.ParsingItemTemplates
 
         private void ExecuteActiveButtonCommand()
         {
-            if (stopBtn.Command != null && stopBtn.Command.CanExecute(null))
-                stopBtn.Command.Execute(null);
+            if (retryBtn.Command != null && retryBtn.Command.CanExecute(null))
+                retryBtn.Command.Execute(null);
         }
 
         private void UserControl_MouseDoubleClick(object sender, MouseButtonEventArgs e)
