@@ -10,7 +10,8 @@ namespace VideoDownloader.CustomControls
     public partial class QualitySelectComboboxItem : UserControl
     {
         /// <summary>
-        /// Combo box item for quality selection; its XAML holds only an empty Grid.
+        /// Combo box item for quality selection; its XAML shows the link's video size, type and
+        /// byte size.
         /// </summary>
         public QualitySelectComboboxItem()
         {

@@ -266,10 +266,8 @@ namespace VideoDownloader.ViewModels {
 
         #region Public Methods and Operators
 
-        public
-
-            // in order to able to test it
-            abstract bool IsSingleVideo();
+        // Public in order to be able to test it.
+        public abstract bool IsSingleVideo();
 
         #endregion
 

@@ -17,7 +17,7 @@ using VideoDownloader.Tools;
 namespace VideoDownloader.ViewModels
 {
     /// <summary>
-    /// ViewModel for popeup message
+    /// ViewModel for popup message
     /// </summary>
     public class PopupMessageViewModel: ViewModelBase
     {
@@ -231,7 +231,7 @@ namespace VideoDownloader.ViewModels
         }
 
         /// <summary>
-        /// Gets command to perform action activeted by popup.
+        /// Gets command to perform action activated by popup.
         /// </summary>
         public ICommand PopupActionCommand
         {
@@ -404,7 +404,7 @@ namespace VideoDownloader.ViewModels
         #region Public Events
 
         /// <summary>
-        /// Occurs before messae will be closed
+        /// Occurs before message will be closed
         /// </summary>
         public event CloseRequestEventHandler CloseRequest;
 
@@ -434,7 +434,7 @@ namespace VideoDownloader.ViewModels
         public delegate void CloseRequestEventHandler(object sender);
 
         /// <summary>
-        /// Represents the method that will handle message clossed event.
+        /// Represents the method that will handle message closed event.
         /// </summary>
         /// <param name="sender">Event sender.</param>
         public delegate void MessageClosedEventHandler(object sender);

@@ -85,7 +85,7 @@ namespace VideoDownloader.Views {
             SmallScreenViewResizer();
         }
 
-        void MainView_LocationChanged (object sender, EventArgs e) {
+        void MainViewLocationChanged (object sender, EventArgs e) {
             if (WindowState == WindowState.Normal) {
                 ApplicationSettings.Instance.MainViewPosition = new Point (Left, Top);
             }
@@ -178,7 +178,7 @@ namespace VideoDownloader.Views {
             UserSettings.Instance.SettingsSaved += InstanceSettingsSaved;
             Loaded += MainViewLoaded;
             SizeChanged += MainViewSizeChanged;
-            LocationChanged += MainView_LocationChanged;
+            LocationChanged += MainViewLocationChanged;
             Activated += MainViewActivated;
             PreviewMouseDown += MainViewPreviewMouseDown;
         }
