@@ -7,7 +7,7 @@ namespace VideoDownloader.Services
     /// </summary>
     public interface IPlaylistXmlReader
     {
-        void AddPlaylistToPlaylistDictionaty(string id, string outputDirectory);
+        void AddPlaylistToPlaylistDictionary(string id, string outputDirectory);
         SerializableDictionary<string, string> GetPlaylistDictionary();
     }
 }

@@ -16,7 +16,7 @@ namespace VideoDownloader.Services
 
         private readonly XmlSerializer _serializer = new XmlSerializer(typeof(SerializableDictionary<string, string>));
 
-        public void AddPlaylistToPlaylistDictionaty(string id, string outputDirectory)
+        public void AddPlaylistToPlaylistDictionary(string id, string outputDirectory)
         {
             SerializableDictionary<string, string> playlists = GetPlaylistDictionary();
             playlists[id] = outputDirectory;

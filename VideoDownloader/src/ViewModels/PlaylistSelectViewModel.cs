@@ -151,7 +151,7 @@ namespace VideoDownloader.ViewModels
             Settings.LastSelectedPlaylistQuality = SelectedQuality.Quality;
             try
             {
-                _playlistXmlReader.AddPlaylistToPlaylistDictionaty(PlaylistId, folder);
+                _playlistXmlReader.AddPlaylistToPlaylistDictionary(PlaylistId, folder);
             }
             catch (Exception e)
             {
