@@ -83,7 +83,7 @@ namespace VideoDownloader.Settings
 
         private static readonly string DefaultDownloaderPersistentListFilename = Path.Combine(DefaultPersistentPath, "DownloaderPersistentList.xml");
 
-        private static readonly string DefaultMainPersistemtListFilename = Path.Combine(DefaultPersistentPath, "MainPersistentList.xml");
+        private static readonly string DefaultMainPersistentListFilename = Path.Combine(DefaultPersistentPath, "MainPersistentList.xml");
 
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
         /// <summary>
@@ -252,7 +252,7 @@ namespace VideoDownloader.Settings
                 LoadAutomationParameters(regedit);
                 LoadHistorySettings(regedit);
                 LoadPersistentListFilenames(regedit);
-                LoadSelectedPlylistQuality(regedit);
+                LoadSelectedPlaylistQuality(regedit);
                 Trace.WriteLine("Loading folders");
                 InitializeSavedFolders(regedit.GetValue(LastSelectedFoldersKey, string.Empty));
                 InitializeProxy(regedit);
@@ -313,9 +313,9 @@ namespace VideoDownloader.Settings
         /// the list is cut to MaxSavedFolders. For example, "C:\\a/r/nC:\\b/r/n" gives ["C:\\a",
         /// "C:\\b"].
         /// </summary>
-        private void InitializeSavedFolders(string allSavedFoldesIntoString)
+        private void InitializeSavedFolders(string allSavedFoldersIntoString)
         {
-            if (string.IsNullOrEmpty(allSavedFoldesIntoString))
+            if (string.IsNullOrEmpty(allSavedFoldersIntoString))
             {
                 Logger.Info("Saved folders is empty. Loading standart folders");
                 List<string> savedFolders = new List<string>
@@ -331,7 +331,7 @@ namespace VideoDownloader.Settings
             else
             {
                 char[] invalidPathChars = Path.GetInvalidPathChars();
-                StringBuilder folderNameBuilder = new StringBuilder(allSavedFoldesIntoString);
+                StringBuilder folderNameBuilder = new StringBuilder(allSavedFoldersIntoString);
                 foreach (char invalidPathChar in invalidPathChars)
                 {
                     folderNameBuilder.Replace(invalidPathChar, ' ');
@@ -450,7 +450,7 @@ namespace VideoDownloader.Settings
         private void LoadPersistentListFilenames(Regedit regedit)
         {
             DownloaderPersistentListFilename = regedit.GetValue(DownloaderPersistentListFilenameKey, DefaultDownloaderPersistentListFilename);
-            MainPersistentListFilename = regedit.GetValue(MainPersistentListFilenameKey, DefaultMainPersistemtListFilename);
+            MainPersistentListFilename = regedit.GetValue(MainPersistentListFilenameKey, DefaultMainPersistentListFilename);
         }
 
         private void LoadQueuesParameters(Regedit regedit)
@@ -462,7 +462,7 @@ namespace VideoDownloader.Settings
             MaxDetects = regedit.GetValue(MaxDetectsKey, 8);
         }
 
-        private void LoadSelectedPlylistQuality(Regedit regedit)
+        private void LoadSelectedPlaylistQuality(Regedit regedit)
         {
             string name = regedit.GetValue(LastSelectedPlaylistQualityKey, "");
             LastSelectedPlaylistQuality = name.FromString();
@@ -502,7 +502,7 @@ namespace VideoDownloader.Settings
                 SavePersistentListFilenames(regedit);
                 SaveHistorySettings(regedit);
                 SaveQueuesParameters(regedit);
-                SaveSelectedPlylistQuality(regedit);
+                SaveSelectedPlaylistQuality(regedit);
 
                 CultureInfo ci = CultureInfo.InvariantCulture;
                 // Written with the invariant culture so SetLastUpdateCheck can parse it back the
@@ -607,7 +607,7 @@ namespace VideoDownloader.Settings
             regedit.SetValue(MaxDetectsKey, MaxDetects);
         }
 
-        private void SaveSelectedPlylistQuality(Regedit regedit)
+        private void SaveSelectedPlaylistQuality(Regedit regedit)
         {
             string value = LastSelectedPlaylistQuality.GetName();
             regedit.SetValue(LastSelectedPlaylistQualityKey, value);
