@@ -71,10 +71,10 @@ namespace VideoDownloader.Settings
         private const string DownloaderPersistentListFilenameKey = "DownloaderPersistentListFilename";
         private const string HistoryListLayoutKey = "HistoryListLayout";
         /// <summary>
-        /// The constant name and the stored value name share the spelling "Maximazed". Changing
-        /// either one would stop earlier saved values from loading.
+        /// The stored value name is spelled "HistoryFormMaximazed". Renaming it would stop earlier
+        /// saved values from loading.
         /// </summary>
-        private const string HistoryFormMaximazedKey = "HistoryFormMaximazed";
+        private const string HistoryFormMaximizedKey = "HistoryFormMaximazed";
         private const string LastSelectedPlaylistQualityKey = "LastSelectedPlaylistQuality";
 
         public static readonly string DefaultFVDPath = CoreSettings.DefaultFVDPath;
@@ -110,7 +110,7 @@ namespace VideoDownloader.Settings
 
         public bool HideToTray { get; set; }
 
-        public bool HistoryFormMaximazed { get; set; }
+        public bool HistoryFormMaximized { get; set; }
 
         public Point HistoryFormPosition { get; set; }
 
@@ -428,7 +428,7 @@ namespace VideoDownloader.Settings
                 HistoryListLayout = ListLayout.Unknown;
             }
 
-            HistoryFormMaximazed = regedit.GetValue(HistoryFormMaximazedKey, false);
+            HistoryFormMaximized = regedit.GetValue(HistoryFormMaximizedKey, false);
         }
 
         private void LoadLastSelectedFormat(Regedit regedit)
@@ -565,7 +565,7 @@ namespace VideoDownloader.Settings
                 regedit.SetValue(HistoryListLayoutKey, HistoryListLayout.ToString());
             }
 
-            regedit.SetValue(HistoryFormMaximazedKey, HistoryFormMaximazed);
+            regedit.SetValue(HistoryFormMaximizedKey, HistoryFormMaximized);
         }
 
         private void SaveLastSelectedFormat(Regedit regedit)

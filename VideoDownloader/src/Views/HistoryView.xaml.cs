@@ -73,7 +73,7 @@ namespace VideoDownloader.Views
 
             // Maximized is applied after the position and size, so those become the restore bounds
             // used when the window is un-maximized.
-            if (Settings.UserSettings.Instance.HistoryFormMaximazed)
+            if (Settings.UserSettings.Instance.HistoryFormMaximized)
             {
                 this.WindowState = WindowState.Maximized;
             }
@@ -123,7 +123,7 @@ namespace VideoDownloader.Views
             else
                 UserSettings.Instance.HistoryListLayout = ListLayout.Unknown;
 
-            UserSettings.Instance.HistoryFormMaximazed = this.WindowState == WindowState.Maximized;
+            UserSettings.Instance.HistoryFormMaximized = this.WindowState == WindowState.Maximized;
 
             UserSettings.Instance.SaveToRegistry();
         }
