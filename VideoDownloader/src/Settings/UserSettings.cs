@@ -245,7 +245,7 @@ namespace VideoDownloader.Settings
             {
                 // The key is opened read-only here. Saving reopens it for writing.
                 regedit.Open(false);
-                Trace.WriteLine($"Registry opened");
+                Trace.WriteLine("Registry opened");
                 SetLastUpdateCheck(regedit);
                 LoadOptionsParameters(regedit);
                 LoadLastSelectedFormat(regedit);
@@ -492,7 +492,7 @@ namespace VideoDownloader.Settings
         private bool SaveCommonSettings(string generalPathKey)
         {
             string registryPath = $@"{GetRegistryPath(generalPathKey)}\UserSettings";
-            var regedit = new Regedit($@"{registryPath}", RegistryHive.CurrentUser);
+            var regedit = new Regedit(registryPath, RegistryHive.CurrentUser);
             try
             {
                 regedit.Open(true);
@@ -504,10 +504,9 @@ namespace VideoDownloader.Settings
                 SaveQueuesParameters(regedit);
                 SaveSelectedPlaylistQuality(regedit);
 
-                CultureInfo ci = CultureInfo.InvariantCulture;
                 // Written with the invariant culture so SetLastUpdateCheck can parse it back the
                 // same way on any locale.
-                regedit.SetValue(LastUpdateCheckKey, LastUpdateCheck.ToString(ci));
+                regedit.SetValue(LastUpdateCheckKey, LastUpdateCheck.ToString(CultureInfo.InvariantCulture));
                 regedit.SetValue(MaxSavedFoldersKey, MaxSavedFolders);
                 regedit.SetValue(LastSelectedOptionsTabKey, LastSelectedOptionsTab);
                 regedit.SetValue(LastSelectedAccountTypeKey, (int)LastSelectedAccountType);
@@ -540,9 +539,7 @@ namespace VideoDownloader.Settings
             {
                 // Coordinates are truncated to whole numbers, so 10.7 is stored as 10, matching
                 // the integer regex used on load.
-                object valx = (int)HistoryFormPosition.X;
-                object valy = (int)HistoryFormPosition.Y;
-                regedit.SetValue(HistoryFormPositionKey, string.Format("{0} {1}", valx, valy));
+                regedit.SetValue(HistoryFormPositionKey, string.Format("{0} {1}", (int)HistoryFormPosition.X, (int)HistoryFormPosition.Y));
             }
 
             if (HistoryFormSize.Width == double.NegativeInfinity || HistoryFormSize.Height == double.NegativeInfinity)
@@ -551,9 +548,7 @@ namespace VideoDownloader.Settings
             }
             else
             {
-                object valx = (int)HistoryFormSize.Width;
-                object valy = (int)HistoryFormSize.Height;
-                regedit.SetValue(HistoryFormSizeKey, string.Format("{0} {1}", valx, valy));
+                regedit.SetValue(HistoryFormSizeKey, string.Format("{0} {1}", (int)HistoryFormSize.Width, (int)HistoryFormSize.Height));
             }
 
             if (HistoryListLayout == ListLayout.Unknown)
