@@ -258,7 +258,7 @@ namespace VideoDownloader.Settings
                 InitializeProxy(regedit);
                 // Stored enums are cast from int without range checks, so an out-of-range number
                 // becomes an undefined SiteID.
-                LastSelectedAccountType = (SiteID)regedit.GetValue(LastSelectedAccountTypeKey, 1);
+                LastSelectedAccountType = (SiteID)regedit.GetValue(LastSelectedAccountTypeKey, (int)SiteID.YouTube);
                 LoadQueuesParameters(regedit);
             }
             catch (Exception e)
@@ -380,8 +380,8 @@ namespace VideoDownloader.Settings
         private void LoadAutomationParameters(Regedit regedit)
         {
             IsAutomationEnabled = regedit.GetValue(IsAutomationEnabledKey, false);
-            // Defaults to the enum value numbered 1 when nothing is stored.
-            AutomationQuality = (AutoQuality)regedit.GetValue(AutomationQualityKey, 1);
+            // Defaults to HD when nothing is stored.
+            AutomationQuality = (AutoQuality)regedit.GetValue(AutomationQualityKey, (int)AutoQuality.HD);
             AutomationOutputFolder = GetAutomationFolder(regedit);
             Logger.Info("Automation parameters loaded successfully");
         }
