@@ -41,11 +41,11 @@ namespace VideoDownloader.Persistent
                 Directory.CreateDirectory(UserSettings.DefaultPersistentPath);
             }
 
-            String[] s = Directory.GetFiles(UserSettings.DefaultPersistentPath);
+            String[] files = Directory.GetFiles(UserSettings.DefaultPersistentPath);
 
-            for (int i = 0; i < s.Length; i++)
+            for (int i = 0; i < files.Length; i++)
             {
-                FileOperations.RemoveFile(s[i], 500);
+                FileOperations.RemoveFile(files[i], 500);
             }
         }
 
