@@ -39,11 +39,6 @@ namespace VideoDownloader.Persistent
 			TempFileNames = new System.Collections.Generic.List<string>();
 		}
 
-		private Bitmap CreateSiteIcon(SiteID siteId)
-		{
-			return base.CreateSiteIcon(siteId);
-		}
-
 		public override PersistentDownloadInfoViewModel Restore(MainViewModel mainViewModel)
 		{
 			Func<ITaskViewModel> restore = () =>
