@@ -5,7 +5,7 @@ using System.Windows.Input;
 namespace VideoDownloader.CustomControls
 {
     /// <summary>
-    /// An editable combo box. TextCangedManual turns true when the user types in it; the owner clears it.
+    /// An editable combo box. TextChangedManual turns true when the user types in it; the owner clears it.
     /// </summary>
     public class ComboBoxEditWithImg : ComboBox
     {
@@ -19,11 +19,11 @@ namespace VideoDownloader.CustomControls
             IsEditable = true;
         }
 
-        public bool TextCangedManual { get; set; }
+        public bool TextChangedManual { get; set; }
 
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)
         {
-            TextCangedManual = true;
+            TextChangedManual = true;
             base.OnPreviewTextInput(e);
         }
 
@@ -31,7 +31,7 @@ namespace VideoDownloader.CustomControls
         {
             if (e.Key == Key.Back || e.Key == Key.Delete)
             {
-                TextCangedManual = true;
+                TextChangedManual = true;
             }
             base.OnPreviewKeyDown(e);
         }

@@ -7,7 +7,7 @@ using VideoDownloader.Model.Enums;
 using VideoDownloader.Model.TaskManagers;
 using VideoDownloader.Model.Tasks;
 
-namespace VideoDownloader.TaskMangers
+namespace VideoDownloader.TaskManagers
 {
     /// <summary>
     /// The top queue: the list's downloads in their order. At most MaxDownloadsString downloads run at

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
-namespace VideoDownloader.TaskMangers
+namespace VideoDownloader.TaskManagers
 {
     /// <summary>
     /// The choices of a limit combo box: "Unlimited" and numbers with a unit. A number the user types

@@ -11,7 +11,7 @@ using VideoDownloader.Model.Parsing;
 using VideoDownloader.Model.Subtasks;
 using VideoDownloader.Model.TaskParameter;
 using VideoDownloader.Model.Tasks;
-using VideoDownloader.TaskMangers;
+using VideoDownloader.TaskManagers;
 using Xunit;
 
 namespace VideoDownloader.Tests

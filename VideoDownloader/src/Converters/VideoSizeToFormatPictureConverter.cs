@@ -27,7 +27,7 @@ namespace VideoDownloader.Converters
                 return null;
             // The height is normalized by aspect first, so the badge follows the standard size
             // class, not the raw pixel height.
-            var videoHeight = AspectUtils.GetStandartHeight(videoSize);
+            var videoHeight = AspectUtils.GetStandardHeight(videoSize);
 
             return _picture.GetByVideoHeight(videoHeight);
         }

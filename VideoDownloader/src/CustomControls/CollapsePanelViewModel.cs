@@ -1,6 +1,6 @@
 using VideoDownloader.Common.ViewModels;
 using System.Collections.ObjectModel;
-using VideoDownloader.TaskMangers;
+using VideoDownloader.TaskManagers;
 using VideoDownloader.Services;
 using VideoDownloader.Resources;
 

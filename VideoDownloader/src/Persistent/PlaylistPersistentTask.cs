@@ -7,7 +7,7 @@ using VideoDownloader.Model.Parsing;
 using VideoDownloader.Model;
 using VideoDownloader.Model.Enums;
 using VideoDownloader.Tools;
-using VideoDownloader.TaskMangers;
+using VideoDownloader.TaskManagers;
 
 namespace VideoDownloader.Persistent
 {

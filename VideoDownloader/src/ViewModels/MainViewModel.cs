@@ -23,7 +23,7 @@ using VideoDownloader.Model.Tasks;
 using VideoDownloader.Persistent;
 using VideoDownloader.PopUps;
 using VideoDownloader.Settings;
-using VideoDownloader.TaskMangers;
+using VideoDownloader.TaskManagers;
 using VideoDownloader.Tools;
 using VideoDownloader.Views;
 

@@ -21,7 +21,7 @@ using VideoDownloader.Model.CustomEventArgs;
 using VideoDownloader.Model.Subtasks;
 using VideoDownloader.Persistent;
 using VideoDownloader.Settings;
-using VideoDownloader.TaskMangers;
+using VideoDownloader.TaskManagers;
 using VideoDownloader.Tools;
 
 namespace VideoDownloader.ViewModels

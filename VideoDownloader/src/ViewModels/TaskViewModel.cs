@@ -13,7 +13,7 @@ using VideoDownloader.Model.Enums;
 using VideoDownloader.Model.TaskParameter;
 using VideoDownloader.Model.Tasks;
 using VideoDownloader.Persistent;
-using VideoDownloader.TaskMangers;
+using VideoDownloader.TaskManagers;
 using Localization = VideoDownloader.Resources.Resources;
 
 namespace VideoDownloader.ViewModels

@@ -57,7 +57,7 @@ namespace VideoDownloader.Views
         /// </summary>
         private void CmbOutputFileEdited(object sender, RoutedEventArgs e)
         {
-            if (cmbOutputFile.TextCangedManual && !IsOutputPathChangedManual)
+            if (cmbOutputFile.TextChangedManual && !IsOutputPathChangedManual)
             {
                 IsOutputPathChangedManual = true;
             }
@@ -74,7 +74,7 @@ namespace VideoDownloader.Views
             {
                 // Clearing the control's manual flag restores the default path display; the event
                 // is marked handled so it goes no further.
-                cmbOutputFile.TextCangedManual = false;
+                cmbOutputFile.TextChangedManual = false;
                 IsOutputPathChangedManual = false;
                 e.Handled = true;
             }

@@ -68,7 +68,7 @@ namespace VideoDownloader.Views
         /// </summary>
         private void CmbOutputFileEdited(object sender, RoutedEventArgs e)
         {
-            if (cmbOutputFile.TextCangedManual && !IsOutputPathChangedManual)
+            if (cmbOutputFile.TextChangedManual && !IsOutputPathChangedManual)
             {
                 IsOutputPathChangedManual = true;
             }
@@ -80,7 +80,7 @@ namespace VideoDownloader.Views
             // the default path display.
             if (cmbOutputFile.IsDropDownOpen == false && IsOutputPathChangedManual)
             {
-                cmbOutputFile.TextCangedManual = false;
+                cmbOutputFile.TextChangedManual = false;
                 IsOutputPathChangedManual = false;
                 e.Handled = true;
             }
@@ -91,7 +91,7 @@ namespace VideoDownloader.Views
             // A press outside the path box while its text was edited moves focus to the hidden
             // zero-size label, raising LostFocus on the box so the edit is ended.
             if(!cmbOutputFile.IsMouseOver)
-                if (cmbOutputFile.TextCangedManual)
+                if (cmbOutputFile.TextChangedManual)
                 {
                     lblFocus.Focus();
                 }
